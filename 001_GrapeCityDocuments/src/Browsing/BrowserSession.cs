@@ -1,0 +1,286 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Runtime.ExceptionServices;
+using System.Threading.Tasks;
+using GrapeCity.Documents.Html;
+using GrapeCity.Documents.Html.DevTools;
+using GrapeCity.Documents.Html.Localization;
+
+namespace GrapeCity.Documents.Browsing
+{
+    internal class BrowserSession
+    {
+        private static readonly object SessionsLock = new object();
+        private static BrowserSession lastSession;
+
+        private readonly BrowserConnection connection;
+        private readonly System.Diagnostics.Process process;
+        private readonly WeakReference<GcHtmlBrowser> browserRef;
+
+        private TrackedPage lastPage;
+
+        private BrowserSession previousSession;
+        private BrowserSession nextSession;
+        private bool isRegistered;
+
+        internal RateLimiter PrimaryLimiter;
+        internal RateLimiter SecondaryLimiter;
+
+        private static void Register(BrowserSession session) // add
+        {
+            lock (SessionsLock)
+            {
+                BrowserSession bk = BrowserSession.lastSession;
+                if (bk != null)
+                {
+                    bk.nextSession = session;
+                    session.previousSession = bk;
+                }
+                BrowserSession.lastSession = session;
+                session.isRegistered = true;
+            }
+        }
+
+        private static void Unregister(BrowserSession session) // remove
+        {
+            lock (SessionsLock)
+            {
+                if (session.isRegistered)
+                {
+                    session.isRegistered = false;
+                    BrowserSession bk = session.previousSession;
+                    BrowserSession bl = session.nextSession;
+                    if (bl == null)
+                    {
+                        if (bk == null)
+                        {
+                            BrowserSession.lastSession = null;
+                            return;
+                        }
+                        bk.nextSession = null;
+                        BrowserSession.lastSession = bk;
+                        return;
+                    }
+                    if (bk == null)
+                    {
+                        bl.previousSession = null;
+                        return;
+                    }
+                    bl.previousSession = bk;
+                    bk.nextSession = bl;
+                }
+            }
+        }
+
+        internal BrowserSession(GcHtmlBrowser browser, string browserPath, LaunchOptions options)
+        {
+            this.browserRef = new WeakReference<GcHtmlBrowser>(browser, false);
+            this.connection = LaunchAsync(browserPath, options).GetAwaiter().GetResult();
+            this.process = this.connection.q;
+            BrowserSession.Register(this);
+        }
+
+        internal BrowserConnection Connection => this.connection;
+
+        internal HtmlPage NewPage(GcHtmlBrowser browser, Uri uri, PageOptions options)
+        {
+            Page2 page = null;
+            TimeoutOptions bj = options.TimeoutOptions ?? this.connection.x;
+            using (new TimeoutScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
+            {
+                page = BrowserSession.OpenPageAsync(uri, this.connection, options).GetAwaiter().GetResult();
+            }
+            if (page != null)
+            {
+                return new HtmlPage(page, this, browser);
+            }
+            return null;
+        }
+
+        internal HtmlPage NewPageFromUrl(GcHtmlBrowser browser, string url, PageOptions options)
+        {
+            Page2 page = null;
+            TimeoutOptions bj = options.TimeoutOptions ?? this.connection.x;
+            using (new TimeoutScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
+            {
+                page = BrowserSession.OpenPageFromUrlAsync(url, this.connection, options).GetAwaiter().GetResult();
+            }
+            return new HtmlPage(page, this, browser);
+        }
+
+        private static async Task<BrowserConnection> LaunchAsync(string browserPath, LaunchOptions options)
+        {
+            TimeoutOptions timeoutOptions = options.TimeoutOptions ?? TimeoutOptions.f;
+            TimeoutOptions timeoutOptions2 = timeoutOptions.a();
+            Launcher launcher = new Launcher(browserPath, options, timeoutOptions2.MaxLaunchTime);
+            ExceptionDispatchInfo failure = null;
+            try
+            {
+                await launcher.a().ConfigureAwait(false);
+                try
+                {
+                    WebSocketTransport transport = await WebSocketTransport.o(new Uri(launcher.q), options.WebSocketFactory).ConfigureAwait(false);
+                    BrowserConnection connection = await BrowserConnection.o(transport, timeoutOptions2, launcher).ConfigureAwait(false);
+                    await connection.f(timeoutOptions2.MaxLaunchTime).ConfigureAwait(false);
+                    return connection;
+                }
+                catch (Exception ex)
+                {
+                    throw new HtmlException(Strings.h, ex);
+                }
+            }
+            catch (Exception ex2)
+            {
+                failure = ExceptionDispatchInfo.Capture(ex2);
+            }
+            await launcher.b().ConfigureAwait(false);
+            failure.Throw();
+            return null;
+        }
+
+        private static async Task<Page2> OpenPageAsync(Uri uri, BrowserConnection connection, PageOptions options)
+        {
+            Page2 page = await connection.i(options).ConfigureAwait(false);
+            NavigationResult result = await page.k(uri.AbsoluteUri, options.WaitUntil, null).ConfigureAwait(false);
+            if (result.q)
+            {
+                await BrowserSession.PreparePageAsync(page, options).ConfigureAwait(false);
+            }
+            else
+            {
+                await page.br().ConfigureAwait(false);
+                page = null;
+            }
+            return page;
+        }
+
+        private static async Task<Page2> OpenPageFromUrlAsync(string url, BrowserConnection connection, PageOptions options)
+        {
+            Page2 page = await connection.i(options).ConfigureAwait(false);
+            await page.j(url, options.WaitUntil).ConfigureAwait(false);
+            await BrowserSession.PreparePageAsync(page, options).ConfigureAwait(false);
+            return page;
+        }
+
+        private static async Task PreparePageAsync(Page2 page, PageOptions options)
+        {
+            JSHandle jSHandle = await page.c("document.fonts.ready").ConfigureAwait(false);
+            await jSHandle.DisposeAsync().ConfigureAwait(false);
+            if (options.LoadLazyImages)
+            {
+                int millisecondsTimeOut = page.aa_.MaxNavigationTime;
+                int num = (int)await page.ai("document.body.scrollHeight").ConfigureAwait(false);
+                Size size = await page.z().ConfigureAwait(false);
+                int height = size.Height;
+                if (height < num)
+                {
+                    for (int i = height; i < num; i += height)
+                    {
+                        await page.ai("window.scrollTo(0, " + i.ToString() + ")").ConfigureAwait(false);
+                        await page.@as(50, millisecondsTimeOut).ConfigureAwait(false);
+                    }
+                    await page.ai("window.scrollTo(0, -1)").ConfigureAwait(false);
+                }
+                await page.@as(50, millisecondsTimeOut).ConfigureAwait(false);
+            }
+        }
+
+        internal void AddPage(TrackedPage page)
+        {
+
+            lock (this)
+            {
+                if (!this.isRegistered) {
+                    page.d();
+                    return;
+                }
+                var oldHead = lastPage;
+                if (oldHead != null)
+                {
+                    oldHead.e = page;
+                    page.ku = oldHead;
+                }
+                this.lastPage = page;
+                page.kv = true;
+            }
+        }
+
+        internal void RemovePage(TrackedPage page)
+        {
+
+            lock (this)
+            {
+                if (page.kv) {
+                    page.kv = false;
+                    TrackedPage bk = page.ku;
+                    TrackedPage bl = page.e;
+
+                    if (bl == null) {
+                        if (bk == null) {
+                            this.lastPage = null;
+                            return;
+                        }
+                        bk.e = null;
+                        this.lastPage = bk;
+                        return;
+                    }
+                    if (bk == null) {
+                        bl.ku = null;
+                        return;
+                    }
+                    bl.ku = bk;
+                    bk.e = bl;
+                }
+            }
+        }
+
+        internal void Close()
+        {
+
+            lock (this)
+            {
+                if (this.isRegistered) {
+                    while (this.lastPage != null) {
+                        this.lastPage.c();
+                    }
+                    this.connection.d().GetAwaiter().GetResult();
+                    BrowserSession.Unregister(this);
+                }
+            }
+        }
+
+        internal void ForceClose()
+        {
+            if (this.isRegistered)
+            {
+                GcHtmlBrowser bi;
+                if (this.browserRef.TryGetTarget(out bi))
+                {
+                    bi.MarkDisposed();
+                }
+                lock (this)
+                {
+                    for (TrackedPage bm = lastPage; bm != null; bm = bm.ku)
+                    {
+                        bm.d();
+                    }
+                    lastPage = null;
+                    Unregister(this);
+                }
+                Process bj = this.process;
+                if (bj != null && !bj.HasExited)
+                {
+                    try
+                    {
+                        bj.Kill();
+                    }
+                    catch (Win32Exception)
+                    {
+                    }
+                }
+            }
+        }
+    }
+}

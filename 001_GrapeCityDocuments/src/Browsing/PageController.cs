@@ -1,0 +1,74 @@
+/*
+ * Links a page core to its public page object and to the session that tracks it. The constructor
+ * registers the controller with the session. Close waits synchronously on the core's br() task and
+ * unregisters only after that returns. The next and previous fields make each controller a node in
+ * a doubly linked list.
+ */
+using System;
+using GrapeCity.Documents.Html;
+
+namespace GrapeCity.Documents.Browsing
+{
+  internal class PageController
+  {
+    private readonly PageCore pageCore;
+    /// <summary>
+    /// The reference is weak, so the controller does not keep the page alive, and DisposePage and
+    /// Reset do nothing once the page has been collected.
+    /// </summary>
+    private readonly WeakReference<HtmlPage> htmlPage;
+
+    private readonly BrowserSession browserSession;
+
+    internal PageController next = null;
+
+    internal PageController previous = null;
+
+    internal bool dirty = false;
+
+    internal PageController(PageCore core, HtmlPage page, BrowserSession session)
+    {
+      this.pageCore = core;
+      this.htmlPage = new WeakReference<HtmlPage>(page);
+      this.browserSession = session;
+      session.AddPage(this);
+    }
+
+    internal PageCore Session
+    {
+      get
+      {
+        return this.pageCore;
+      }
+    }
+
+    internal void Detach(out PageCore core, out BrowserSession session)
+    {
+      core = this.pageCore;
+      session = this.browserSession;
+    }
+
+    internal void Close()
+    {
+      this.pageCore.br().GetAwaiter().GetResult();
+      this.browserSession.RemovePage(this);
+    }
+
+    internal void DisposePage()
+    {
+      HtmlPage page;
+      if (!this.htmlPage.TryGetTarget(out page))
+        return;
+      page.Dispose();
+    }
+
+    internal void Reset()
+    {
+      this.dirty = false;
+      HtmlPage page;
+      if (!this.htmlPage.TryGetTarget(out page))
+        return;
+      page.MarkDisposed();
+    }
+  }
+}

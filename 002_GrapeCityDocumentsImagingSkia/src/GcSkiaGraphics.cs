@@ -1,0 +1,1673 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Numerics;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using GrapeCity.Documents.Drawing;
+using GrapeCity.Documents.Imaging.Skia.Localization;
+using GrapeCity.Documents.SkiaInterop;
+using GrapeCity.Documents.Text;
+using SkiaSharp;
+
+#nullable disable
+namespace GrapeCity.Documents.Imaging.Skia
+{
+  /// <summary>
+  /// Implements <see cref="T:GrapeCity.Documents.Drawing.GcGraphics" /> for the <see cref="T:SkiaSharp.SKCanvas" />.
+  /// </summary>
+  public partial class GcSkiaGraphics : GcGraphics
+  {
+    private SKSurface surface;
+    private SKCanvas canvas;
+    private GcSkiaBitmap bitmap;
+    private SkiaFontCache ownFontCache;
+    private LicenseState license;
+    private readonly List<GcSkiaGraphics.LayerState> layers = new List<GcSkiaGraphics.LayerState>();
+    private Matrix3x2 transform = Matrix3x2.Identity;
+    private BlendMode blendMode;
+    private ResizeQuality resizeQuality = ResizeQuality.Medium;
+    private SKBlendMode skBlendMode = SKBlendMode.SrcOver;
+    private readonly int width;
+    private readonly int height;
+    private readonly bool opaque;
+    private bool aliased;
+    private static readonly SKBlendMode[] BlendModeMap;
+
+    static GcSkiaGraphics()
+    {
+      SKBlendMode[] map = new SKBlendMode[Enum.GetNames(typeof (BlendMode)).Length];
+      map[0] = SKBlendMode.SrcOver;
+      map[1] = SKBlendMode.Multiply;
+      map[2] = SKBlendMode.Screen;
+      map[3] = SKBlendMode.Overlay;
+      map[4] = SKBlendMode.Darken;
+      map[5] = SKBlendMode.Lighten;
+      map[6] = SKBlendMode.ColorDodge;
+      map[7] = SKBlendMode.ColorBurn;
+      map[8] = SKBlendMode.HardLight;
+      map[9] = SKBlendMode.SoftLight;
+      map[10] = SKBlendMode.Difference;
+      map[11] = SKBlendMode.Exclusion;
+      map[12] = SKBlendMode.Hue;
+      map[13] = SKBlendMode.Saturation;
+      map[14] = SKBlendMode.Color;
+      map[15] = SKBlendMode.Luminosity;
+      GcSkiaGraphics.BlendModeMap = map;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static void SetLicenseKey(string key)
+    {
+      bool generatingDocument = LicenseValidator.b(Assembly.GetCallingAssembly(), false);
+      LicenseValidator.c(generatingDocument, key, true);
+      LicenseManager.c(key, generatingDocument);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ApplyLicenseKey(string key)
+    {
+      bool generatingDocument = LicenseValidator.b(Assembly.GetCallingAssembly(), false);
+      LicenseValidator.c(generatingDocument, key, true);
+      this.license = LicenseManager.d(key, generatingDocument);
+    }
+
+    [Browsable(false), DebuggerBrowsable(DebuggerBrowsableState.Never), EditorBrowsable(EditorBrowsableState.Never)]
+    public bool IsLicensed => LicenseManager.a(this.license);
+
+    internal LicenseState LicenseHandle
+    {
+      get => this.license;
+      set => this.license = value;
+    }
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="T:GrapeCity.Documents.Imaging.Skia.GcSkiaGraphics" /> class.
+    /// </summary>
+    /// <param name="width">The width of the surface in pixels.</param>
+    /// <param name="height">The height of the surface in pixels.</param>
+    /// <param name="opaque">True to create an opaque surface. The default value is False.</param>
+    /// <param name="backColor">The background color used to clear the surface.</param>
+    public GcSkiaGraphics(int width, int height, bool opaque = false, Color? backColor = null)
+    {
+      if (width <= 0 || height <= 0)
+        throw new Exception(Strings.ZeroImageSize);
+      long num = (long) width * (long) height;
+      if (num > 536870911L)
+        throw new Exception(string.Format(Strings.TooManyPixels, (object) num, (object) 536870911, (object) nameof (GcSkiaGraphics)));
+      SKSurface skSurface = SKSurface.Create(new SKImageInfo(width, height, SKImageInfo.PlatformColorType, opaque ? SKAlphaType.Opaque : SKAlphaType.Premul));
+      this.surface = skSurface;
+      this.canvas = skSurface.Canvas;
+      this.width = width;
+      this.height = height;
+      this.opaque = opaque;
+      if (!backColor.HasValue)
+        return;
+      this.canvas.Clear(SkiaConverters.ToSkiaColor(backColor.Value));
+    }
+
+    internal GcSkiaGraphics(GcSkiaBitmap bitmap)
+    {
+      LicenseManager.b(bitmap.License);
+      this.bitmap = bitmap;
+      this.license = bitmap.License;
+      bitmap.Graphics = this;
+      SKBitmap skBitmap = bitmap.SKBitmap;
+      this.canvas = new SKCanvas(skBitmap);
+      this.width = bitmap.PixelWidth;
+      this.height = bitmap.PixelHeight;
+      this.opaque = bitmap.Opaque;
+    }
+
+    /// <inheritdoc />
+    protected override void Dispose(bool disposing)
+    {
+      if (!disposing)
+        return;
+      if (this.bitmap != null)
+      {
+        this.bitmap.Graphics = null;
+        this.bitmap = null;
+      }
+      else
+      {
+        this.ownFontCache?.ReleaseReference();
+        this.ownFontCache = null;
+      }
+      this.canvas?.Dispose();
+      this.canvas = null;
+      this.surface?.Dispose();
+      this.surface = null;
+    }
+
+    /// <summary>Gets the canvas that this <see cref="T:GrapeCity.Documents.Imaging.Skia.GcSkiaGraphics" /> is drawing on.</summary>
+    [EditorBrowsable(EditorBrowsableState.Advanced)]
+    public SKCanvas SKCanvas => this.canvas;
+
+    /// <summary>Gets the width of the graphics.</summary>
+    public int Width => this.width;
+
+    /// <summary>Gets the height of the graphics.</summary>
+    public int Height => this.height;
+
+    /// <summary>Gets a value indicating whether the surface is opaque.</summary>
+    public bool Opaque => this.opaque;
+
+    /// <summary>
+    /// Gets or sets the resolution (in pixels/inch) to use for this <see cref="T:GrapeCity.Documents.Imaging.Skia.GcSkiaGraphics" /> object.
+    /// Note: this value is meaningless and cannot be changed.
+    /// </summary>
+    public override float Resolution
+    {
+      get => 96f;
+      set
+      {
+        if (value != 96f)
+          throw new Exception(string.Format(GrapeCity.Documents.Imaging.Localization.Strings.gn, (object) nameof (GcSkiaGraphics)));
+      }
+    }
+
+    /// <summary>
+    /// Gets the horizontal and vertical resolution (in pixels/inch) of the underlying surface onto which this <see cref="T:GrapeCity.Documents.Imaging.Skia.GcSkiaGraphics" /> draws.
+    /// The value is NULL if the underlying surface does not support resolution.
+    /// </summary>
+    public override float? SurfaceResolution => new float?(96f);
+
+    /// <summary>Gets or sets the transform matrix in graphical units.</summary>
+    public override Matrix3x2 Transform
+    {
+      get => this.transform;
+      set
+      {
+        if (!(this.transform != value))
+          return;
+        this.CheckDisposed();
+        NumberChecks.fm(value);
+        this.canvas.SetMatrix(SkiaConverters.ToSkiaMatrix(value));
+        this.transform = value;
+      }
+    }
+
+    public bool Aliased
+    {
+      get => this.aliased;
+      set => this.aliased = value;
+    }
+
+    public ResizeQuality ResizeQuality
+    {
+      get => this.resizeQuality;
+      set => this.resizeQuality = value;
+    }
+
+    public SkiaFontCache FontCache
+    {
+      get => this.bitmap?.FontCache ?? this.ownFontCache;
+      set
+      {
+        this.CheckDisposed();
+        if (this.bitmap != null)
+        {
+          this.bitmap.FontCache = value;
+        }
+        else
+        {
+          SkiaFontCache current = this.ownFontCache;
+          if ((object) current == (object) value)
+            return;
+          current?.ReleaseReference();
+          this.ownFontCache = value;
+          value?.AddRef();
+        }
+      }
+    }
+
+    /// <summary>Clears the bitmap.</summary>
+    /// <param name="color">The background color.</param>
+    public void Clear(Color color)
+    {
+      this.CheckDisposed();
+      this.canvas.Clear(SkiaConverters.ToSkiaColor(color));
+    }
+
+    public GcBitmap ToGcBitmap(Rectangle? clipRect = null)
+    {
+      this.CheckDisposed();
+      if (this.bitmap != null)
+        return this.bitmap.ToGcBitmap(clipRect);
+      int num1 = 0;
+      int num2 = 0;
+      int a = this.width;
+      int num3 = this.height;
+      if (clipRect.HasValue)
+      {
+        Rectangle rectangle = clipRect.Value;
+        a = Math.Min(a, rectangle.Right);
+        num3 = Math.Min(num3, rectangle.Bottom);
+        if (rectangle.X < 0)
+        {
+          a += rectangle.X;
+        }
+        else
+        {
+          a -= rectangle.X;
+          num1 = rectangle.X;
+        }
+        if (rectangle.Y < 0)
+        {
+          num3 += rectangle.Y;
+        }
+        else
+        {
+          num3 -= rectangle.Y;
+          num2 = rectangle.Y;
+        }
+        if (a <= 0 || num3 <= 0)
+          throw new Exception(Strings.ZeroImageSize);
+      }
+      LicenseManager.b(this.license);
+      GcBitmap gcBitmap = new GcBitmap(a, num3, this.opaque, 96f, 96f, false)
+      {
+        t = this.license
+      };
+      SKImageInfo dstInfo = new SKImageInfo(a, num3, SKColorType.Bgra8888, this.opaque ? SKAlphaType.Opaque : SKAlphaType.Unpremul);
+      this.surface.ReadPixels(dstInfo, gcBitmap.RawData, a << 2, num1, num2);
+      return gcBitmap;
+    }
+
+    /// <summary>
+    /// Draws the surface data onto a <see cref="T:GrapeCity.Documents.Imaging.GcBitmap" />.
+    /// </summary>
+    /// <param name="bmp">The bitmap to draw to. The bitmap data will be (re)created if necessary.</param>
+    /// <param name="clipRect">The region to draw in the surface. The default value is Null, which means the entire surface is drawn.</param>
+    public void ToGcBitmap(GcBitmap bmp, Rectangle? clipRect = null)
+    {
+      if (bmp == null)
+        throw new ArgumentNullException(nameof (bmp));
+      this.CheckDisposed();
+      if (this.bitmap != null)
+      {
+        this.bitmap.ToGcBitmap(bmp, clipRect);
+      }
+      else
+      {
+        int num1 = 0;
+        int num2 = 0;
+        int a = this.width;
+        int num3 = this.height;
+        if (clipRect.HasValue)
+        {
+          Rectangle rectangle = clipRect.Value;
+          a = Math.Min(a, rectangle.Right);
+          num3 = Math.Min(num3, rectangle.Bottom);
+          if (rectangle.X < 0)
+          {
+            a += rectangle.X;
+          }
+          else
+          {
+            a -= rectangle.X;
+            num1 = rectangle.X;
+          }
+          if (rectangle.Y < 0)
+          {
+            num3 += rectangle.Y;
+          }
+          else
+          {
+            num3 -= rectangle.Y;
+            num2 = rectangle.Y;
+          }
+          if (a <= 0 || num3 <= 0)
+            throw new Exception(Strings.ZeroImageSize);
+        }
+        LicenseManager.b(this.license ?? bmp.t);
+        bmp.CreateImage(a, num3, this.opaque, 96f, 96f);
+        SKImageInfo dstInfo = new SKImageInfo(a, num3, SKColorType.Bgra8888, this.opaque ? SKAlphaType.Opaque : SKAlphaType.Unpremul);
+        this.surface.ReadPixels(dstInfo, bmp.RawData, a << 2, num1, num2);
+      }
+    }
+
+    public GcSkiaImage ToSkiaImage(Rectangle? clipRect = null)
+    {
+      this.CheckDisposed();
+      if (this.bitmap != null)
+        return this.bitmap.ToSkiaImage(clipRect);
+      LicenseManager.b(this.license);
+      SKSurface skSurface = this.surface;
+      SKImage obj;
+      if (!clipRect.HasValue)
+      {
+        obj = skSurface.Snapshot();
+      }
+      else
+      {
+        Rectangle rectangle = clipRect.Value;
+        int x = 0;
+        int y = 0;
+        int num1 = Math.Min(this.width, rectangle.Right);
+        int num2 = Math.Min(this.height, rectangle.Bottom);
+        if (rectangle.X < 0)
+        {
+          num1 += rectangle.X;
+        }
+        else
+        {
+          num1 -= rectangle.X;
+          x = rectangle.X;
+        }
+        if (rectangle.Y < 0)
+        {
+          num2 += rectangle.Y;
+        }
+        else
+        {
+          num2 -= rectangle.Y;
+          y = rectangle.Y;
+        }
+        if (num1 <= 0 || num2 <= 0)
+          throw new Exception(Strings.ZeroImageSize);
+        obj = skSurface.Snapshot(new SKRectI(x, y, x + num1, y + num2));
+      }
+      return new GcSkiaImage(obj)
+      {
+        License = this.license
+      };
+    }
+
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public override GcGraphicsFeatures Features => GcGraphicsFeatures.TransparencyLayers | GcGraphicsFeatures.Path;
+
+    /// <summary>
+    /// Specifies whether a blend mode is supported for this <see cref="T:GrapeCity.Documents.Imaging.Skia.GcSkiaGraphics" />.
+    /// </summary>
+    /// <param name="blendMode">The <see cref="T:GrapeCity.Documents.Drawing.BlendMode" />.</param>
+    /// <returns>
+    /// True if the specified <see cref="T:GrapeCity.Documents.Drawing.BlendMode" /> is supported and false if it is not.
+    /// If blend modes are not supported, PushTransparencyLayer is either ignored or can be used to render group objects, using the Opacity.
+    /// </returns>
+    public override bool IsBlendModeSupported(BlendMode blendMode) => true;
+
+    protected override BlendMode GetBlendMode() => this.blendMode;
+
+    protected override void SetBlendMode(BlendMode value)
+    {
+      this.skBlendMode = GcSkiaGraphics.BlendModeMap[(int) value];
+      this.blendMode = value;
+    }
+
+    public override bool IsInterpolationModeSupported(InterpolationMode interpolationMode) => interpolationMode == InterpolationMode.NearestNeighbor || interpolationMode == InterpolationMode.Linear || interpolationMode == InterpolationMode.Cubic;
+
+    protected override void SetInterpolationMode(InterpolationMode value)
+    {
+      switch (value)
+      {
+        case InterpolationMode.NearestNeighbor:
+          this.resizeQuality = ResizeQuality.Low;
+          break;
+        case InterpolationMode.Cubic:
+          this.resizeQuality = ResizeQuality.High;
+          break;
+        default:
+          this.resizeQuality = ResizeQuality.Medium;
+          break;
+      }
+    }
+
+    protected override InterpolationMode GetInterpolationMode()
+    {
+      switch (this.resizeQuality)
+      {
+        case ResizeQuality.Low:
+          return InterpolationMode.NearestNeighbor;
+        case ResizeQuality.High:
+          return InterpolationMode.Cubic;
+        default:
+          return InterpolationMode.Linear;
+      }
+    }
+
+    public override void PushTransparencyLayer(RectangleF? contentBounds, float opacity)
+    {
+      SKCanvas canvas = this.canvas;
+      SKPaint skPaint = new SKPaint();
+      skPaint.BlendMode = this.skBlendMode;
+      using (SKPaint paint = skPaint)
+      {
+        if (opacity >= 0f && opacity < 1f)
+          paint.Color = paint.Color.WithAlpha((byte) (255f * opacity + 0.5f));
+        if (!contentBounds.HasValue)
+        {
+          canvas.SaveLayer(paint);
+        }
+        else
+        {
+          SKRect rect = SkiaConverters.ToSkiaRect(contentBounds.Value);
+          canvas.SaveLayer(rect, paint);
+          canvas.ClipRect(rect, SKClipOperation.Intersect);
+        }
+      }
+      this.layers.Add(new GcSkiaGraphics.LayerState()
+      {
+        BlendMode = this.blendMode,
+        SaveCount = canvas.SaveCount
+      });
+      this.BlendMode = BlendMode.Normal;
+    }
+
+    public override void PopTransparencyLayer()
+    {
+      SKCanvas canvas = this.canvas;
+      List<GcSkiaGraphics.LayerState> layers = this.layers;
+      int index = layers.Count - 1;
+      if (index < 0)
+        return;
+      GcSkiaGraphics.LayerState layer = layers[index];
+      layers.RemoveAt(index);
+      if (layer.SaveCount != canvas.SaveCount)
+        throw new Exception(Strings.ClipRegionRemovedInWrongOrder);
+      canvas.Restore();
+      canvas.SetMatrix(SkiaConverters.ToSkiaMatrix(this.transform));
+      this.BlendMode = layer.BlendMode;
+    }
+
+    protected override void InternalDrawTextLayout(TextLayout layout, PointF location)
+    {
+      if (!layout.Truncate(TrimmingGranularity.None))
+        return;
+      float x = location.X;
+      float y = location.Y;
+      if (NumberChecks.fn(x) || NumberChecks.fn(y))
+        return;
+      float num1 = 96f / layout.Resolution;
+      RectangleF contentBounds = new RectangleF(layout.ContentX * num1 + x, layout.ContentY * num1 + y, layout.ContentWidth * num1, layout.ContentHeight * num1);
+      foreach (TextLine line in layout.Lines)
+      {
+        if (line.GlyphRuns != null)
+          this.InternalDrawTextLineBackground(layout, num1, line, x, y);
+      }
+      List<GcGraphics.SU> su1 = new List<GcGraphics.SU>();
+      List<GcGraphics.SU> su2 = new List<GcGraphics.SU>();
+      if (layout.FlowDirection == FlowDirection.LeftToRight)
+      {
+        foreach (TextLine line in layout.Lines)
+        {
+          if (line.GlyphRuns != null)
+            this.DrawTextLineLeftToRight(layout, num1, line, x, y, contentBounds, su1, su2);
+        }
+      }
+      else
+      {
+        foreach (TextLine line in layout.Lines)
+        {
+          if (line.GlyphRuns != null)
+            this.DrawTextLineRightToLeft(layout, num1, line, x, y, contentBounds, su1, su2);
+        }
+      }
+    }
+
+    protected override void InternalDrawTextLayoutAsPath(TextLayout layout, PointF location)
+    {
+      if (NumberChecks.fn(location.X) || NumberChecks.fn(location.Y))
+        return;
+      bool aliased = this.aliased;
+      this.aliased = false;
+      base.InternalDrawTextLayoutAsPath(layout, location);
+      this.aliased = aliased;
+    }
+
+    protected override IClipRegion InternalCreateClipRegion(IPath graphicsPath)
+    {
+      SkiaPath path = graphicsPath as SkiaPath;
+      if (path == null)
+        throw new ArgumentNullException(nameof (graphicsPath));
+      return new GcSkiaGraphics.ClipRegion(path);
+    }
+
+    protected override IClipRegion InternalCreateClipRegion(RectangleF bounds)
+    {
+      return NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height) ? new GcSkiaGraphics.ClipRegion(RectangleF.Empty) : new GcSkiaGraphics.ClipRegion(bounds);
+    }
+
+    protected override IPath InternalCreatePath() => new SkiaPath();
+
+    protected override void InternalSetClip(IClipRegion clipRegion)
+    {
+      GcSkiaGraphics.ClipRegion region = clipRegion as GcSkiaGraphics.ClipRegion;
+      if (region == null)
+        throw new ArgumentNullException(nameof (clipRegion));
+      SKCanvas canvas = this.canvas;
+      canvas.Save();
+      region.SavedLevel = canvas.SaveCount;
+      if (region.ClipPath == null)
+        canvas.ClipRect(SkiaConverters.ToSkiaRect(region.ClipBounds), SKClipOperation.Intersect);
+      else
+        canvas.ClipPath(region.ClipPath.NativePath, SKClipOperation.Intersect);
+    }
+
+    protected override void InternalRemoveClip(IClipRegion clipRegion)
+    {
+      if (!(clipRegion is GcSkiaGraphics.ClipRegion region))
+        throw new ArgumentNullException(nameof (clipRegion));
+      SKCanvas canvas = this.canvas;
+      if (region.SavedLevel != canvas.SaveCount)
+        throw new Exception(Strings.ClipRegionRemovedInWrongOrder);
+      canvas.Restore();
+      canvas.SetMatrix(SkiaConverters.ToSkiaMatrix(this.transform));
+      region.SavedLevel = 0;
+    }
+
+    protected override void InternalDrawPath(IPath path, Pen pen)
+    {
+      if (!(path is SkiaPath skiaPath))
+        throw new ArgumentNullException(nameof (path));
+      using (SKPaint paint = this.CreatePenPaint(pen))
+        this.canvas.DrawPath(skiaPath.NativePath, paint);
+    }
+
+    protected override void InternalFillPath(
+      IPath path,
+      Brush brush,
+      RectangleF? brushBounds,
+      Matrix3x2? brushTransform)
+    {
+      if (brush is SolidBrush solidBrush)
+      {
+        this.InternalFillPath(path, solidBrush.Color);
+      }
+      else
+      {
+        if (!(path is SkiaPath skiaPath))
+          throw new ArgumentNullException(nameof (path));
+        if (!brushBounds.HasValue && !(brush is HatchBrush))
+          brushBounds = new RectangleF?(skiaPath.GetBounds());
+        using (SKPaint paint = this.CreateBrushPaint(brush, brushBounds, brushTransform))
+        {
+          if (paint == null)
+            return;
+          this.canvas.DrawPath(skiaPath.NativePath, paint);
+        }
+      }
+    }
+
+    protected override void InternalFillPath(IPath path, Color color)
+    {
+      if (!(path is SkiaPath skiaPath))
+        throw new ArgumentNullException(nameof (path));
+      using (SKPaint paint = this.CreateColorPaint(color))
+        this.canvas.DrawPath(skiaPath.NativePath, paint);
+    }
+
+    protected override void InternalDrawLine(PointF p1, PointF p2, Pen pen)
+    {
+      if (NumberChecks.fn(p1.X) || NumberChecks.fn(p1.Y) || NumberChecks.fn(p2.X) || NumberChecks.fn(p2.Y))
+        return;
+      using (SKPaint paint = this.CreatePenPaint(pen))
+        this.canvas.DrawLine(p1.X, p1.Y, p2.X, p2.Y, paint);
+    }
+
+    protected override void InternalDrawLines(PointF[] points, Pen pen)
+    {
+      int length = points.Length;
+      if (length < 2 || !GcSkiaGraphics.AllPointsValid(points, length))
+        return;
+      using (SKPaint paint = this.CreatePenPaint(pen))
+      {
+        if (length == 2)
+        {
+          PointF point1 = points[0];
+          PointF point2 = points[1];
+          this.canvas.DrawLine(point1.X, point1.Y, point2.X, point2.Y, paint);
+        }
+        else
+        {
+          using (SKPath skPath = new SKPath())
+          {
+            PointF point = points[0];
+            skPath.MoveTo(point.X, point.Y);
+            for (int index = 1; index < length; ++index)
+            {
+              point = points[index];
+              skPath.LineTo(point.X, point.Y);
+            }
+            this.canvas.DrawPath(skPath, paint);
+          }
+        }
+      }
+    }
+
+    protected override void InternalDrawPolygon(PointF[] points, Pen pen)
+    {
+      int length = points.Length;
+      if (length < 2 || !GcSkiaGraphics.AllPointsValid(points, length))
+        return;
+      using (SKPaint paint = this.CreatePenPaint(pen))
+      {
+        if (length == 2)
+        {
+          PointF point1 = points[0];
+          PointF point2 = points[1];
+          this.canvas.DrawLine(point1.X, point1.Y, point2.X, point2.Y, paint);
+        }
+        else
+        {
+          using (SKPath path = GcSkiaGraphics.CreatePolygonPath(points, length))
+            this.canvas.DrawPath(path, paint);
+        }
+      }
+    }
+
+    protected override void InternalFillPolygon(
+      PointF[] points,
+      Brush brush,
+      FillMode fillMode,
+      RectangleF? brushBounds,
+      Matrix3x2? brushTransform)
+    {
+      if (brush is SolidBrush solidBrush)
+      {
+        this.InternalFillPolygon(points, solidBrush.Color, fillMode);
+      }
+      else
+      {
+        int length = points.Length;
+        if (length < 3)
+          return;
+        PointF point1 = points[0];
+        if (NumberChecks.fn(point1.X) || NumberChecks.fn(point1.Y))
+          return;
+        float x = point1.X;
+        float width = point1.X;
+        float y = point1.Y;
+        float height = point1.Y;
+        for (int index = 1; index < length; ++index)
+        {
+          point1 = points[index];
+          if (NumberChecks.fn(point1.X) || NumberChecks.fn(point1.Y))
+            return;
+          x = Math.Min(x, point1.X);
+          width = Math.Max(width, point1.X);
+          y = Math.Min(y, point1.Y);
+          height = Math.Max(height, point1.Y);
+        }
+        if (!brushBounds.HasValue)
+          brushBounds = new RectangleF?(new RectangleF(x, y, width - x, height - y));
+        using (SKPaint paint = this.CreateBrushPaint(brush, brushBounds, brushTransform))
+        {
+          if (paint == null)
+            return;
+          using (SKPath path = GcSkiaGraphics.CreatePolygonPath(points, length))
+          {
+            path.FillType = fillMode == FillMode.Alternate ? SKPathFillType.EvenOdd : SKPathFillType.Winding;
+            this.canvas.DrawPath(path, paint);
+          }
+        }
+      }
+    }
+
+    protected override void InternalFillPolygon(
+      PointF[] points,
+      Color color,
+      FillMode fillMode)
+    {
+      int length = points.Length;
+      if (length < 3 || !GcSkiaGraphics.AllPointsValid(points, length))
+        return;
+      using (SKPaint paint = this.CreateColorPaint(color))
+      {
+        using (SKPath path = GcSkiaGraphics.CreatePolygonPath(points, length))
+        {
+          path.FillType = fillMode == FillMode.Alternate ? SKPathFillType.EvenOdd : SKPathFillType.Winding;
+          this.canvas.DrawPath(path, paint);
+        }
+      }
+    }
+
+    protected override void InternalDrawRectangle(RectangleF bounds, Pen pen)
+    {
+      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+        return;
+      using (SKPaint paint = this.CreatePenPaint(pen))
+        this.canvas.DrawRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, paint);
+    }
+
+    protected override void InternalFillRectangle(
+      RectangleF bounds,
+      Brush brush,
+      RectangleF? brushBounds,
+      Matrix3x2? brushTransform)
+    {
+      if (brush is SolidBrush solidBrush)
+      {
+        this.InternalFillRectangle(bounds, solidBrush.Color);
+      }
+      else
+      {
+        if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+          return;
+        if (!brushBounds.HasValue)
+          brushBounds = new RectangleF?(bounds);
+        using (SKPaint paint = this.CreateBrushPaint(brush, brushBounds, brushTransform))
+        {
+          if (paint == null)
+            return;
+          this.canvas.DrawRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, paint);
+        }
+      }
+    }
+
+    protected override void InternalFillRectangle(RectangleF bounds, Color color)
+    {
+      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+        return;
+      using (SKPaint paint = this.CreateColorPaint(color))
+        this.canvas.DrawRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, paint);
+    }
+
+    protected override void InternalDrawEllipse(RectangleF bounds, Pen pen)
+    {
+      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+        return;
+      using (SKPaint paint = this.CreatePenPaint(pen))
+      {
+        float num1 = bounds.Width * 0.5f;
+        float num2 = bounds.Height * 0.5f;
+        this.canvas.DrawOval(bounds.X + num1, bounds.Y + num2, num1, num2, paint);
+      }
+    }
+
+    protected override void InternalFillEllipse(
+      RectangleF bounds,
+      Brush brush,
+      RectangleF? brushBounds,
+      Matrix3x2? brushTransform)
+    {
+      if (brush is SolidBrush solidBrush)
+      {
+        this.InternalFillEllipse(bounds, solidBrush.Color);
+      }
+      else
+      {
+        if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+          return;
+        if (!brushBounds.HasValue)
+          brushBounds = new RectangleF?(bounds);
+        using (SKPaint paint = this.CreateBrushPaint(brush, brushBounds, brushTransform))
+        {
+          if (paint == null)
+            return;
+          float num1 = bounds.Width * 0.5f;
+          float num2 = bounds.Height * 0.5f;
+          this.canvas.DrawOval(bounds.X + num1, bounds.Y + num2, num1, num2, paint);
+        }
+      }
+    }
+
+    protected override void InternalFillEllipse(RectangleF bounds, Color color)
+    {
+      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+        return;
+      using (SKPaint paint = this.CreateColorPaint(color))
+      {
+        float num1 = bounds.Width * 0.5f;
+        float num2 = bounds.Height * 0.5f;
+        this.canvas.DrawOval(bounds.X + num1, bounds.Y + num2, num1, num2, paint);
+      }
+    }
+
+    protected override void InternalDrawRoundRect(
+      RectangleF bounds,
+      float radiusX,
+      float radiusY,
+      Pen pen)
+    {
+      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height) || NumberChecks.fn(radiusX) || NumberChecks.fn(radiusY))
+        return;
+      using (SKPaint paint = this.CreatePenPaint(pen))
+        this.canvas.DrawRoundRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, radiusX, radiusY, paint);
+    }
+
+    protected override void InternalFillRoundRect(
+      RectangleF bounds,
+      float radiusX,
+      float radiusY,
+      Brush brush,
+      RectangleF? brushBounds,
+      Matrix3x2? brushTransform)
+    {
+      if (brush is SolidBrush solidBrush)
+      {
+        this.InternalFillRoundRect(bounds, radiusX, radiusY, solidBrush.Color);
+      }
+      else
+      {
+        if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height) || NumberChecks.fn(radiusX) || NumberChecks.fn(radiusY))
+          return;
+        if (!brushBounds.HasValue)
+          brushBounds = new RectangleF?(bounds);
+        using (SKPaint paint = this.CreateBrushPaint(brush, brushBounds, brushTransform))
+        {
+          if (paint == null)
+            return;
+          this.canvas.DrawRoundRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, radiusX, radiusY, paint);
+        }
+      }
+    }
+
+    protected override void InternalFillRoundRect(
+      RectangleF bounds,
+      float radiusX,
+      float radiusY,
+      Color color)
+    {
+      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height) || NumberChecks.fn(radiusX) || NumberChecks.fn(radiusY))
+        return;
+      using (SKPaint paint = this.CreateColorPaint(color))
+        this.canvas.DrawRoundRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, radiusX, radiusY, paint);
+    }
+
+    protected override void InternalDrawImage(RectangleF dstRect, IImage image, float opacity)
+    {
+      if (NumberChecks.fn(dstRect.X) || NumberChecks.fn(dstRect.Y) || NumberChecks.fn(dstRect.Width) || NumberChecks.fn(dstRect.Height) || NumberChecks.fn(opacity))
+        return;
+      if (dstRect.Width >= 0.0001f && dstRect.Height >= 0.0001f)
+      {
+        using (SKPaint paint = new SKPaint())
+        {
+          if (opacity >= 0f && opacity < 1f)
+          {
+            paint.Color = paint.Color.WithAlpha((byte) (255f * opacity + 0.5f));
+          }
+          paint.BlendMode = this.skBlendMode;
+          paint.FilterQuality = (SKFilterQuality) this.resizeQuality;
+          if (image is GcSkiaImage gcSkiaImage)
+          {
+            this.canvas.DrawImage(gcSkiaImage.SKImage, SkiaConverters.ToSkiaRect(dstRect), paint);
+          }
+          else
+          {
+            if (image is GcSkiaBitmap gcSkiaBitmap)
+            {
+              this.canvas.DrawBitmap(gcSkiaBitmap.SKBitmap, SkiaConverters.ToSkiaRect(dstRect), paint);
+              return;
+            }
+            bool flag;
+            GcBitmap gcBitmap = image.ToGcBitmap(out flag);
+            using (GcSkiaImage tempImage = new GcSkiaImage(gcBitmap))
+              this.canvas.DrawImage(tempImage.SKImage, SkiaConverters.ToSkiaRect(dstRect), paint);
+            if (!flag)
+              return;
+            gcBitmap.Dispose();
+          }
+        }
+      }
+    }
+
+    private static bool AllPointsValid(PointF[] points, int count)
+    {
+      for (int index = 0; index < count; ++index)
+      {
+        PointF pointF = points[index];
+        if (NumberChecks.fn(pointF.X) || NumberChecks.fn(pointF.Y))
+          return false;
+      }
+      return true;
+    }
+
+    private static SKPath CreatePolygonPath(PointF[] points, int count)
+    {
+      SKPath skPath = new SKPath();
+      PointF pointF = points[0];
+      skPath.MoveTo(pointF.X, pointF.Y);
+      for (int index = 1; index < count; ++index)
+      {
+        pointF = points[index];
+        skPath.LineTo(pointF.X, pointF.Y);
+      }
+      skPath.Close();
+      return skPath;
+    }
+
+    private SKPaint CreatePenPaint(Pen pen)
+    {
+      float width = pen.Width;
+      SKPaint skPaint = new SKPaint()
+      {
+        Style = SKPaintStyle.Stroke,
+        Color = SkiaConverters.ToSkiaColor(pen.Color),
+        BlendMode = this.skBlendMode,
+        StrokeWidth = width
+      };
+      if (!this.aliased)
+        skPaint.IsAntialias = true;
+      switch (pen.LineCap)
+      {
+        case PenLineCap.Round:
+          skPaint.StrokeCap = SKStrokeCap.Round;
+          break;
+        case PenLineCap.Square:
+          skPaint.StrokeCap = SKStrokeCap.Square;
+          break;
+        default:
+          skPaint.StrokeCap = SKStrokeCap.Butt;
+          break;
+      }
+      switch (pen.LineJoin)
+      {
+        case PenLineJoin.Round:
+          skPaint.StrokeJoin = SKStrokeJoin.Round;
+          break;
+        case PenLineJoin.Bevel:
+          skPaint.StrokeJoin = SKStrokeJoin.Bevel;
+          break;
+        default:
+          skPaint.StrokeJoin = SKStrokeJoin.Miter;
+          skPaint.StrokeMiter = pen.MiterLimit;
+          break;
+      }
+      if (pen.DashStyle != DashStyle.Solid)
+      {
+        float[] pattern;
+        switch (pen.DashStyle)
+        {
+          case DashStyle.Dash:
+            pattern = GraphicsPath.a;
+            break;
+          case DashStyle.Dot:
+            pattern = GraphicsPath.b;
+            break;
+          case DashStyle.DashDot:
+            pattern = GraphicsPath.c;
+            break;
+          case DashStyle.DashDotDot:
+            pattern = GraphicsPath.d;
+            break;
+          default:
+            pattern = pen.DashPattern;
+            break;
+        }
+        int length = pattern == null ? 0 : pattern.Length;
+        if (length > 0)
+        {
+          List<float> numList = new List<float>((length & 1) != 0 ? length << 1 : length);
+          for (int index = 0; index < length; ++index)
+            numList.Add(pattern[index] * width);
+          if ((length & 1) != 0)
+          {
+            for (int index = 0; index < length; ++index)
+              numList.Add(pattern[index] * width);
+          }
+          skPaint.PathEffect = SKPathEffect.CreateDash(numList.ToArray(), pen.DashOffset * width);
+        }
+      }
+      return skPaint;
+    }
+
+    private SKPaint CreateColorPaint(Color color)
+    {
+      SKPaint skPaint = new SKPaint()
+      {
+        Style = SKPaintStyle.Fill,
+        Color = SkiaConverters.ToSkiaColor(color),
+        BlendMode = this.skBlendMode
+      };
+      if (!this.aliased)
+        skPaint.IsAntialias = true;
+      return skPaint;
+    }
+
+    private SKPaint CreateBrushPaint(
+      Brush brush,
+      RectangleF? brushBounds,
+      Matrix3x2? brushTransform)
+    {
+      RectangleF empty = RectangleF.Empty;
+      if (brushBounds.HasValue)
+      {
+        empty = brushBounds.Value;
+        NumberChecks.fl(empty);
+      }
+      if (brushTransform.HasValue)
+        NumberChecks.fm(brushTransform.Value);
+      SKPaint skPaint = new SKPaint()
+      {
+        Style = SKPaintStyle.Fill,
+        BlendMode = this.skBlendMode
+      };
+      if (!this.aliased)
+        skPaint.IsAntialias = true;
+      if (brush is LinearGradientBrush linearBrush)
+        GcSkiaGraphics.ApplyLinearGradient(skPaint, linearBrush, empty, brushTransform);
+      else if (brush is RadialGradientBrush radialBrush)
+        GcSkiaGraphics.ApplyRadialGradient(skPaint, radialBrush, empty, brushTransform);
+      else if (brush is HatchBrush hatchBrush)
+        GcSkiaGraphics.ApplyHatchBrush(skPaint, hatchBrush, this.transform);
+      else if (brush is ImageBrush imageBrush)
+        GcSkiaGraphics.ApplyImageBrush(skPaint, imageBrush, empty.X, empty.Y, brushTransform);
+      return skPaint;
+    }
+
+    private static void ApplyLinearGradient(SKPaint paint, LinearGradientBrush brush, RectangleF bounds, Matrix3x2? brushTransform)
+    {
+      IList<GradientStop> list = brush.GradientStops;
+      int num = list == null ? 0 : list.Count;
+      float[] numArray = new float[num + 2];
+      SKColor[] skColorArray = new SKColor[num + 2];
+      numArray[0] = 0.0f;
+      skColorArray[0] = SkiaConverters.ToSkiaColor(brush.StartColor);
+      int index = 1;
+      for (int index1 = 0; index1 < num; ++index1)
+      {
+        GradientStop gradientStop = list[index1];
+        numArray[index] = gradientStop.Offset;
+        skColorArray[index] = SkiaConverters.ToSkiaColor(gradientStop.Color);
+        ++index;
+      }
+      numArray[index] = 1f;
+      skColorArray[index] = SkiaConverters.ToSkiaColor(brush.EndColor);
+      float num1 = bounds.Width * brush.StartPoint.X + bounds.X;
+      float num2 = bounds.Height * brush.StartPoint.Y + bounds.Y;
+      SKPoint start = new SKPoint(num1, num2);
+      float num3 = bounds.Width * brush.EndPoint.X + bounds.X;
+      float num4 = bounds.Height * brush.EndPoint.Y + bounds.Y;
+      SKPoint end = new SKPoint(num3, num4);
+      if (!brushTransform.HasValue)
+        paint.Shader = SKShader.CreateLinearGradient(start, end, skColorArray, numArray, SKShaderTileMode.Clamp);
+      else
+        paint.Shader = SKShader.CreateLinearGradient(start, end, skColorArray, numArray, SKShaderTileMode.Clamp, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+    }
+
+    private static void ApplyRadialGradient(SKPaint paint, RadialGradientBrush brush, RectangleF bounds, Matrix3x2? brushTransform)
+    {
+      IList<GradientStop> list = brush.GradientStops;
+      int num1 = list == null ? 0 : list.Count;
+      float[] numArray = new float[num1 + 2];
+      SKColor[] skColorArray = new SKColor[num1 + 2];
+      numArray[0] = 0.0f;
+      skColorArray[0] = SkiaConverters.ToSkiaColor(brush.StartColor);
+      int index1 = 1;
+      for (int index2 = 0; index2 < num1; ++index2)
+      {
+        GradientStop gradientStop = list[index2];
+        numArray[index1] = gradientStop.Offset;
+        skColorArray[index1] = SkiaConverters.ToSkiaColor(gradientStop.Color);
+        ++index1;
+      }
+      numArray[index1] = 1f;
+      skColorArray[index1] = SkiaConverters.ToSkiaColor(brush.EndColor);
+      int index = index1 + 1;
+      SKShaderTileMode tileMode = brush.ExtendEndCircle ? SKShaderTileMode.Clamp : SKShaderTileMode.Decal;
+      if (brush.a)
+      {
+        PointF point1;
+        PointF point2;
+        float r1;
+        float r2;
+        bool reverse;
+        bool swap;
+        brush.a(bounds, out point1, out point2, out r1, out r2, out reverse, out swap);
+        if (reverse)
+        {
+          Array.Reverse((Array) skColorArray);
+          Array.Reverse((Array) numArray);
+          for (int index2 = 0; index2 < index; ++index2)
+            numArray[index2] = 1f - numArray[index2];
+        }
+        if (point2 == point1 && r1 == 0f)
+        {
+          if (!brushTransform.HasValue)
+            paint.Shader = SKShader.CreateRadialGradient(SkiaConverters.ToSkiaPoint(point2), r2, skColorArray, numArray, tileMode);
+          else
+            paint.Shader = SKShader.CreateRadialGradient(SkiaConverters.ToSkiaPoint(point2), r2, skColorArray, numArray, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+        }
+        else if (!brushTransform.HasValue)
+          paint.Shader = SKShader.CreateTwoPointConicalGradient(SkiaConverters.ToSkiaPoint(point1), r1, SkiaConverters.ToSkiaPoint(point2), r2, skColorArray, numArray, tileMode);
+        else
+          paint.Shader = SKShader.CreateTwoPointConicalGradient(SkiaConverters.ToSkiaPoint(point1), r1, SkiaConverters.ToSkiaPoint(point2), r2, skColorArray, numArray, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+      }
+      else
+      {
+        float width = bounds.Width;
+        float height = bounds.Height;
+        float num2 = width * 0.5f + bounds.X;
+        float num3 = height * 0.5f + bounds.Y;
+        SKPoint center = new SKPoint(num2, num3);
+        float radius;
+        if (brush.CoverRectangle)
+          radius = (float) (Math.Sqrt((double) (width * width + height * height)) / 2.0);
+        else
+          radius = Math.Max(width, height) / 2f;
+        PointF gradientOrigin = brush.GradientOrigin;
+        if (gradientOrigin.X == 0.5f && gradientOrigin.Y == 0.5f)
+        {
+          if (!brushTransform.HasValue)
+            paint.Shader = SKShader.CreateRadialGradient(center, radius, skColorArray, numArray, tileMode);
+          else
+            paint.Shader = SKShader.CreateRadialGradient(center, radius, skColorArray, numArray, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+        }
+        else
+        {
+          float num4 = bounds.Width * gradientOrigin.X + bounds.X;
+          float num5 = bounds.Height * gradientOrigin.Y + bounds.Y;
+          SKPoint start = new SKPoint(num4, num5);
+          if (!brushTransform.HasValue)
+            paint.Shader = SKShader.CreateTwoPointConicalGradient(start, 0.0f, center, radius, skColorArray, numArray, tileMode);
+          else
+            paint.Shader = SKShader.CreateTwoPointConicalGradient(start, 0.0f, center, radius, skColorArray, numArray, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+        }
+      }
+    }
+
+    private static void ApplyImageBrush(SKPaint paint, ImageBrush brush, float offsetX, float offsetY, Matrix3x2? brushTransform)
+    {
+      Matrix3x2 translation = Matrix3x2.CreateTranslation(offsetX, offsetY);
+      if (brushTransform.HasValue)
+        translation = brushTransform.Value * translation;
+      IImage image = brush.Image;
+      if (image is GcSkiaImage gcSkiaImage)
+      {
+        paint.Shader = SKShader.CreateImage(gcSkiaImage.SKImage, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(translation));
+      }
+      else
+      {
+        if (image is GcSkiaBitmap gcSkiaBitmap)
+        {
+          paint.Shader = SKShader.CreateBitmap(gcSkiaBitmap.SKBitmap, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(translation));
+        }
+        else
+        {
+          bool flag;
+          GcBitmap gcBitmap = image.ToGcBitmap(out flag);
+          using (GcSkiaImage tempImage = new GcSkiaImage(gcBitmap))
+            paint.Shader = SKShader.CreateImage(tempImage.SKImage, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(translation));
+          if (!flag)
+            return;
+          gcBitmap.Dispose();
+        }
+      }
+    }
+
+    private void DrawTextLineLeftToRight(
+      TextLayout layout,
+      float scale,
+      TextLine line,
+      float originX,
+      float originY,
+      RectangleF contentBounds,
+      List<GcGraphics.SU> strikeouts,
+      List<GcGraphics.SU> underlines)
+    {
+      SkiaFontCache fontCache = this.FontCache;
+      if (fontCache == null)
+      {
+        SkiaFontCache skiaFontCache = new SkiaFontCache();
+        this.FontCache = skiaFontCache;
+        fontCache = skiaFontCache;
+        skiaFontCache.ReleaseReference();
+      }
+      Matrix3x2 transform = this.Transform;
+      GcGraphics.SU strikeSpan = null;
+      GcGraphics.SU underlineSpan = null;
+      strikeouts.Clear();
+      underlines.Clear();
+      LineSection lineSection = null;
+      SKCanvas canvas = this.canvas;
+      float baselineOffset = 0.0f;
+      GlyphRun[] glyphRuns = line.GlyphRuns;
+      for (int index1 = 0; index1 < glyphRuns.Length; ++index1)
+      {
+        GlyphRun glyphRun1 = glyphRuns[index1];
+        if (!(0.0f >= glyphRun1.Length))
+        {
+          TextFormat format = glyphRun1.Format;
+          if (format.aa && !glyphRun1.p)
+          {
+            Font font = format.Font;
+            float num3 = glyphRun1.FontUnitsToSize * scale;
+            if (!format.Strikethrough)
+            {
+              strikeSpan = null;
+            }
+            else if (strikeSpan == null || glyphRun1.LineSection != lineSection || Math.Abs(glyphRun1.BaselineOffset - baselineOffset) >= 0.5f)
+            {
+              strikeSpan = new GcGraphics.SU()
+              {
+                a = index1,
+                b = index1,
+                c = font.StrikethroughPosition * num3,
+                d = font.StrikethroughThickness * num3,
+                e = glyphRun1.Length
+              };
+              strikeouts.Add(strikeSpan);
+            }
+            else
+            {
+              float length1 = strikeSpan.e;
+              float length2 = glyphRun1.Length;
+              float num4 = 1f / (length1 + length2);
+              strikeSpan.c = (strikeSpan.c * length1 + font.StrikethroughPosition * num3 * length2) * num4;
+              strikeSpan.d = (strikeSpan.d * length1 + font.StrikethroughThickness * num3 * length2) * num4;
+              strikeSpan.e = length1 + length2;
+              strikeSpan.b = index1;
+            }
+            if (!format.UnderlineOrDoubleUnderline)
+            {
+              underlineSpan = null;
+            }
+            else if (underlineSpan == null || glyphRun1.LineSection != lineSection || Math.Abs(glyphRun1.BaselineOffset - baselineOffset) >= 0.5f)
+            {
+              underlineSpan = new GcGraphics.SU()
+              {
+                a = index1,
+                b = index1,
+                c = font.UnderlinePosition * num3,
+                d = font.UnderlineThickness * num3,
+                e = glyphRun1.Length
+              };
+              underlines.Add(underlineSpan);
+            }
+            else
+            {
+              float length1 = underlineSpan.e;
+              float length2 = glyphRun1.Length;
+              float num5 = 1f / (length1 + length2);
+              underlineSpan.c = (underlineSpan.c * length1 + font.UnderlinePosition * num3 * length2) * num5;
+              underlineSpan.d = (underlineSpan.d * length1 + font.UnderlineThickness * num3 * length2) * num5;
+              underlineSpan.e = length1 + length2;
+              underlineSpan.b = index1;
+            }
+            baselineOffset = glyphRun1.BaselineOffset;
+            lineSection = glyphRun1.LineSection;
+          }
+          else
+          {
+            strikeSpan = null;
+            underlineSpan = null;
+          }
+        }
+      }
+      int num1 = 0;
+      int num2 = 0;
+      strikeSpan = strikeouts.Count > 0 ? strikeouts[0] : null;
+      underlineSpan = underlines.Count > 0 ? underlines[0] : null;
+      for (int index2 = 0; index2 < glyphRuns.Length; ++index2)
+      {
+        GlyphRun glyphRun = glyphRuns[index2];
+        if (!(0.0f >= glyphRun.Length))
+        {
+          TextFormat format = glyphRun.Format;
+          Font font = format.Font;
+          Brush fillBrush = format.FillBrush;
+          Pen strokePen = format.StrokePen;
+          if (strokePen != null && strokePen.Color.A == 0)
+            strokePen = null;
+          Color color = format.ForeColor;
+          uint num3 = (uint) color.ToArgb();
+          bool flag1 = false;
+          if (((int) num3 & -16777216) != 0)
+            flag1 = true;
+          else
+            num3 = 0U;
+          bool flag2 = format.Palette != null && font.IsColorFont;
+          if (fillBrush is SolidBrush solidBrush)
+          {
+            if ((solidBrush.Color.ToArgb() & -16777216) != 0)
+            {
+              color = solidBrush.Color;
+              flag1 = true;
+            }
+            flag2 = false;
+            fillBrush = null;
+          }
+          if (format.Hollow)
+          {
+            flag2 = false;
+            if (strokePen == null)
+            {
+              if (num3 == 0U)
+                continue;
+              strokePen = new Pen(format.ForeColor, format.StrokePen != null ? format.StrokePen.Width : NumberChecks.fd(format, layout));
+            }
+          }
+          else
+          {
+            if (fillBrush != null)
+            {
+              flag2 = false;
+            }
+            else
+            {
+              if (!flag1 && !flag2 && strokePen == null)
+                continue;
+            }
+          }
+          InlineObject inlineObject = glyphRun.InlineObject;
+          float num6 = glyphRun.Length * scale;
+          float num7 = glyphRun.FontUnitsToSize * scale;
+          float x1 = glyphRun.Offset * scale + originX;
+          float y1 = (line.Position + glyphRun.BaselineOffset) * scale + originY;
+          bool flag3 = format.FontItalic && !font.cc;
+          bool flag4 = strokePen == null && format.FontBold && !font.FontBold && font.WeightClass < 600;
+          bool rightToLeft = glyphRun.RightToLeft;
+          if (glyphRun.IsTab)
+          {
+            TabStopLeader tabStopLeader = glyphRun.TabStopLeader;
+            if (tabStopLeader != TabStopLeader.None && num3 != 0U)
+              this.DrawTabLeader(font, tabStopLeader, format.ForeColor, rightToLeft, num7, num6, x1, y1);
+          }
+          else if (inlineObject == null)
+          {
+            Matrix3x2 m = Matrix3x2.CreateTranslation(x1, y1);
+            if (format.ad)
+              m = Matrix3x2.CreateScale(format.CharWidthFactor, 1f) * m;
+            if (flag3)
+              m = Matrix3x2.CreateSkew(font.ItalicAngle * ((float) Math.PI / 180f), 0.0f) * m;
+            this.Transform = m * transform;
+            Pen pen = null;
+            if (flag4)
+            {
+              float num8 = format.FontSize * layout.FontScaleFactor;
+              if (!format.FontSizeInGraphicUnits)
+                num8 *= layout.Resolution / 72f;
+              pen = new Pen(color, num8 * 0.02f);
+            }
+            IPath path = null;
+            if (!format.Hollow)
+            {
+              if ((flag1 | flag2) && fillBrush == null && strokePen == null && !flag4)
+              {
+                int glyphCount = glyphRun.GlyphCount;
+                ushort[] glyphs = new ushort[glyphCount];
+                SKPoint[] points = new SKPoint[glyphCount];
+                GlyphInfo glyphInfo = glyphRun.FirstGlyph;
+                float num8 = 0.0f;
+                for (int index3 = 0; index3 < glyphCount; ++index3)
+                {
+                  glyphs[index3] = glyphInfo.GlyphIndex;
+                  float num9 = num8;
+                  float num10 = num7 * glyphInfo.XPlacement;
+                  if (!rightToLeft)
+                  {
+                    num8 += num7 * glyphInfo.GlyphAdvance;
+                  }
+                  else
+                  {
+                    num8 -= num7 * glyphInfo.GlyphAdvance;
+                    num9 -= num7 * glyphInfo.aa;
+                    num10 = -num10;
+                  }
+                  points[index3] = new SKPoint(num9 + num10, -num7 * glyphInfo.YPlacement);
+                  glyphInfo = glyphInfo.NextGlyph;
+                }
+                SKTypeface skTypeface = fontCache.GetTypeface(font);
+                float size = format.FontSize * layout.FontScaleFactor;
+                if (!format.FontSizeInGraphicUnits)
+                  size *= layout.Resolution / 72f;
+                using (SKFont font1 = new SKFont(skTypeface, size, 1f, 0.0f))
+                {
+                  using (SKTextBlobBuilder skTextBlobBuilder = new SKTextBlobBuilder())
+                  {
+                    skTextBlobBuilder.AddPositionedRun(new ReadOnlySpan<ushort>(glyphs), font1, new ReadOnlySpan<SKPoint>(points));
+                    using (SKTextBlob text = skTextBlobBuilder.Build())
+                    {
+                      SKPaint skPaint = new SKPaint();
+                      skPaint.Style = SKPaintStyle.Fill;
+                      skPaint.Color = SkiaConverters.ToSkiaColor(color);
+                      skPaint.BlendMode = this.skBlendMode;
+                      using (SKPaint paint = skPaint)
+                        canvas.DrawText(text, 0.0f, 0.0f, paint);
+                    }
+                  }
+                }
+              }
+              else if (!flag2)
+              {
+                if (flag1 || fillBrush != null)
+                {
+                  path = this.aq(glyphRun, font, num7);
+                  if (fillBrush == null)
+                  {
+                    this.FillPath(path, color);
+                  }
+                  else
+                  {
+                    Matrix3x2 invert;
+                    Matrix3x2.Invert(m, out invert);
+                    this.FillPath(path, fillBrush, new RectangleF?(contentBounds), new Matrix3x2?(invert));
+                  }
+                  if (flag4 && strokePen == null)
+                    this.DrawPath(path, pen);
+                }
+              }
+              else if (!font.PostScript)
+                this.bd(glyphRun, font, num7, color, format.Palette, pen);
+              else
+                this.bh(glyphRun, font, num7, color, format.Palette, pen);
+            }
+            if (strokePen != null)
+            {
+              if (path == null)
+                path = this.aq(glyphRun, font, num7);
+              this.DrawPath(path, strokePen);
+            }
+            if (path != null)
+              path.Dispose();
+            this.Transform = transform;
+          }
+          if (num3 != 0U && !glyphRun.p)
+          {
+            if (rightToLeft)
+              x1 -= num6;
+            if (format.Strikethrough)
+            {
+              while (strikeSpan.b < index2)
+                strikeSpan = strikeouts[++num1];
+              float y2_1 = y1 - strikeSpan.c;
+              float lineThickness = strikeSpan.d;
+              float x1_1 = x1;
+              float x2 = x1 + num6;
+              if (glyphRun.q)
+                this.am(strikeSpan, index2, glyphRun, lineThickness, y2_1, x1_1, x2, num7);
+              else if (glyphRun.r)
+              {
+                this.an(glyphRun, lineThickness, y2_1, x1_1, x2, num7);
+              }
+              else
+              {
+                SKPaint skPaint = new SKPaint();
+                skPaint.Style = SKPaintStyle.Stroke;
+                skPaint.Color = new SKColor(num3);
+                skPaint.BlendMode = this.skBlendMode;
+                skPaint.StrokeWidth = lineThickness;
+                skPaint.IsAntialias = true;
+                using (SKPaint paint = skPaint)
+                  canvas.DrawLine(new SKPoint(x1_1, y2_1), new SKPoint(x2, y2_1), paint);
+              }
+            }
+            if (format.UnderlineOrDoubleUnderline)
+            {
+              while (underlineSpan.b < index2)
+                underlineSpan = underlines[++num2];
+              float y2_2 = y1 - underlineSpan.c;
+              float num11 = underlineSpan.d;
+              float x1_2 = x1;
+              float x2 = x1 + num6;
+              if (!format.DoubleUnderline)
+              {
+                if (glyphRun.q)
+                  this.am(underlineSpan, index2, glyphRun, num11, y2_2, x1_2, x2, num7);
+                else if (glyphRun.r)
+                {
+                  this.an(glyphRun, num11, y2_2, x1_2, x2, num7);
+                }
+                else
+                {
+                  SKPaint skPaint = new SKPaint();
+                  skPaint.Style = SKPaintStyle.Stroke;
+                  skPaint.Color = new SKColor(num3);
+                  skPaint.BlendMode = this.skBlendMode;
+                  skPaint.StrokeWidth = num11;
+                  skPaint.IsAntialias = true;
+                  using (SKPaint paint = skPaint)
+                    canvas.DrawLine(new SKPoint(x1_2, y2_2), new SKPoint(x2, y2_2), paint);
+                }
+              }
+              else
+              {
+                float num12 = num11 * 0.5f;
+                float y2_3 = y2_2 - num12 * 1.5f;
+                float y2_4 = y2_2 + num12 * 1.5f;
+                if (glyphRun.q)
+                {
+                  this.am(underlineSpan, index2, glyphRun, num12, y2_3, x1_2, x2, num7);
+                  this.am(underlineSpan, index2, glyphRun, num12, y2_4, x1_2, x2, num7);
+                }
+                else if (glyphRun.r)
+                {
+                  this.an(glyphRun, num12, y2_3, x1_2, x2, num7);
+                  this.an(glyphRun, num12, y2_4, x1_2, x2, num7);
+                }
+                else
+                {
+                  SKPaint skPaint = new SKPaint();
+                  skPaint.Style = SKPaintStyle.Stroke;
+                  skPaint.Color = new SKColor(num3);
+                  skPaint.BlendMode = this.skBlendMode;
+                  skPaint.StrokeWidth = num12;
+                  skPaint.IsAntialias = true;
+                  using (SKPaint paint = skPaint)
+                  {
+                    canvas.DrawLine(new SKPoint(x1_2, y2_3), new SKPoint(x2, y2_3), paint);
+                    canvas.DrawLine(new SKPoint(x1_2, y2_4), new SKPoint(x2, y2_4), paint);
+                  }
+                }
+              }
+            }
+          }
+        }
+      }
+    }
+
+    /// <summary>Draws a collection of glyphs.</summary>
+    /// <param name="font">The <see cref="T:GrapeCity.Documents.Text.Font" />.</param>
+    /// <param name="glyphs">The text rendered as glyphs.</param>
+    /// <param name="glyphAdvances">The glyph advance widths in points.</param>
+    /// <param name="glyphUtf16">Optinal. One or more UTF-16 representations of UTF-16 source for a glyph. The UTF-16 start indexes are aligned with Glyphs start indexes. Please refer to the <see cref="T:GrapeCity.Documents.Imaging.GcBitmap" /> class for more information.</param>
+    /// <param name="length">The length of glyphs array to draw.</param>
+    /// <param name="color">The color to draw the glyphs.</param>
+    /// <param name="matrix">The transform to apply.</param>
+    [EditorBrowsable(EditorBrowsableState.Never)]
+    public override void DrawGlyphs(
+      Font font,
+      ushort[] glyphs,
+      float[] glyphAdvances,
+      string[] glyphUtf16,
+      int length,
+      Color color,
+      Matrix3x2 matrix)
+    {
+      if (this.DrawTextAsPath)
+      {
+        base.DrawGlyphs(font, glyphs, glyphAdvances, glyphUtf16, length, color, matrix);
+      }
+      else
+      {
+        SkiaFontCache fontCache = this.FontCache;
+        if (fontCache == null)
+        {
+          SkiaFontCache skiaFontCache = new SkiaFontCache();
+          this.FontCache = skiaFontCache;
+          fontCache = skiaFontCache;
+          skiaFontCache.ReleaseReference();
+        }
+        SKTypeface skTypeface = fontCache.GetTypeface(font);
+        if (skTypeface == null)
+        {
+          base.DrawGlyphs(font, glyphs, glyphAdvances, glyphUtf16, length, color, matrix);
+        }
+        else
+        {
+          GcGraphics.SanitizeGlyphs(font, glyphs, length);
+          Matrix3x2 transform = this.Transform;
+          matrix.M21 = -matrix.M21;
+          matrix.M22 = -matrix.M22;
+          this.Transform = matrix;
+          float[] numArray = new float[length];
+          float num = 0.0f;
+          for (int index = 0; index < length; ++index)
+          {
+            numArray[index] = num;
+            num += glyphAdvances[index];
+          }
+          using (SKFont skFont = new SKFont(skTypeface, 1f, 1f, 0.0f))
+          {
+            using (SKTextBlobBuilder skTextBlobBuilder = new SKTextBlobBuilder())
+            {
+              skTextBlobBuilder.AddHorizontalRun(new ReadOnlySpan<ushort>(glyphs, 0, length), skFont, new ReadOnlySpan<float>(numArray), 0.0f);
+              using (SKTextBlob text = skTextBlobBuilder.Build())
+              {
+                SKPaint skPaint = new SKPaint();
+                skPaint.Style = SKPaintStyle.Fill;
+                skPaint.Color = SkiaConverters.ToSkiaColor(color);
+                skPaint.BlendMode = this.skBlendMode;
+                using (SKPaint paint = skPaint)
+                  this.canvas.DrawText(text, 0.0f, 0.0f, paint);
+              }
+            }
+          }
+          this.Transform = transform;
+        }
+      }
+    }
+
+    private class ClipRegion : IClipRegion, IDisposable
+    {
+      private SkiaPath path;
+      private RectangleF bounds;
+      private int savedLevel;
+
+      internal ClipRegion(RectangleF bounds) => this.bounds = bounds;
+
+      internal ClipRegion(SkiaPath path)
+      {
+        path.Close();
+        this.path = path;
+      }
+
+      public void Dispose()
+      {
+      }
+
+      internal SkiaPath ClipPath
+      {
+        get => this.path;
+        set => this.path = value;
+      }
+
+      internal RectangleF ClipBounds
+      {
+        get => this.bounds;
+        set => this.bounds = value;
+      }
+
+      internal int SavedLevel
+      {
+        get => this.savedLevel;
+        set
+        {
+          if (value != 0 && this.savedLevel != 0)
+            throw new Exception(Strings.ClipRegionIsInUse);
+          this.savedLevel = value;
+        }
+      }
+    }
+
+    private struct LayerState
+    {
+      public BlendMode BlendMode;
+      public int SaveCount;
+    }
+  }
+}
