@@ -585,7 +585,7 @@ namespace GrapeCity.Documents.Imaging.Skia
                 options.Subset = new SKRectI(x, y, x + width, y + height);
                 bmp = new SKBitmap(width, height, info.ColorType, info.AlphaType);
 
-                codecResult = codec.GetPixels(info, bmp.GetPixels(), info.RowBytes, options);
+                codecResult = codec.GetPixels(bmp.Info, bmp.GetPixels(), bmp.RowBytes, options);
                 // some decoders don't support subset so we do it ourselves.
                 if (codecResult == SKCodecResult.Unimplemented)
                 {
@@ -1041,8 +1041,12 @@ namespace GrapeCity.Documents.Imaging.Skia
             var srcInfo = skBmp.Info;
             srcInfo.Width = w;
             srcInfo.Height = h;
-            var dstBmp = new SKBitmap(srcInfo, srcInfo.RowBytes);
-            skBmp.ExtractSubset(dstBmp, new SKRectI(x, y, x + w, y + h));
+            SKBitmap dstBmp;
+            using (var subset = new SKBitmap(srcInfo, srcInfo.RowBytes))
+            {
+                skBmp.ExtractSubset(subset, new SKRectI(x, y, x + w, y + h));
+                dstBmp = subset.Copy();
+            }
             return new GcSkiaBitmap(dstBmp, w, h, opaque) { License = this.license, };
         }
 

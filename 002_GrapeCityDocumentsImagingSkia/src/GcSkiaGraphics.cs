@@ -61,21 +61,21 @@ namespace GrapeCity.Documents.Imaging.Skia
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void SetLicenseKey(string key)
     {
-      bool generatingDocument = LicenseValidator.b(Assembly.GetCallingAssembly(), false);
-      LicenseValidator.c(generatingDocument, key, true);
-      LicenseManager.c(key, generatingDocument);
+      bool generatingDocument = LicenseValidator.AnalyzeLicenseRuntime(Assembly.GetCallingAssembly(), false);
+      LicenseValidator.CheckKeyFormat(generatingDocument, key, true);
+      LicenseManager.AddGlobalLicense(key, generatingDocument);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ApplyLicenseKey(string key)
     {
-      bool generatingDocument = LicenseValidator.b(Assembly.GetCallingAssembly(), false);
-      LicenseValidator.c(generatingDocument, key, true);
-      this.license = LicenseManager.d(key, generatingDocument);
+      bool generatingDocument = LicenseValidator.AnalyzeLicenseRuntime(Assembly.GetCallingAssembly(), false);
+      LicenseValidator.CheckKeyFormat(generatingDocument, key, true);
+      this.license = LicenseManager.TweakLicense(key, generatingDocument);
     }
 
     [Browsable(false), DebuggerBrowsable(DebuggerBrowsableState.Never), EditorBrowsable(EditorBrowsableState.Never)]
-    public bool IsLicensed => LicenseManager.a(this.license);
+    public bool IsLicensed => LicenseManager.IsValid(this.license);
 
     internal LicenseState LicenseHandle
     {
@@ -246,20 +246,12 @@ namespace GrapeCity.Documents.Imaging.Skia
         Rectangle rectangle = clipRect.Value;
         a = Math.Min(a, rectangle.Right);
         num3 = Math.Min(num3, rectangle.Bottom);
-        if (rectangle.X < 0)
-        {
-          a += rectangle.X;
-        }
-        else
+        if (rectangle.X >= 0)
         {
           a -= rectangle.X;
           num1 = rectangle.X;
         }
-        if (rectangle.Y < 0)
-        {
-          num3 += rectangle.Y;
-        }
-        else
+        if (rectangle.Y >= 0)
         {
           num3 -= rectangle.Y;
           num2 = rectangle.Y;
@@ -270,7 +262,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       LicenseManager.b(this.license);
       GcBitmap gcBitmap = new GcBitmap(a, num3, this.opaque, 96f, 96f, false)
       {
-        t = this.license
+        License = this.license
       };
       SKImageInfo dstInfo = new SKImageInfo(a, num3, SKColorType.Bgra8888, this.opaque ? SKAlphaType.Opaque : SKAlphaType.Unpremul);
       this.surface.ReadPixels(dstInfo, gcBitmap.RawData, a << 2, num1, num2);
@@ -302,20 +294,12 @@ namespace GrapeCity.Documents.Imaging.Skia
           Rectangle rectangle = clipRect.Value;
           a = Math.Min(a, rectangle.Right);
           num3 = Math.Min(num3, rectangle.Bottom);
-          if (rectangle.X < 0)
-          {
-            a += rectangle.X;
-          }
-          else
+          if (rectangle.X >= 0)
           {
             a -= rectangle.X;
             num1 = rectangle.X;
           }
-          if (rectangle.Y < 0)
-          {
-            num3 += rectangle.Y;
-          }
-          else
+          if (rectangle.Y >= 0)
           {
             num3 -= rectangle.Y;
             num2 = rectangle.Y;
@@ -323,7 +307,7 @@ namespace GrapeCity.Documents.Imaging.Skia
           if (a <= 0 || num3 <= 0)
             throw new Exception(Strings.ZeroImageSize);
         }
-        LicenseManager.b(this.license ?? bmp.t);
+        LicenseManager.b(this.license ?? bmp.License);
         bmp.CreateImage(a, num3, this.opaque, 96f, 96f);
         SKImageInfo dstInfo = new SKImageInfo(a, num3, SKColorType.Bgra8888, this.opaque ? SKAlphaType.Opaque : SKAlphaType.Unpremul);
         this.surface.ReadPixels(dstInfo, bmp.RawData, a << 2, num1, num2);
@@ -349,20 +333,12 @@ namespace GrapeCity.Documents.Imaging.Skia
         int y = 0;
         int num1 = Math.Min(this.width, rectangle.Right);
         int num2 = Math.Min(this.height, rectangle.Bottom);
-        if (rectangle.X < 0)
-        {
-          num1 += rectangle.X;
-        }
-        else
+        if (rectangle.X >= 0)
         {
           num1 -= rectangle.X;
           x = rectangle.X;
         }
-        if (rectangle.Y < 0)
-        {
-          num2 += rectangle.Y;
-        }
-        else
+        if (rectangle.Y >= 0)
         {
           num2 -= rectangle.Y;
           y = rectangle.Y;
@@ -405,7 +381,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       switch (value)
       {
         case InterpolationMode.NearestNeighbor:
-          this.resizeQuality = ResizeQuality.Low;
+          this.resizeQuality = ResizeQuality.None;
           break;
         case InterpolationMode.Cubic:
           this.resizeQuality = ResizeQuality.High;
@@ -420,7 +396,7 @@ namespace GrapeCity.Documents.Imaging.Skia
     {
       switch (this.resizeQuality)
       {
-        case ResizeQuality.Low:
+        case ResizeQuality.None:
           return InterpolationMode.NearestNeighbor;
         case ResizeQuality.High:
           return InterpolationMode.Cubic;
@@ -1099,7 +1075,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       skColorArray[index1] = SkiaConverters.ToSkiaColor(brush.EndColor);
       int index = index1 + 1;
       SKShaderTileMode tileMode = brush.ExtendEndCircle ? SKShaderTileMode.Clamp : SKShaderTileMode.Decal;
-      if (brush.a)
+      if (brush.HasCircles)
       {
         PointF point1;
         PointF point2;
@@ -1402,7 +1378,7 @@ namespace GrapeCity.Documents.Imaging.Skia
                   glyphInfo = glyphInfo.NextGlyph;
                 }
                 SKTypeface skTypeface = fontCache.GetTypeface(font);
-                float size = format.FontSize * layout.FontScaleFactor;
+                float size = format.FontSize * layout.FontScaleFactor * scale;
                 if (!format.FontSizeInGraphicUnits)
                   size *= layout.Resolution / 72f;
                 using (SKFont font1 = new SKFont(skTypeface, size, 1f, 0.0f))

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Runtime.ExceptionServices;
 using System.Threading.Tasks;
+using GrapeCity.Documents.Common;
 using GrapeCity.Documents.Html;
 using GrapeCity.Documents.Html.DevTools;
 using GrapeCity.Documents.Html.Localization;
@@ -19,14 +20,14 @@ namespace GrapeCity.Documents.Browsing
         private readonly System.Diagnostics.Process process;
         private readonly WeakReference<GcHtmlBrowser> browserRef;
 
-        private TrackedPage lastPage;
+        private PageController lastPage;
 
         private BrowserSession previousSession;
         private BrowserSession nextSession;
         private bool isRegistered;
 
-        internal RateLimiter PrimaryLimiter;
-        internal RateLimiter SecondaryLimiter;
+        internal ILicense PrimaryLimiter;
+        internal ILicense SecondaryLimiter;
 
         private static void Register(BrowserSession session) // add
         {
@@ -86,9 +87,9 @@ namespace GrapeCity.Documents.Browsing
 
         internal HtmlPage NewPage(GcHtmlBrowser browser, Uri uri, PageOptions options)
         {
-            Page2 page = null;
+            PageCore page = null;
             TimeoutOptions bj = options.TimeoutOptions ?? this.connection.x;
-            using (new TimeoutScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
+            using (new OperationScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
             {
                 page = BrowserSession.OpenPageAsync(uri, this.connection, options).GetAwaiter().GetResult();
             }
@@ -101,9 +102,9 @@ namespace GrapeCity.Documents.Browsing
 
         internal HtmlPage NewPageFromUrl(GcHtmlBrowser browser, string url, PageOptions options)
         {
-            Page2 page = null;
+            PageCore page = null;
             TimeoutOptions bj = options.TimeoutOptions ?? this.connection.x;
-            using (new TimeoutScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
+            using (new OperationScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
             {
                 page = BrowserSession.OpenPageFromUrlAsync(url, this.connection, options).GetAwaiter().GetResult();
             }
@@ -112,16 +113,16 @@ namespace GrapeCity.Documents.Browsing
 
         private static async Task<BrowserConnection> LaunchAsync(string browserPath, LaunchOptions options)
         {
-            TimeoutOptions timeoutOptions = options.TimeoutOptions ?? TimeoutOptions.f;
-            TimeoutOptions timeoutOptions2 = timeoutOptions.a();
-            Launcher launcher = new Launcher(browserPath, options, timeoutOptions2.MaxLaunchTime);
+            TimeoutOptions timeoutOptions = options.TimeoutOptions ?? TimeoutOptions.DefaultOptions;
+            TimeoutOptions timeoutOptions2 = timeoutOptions.Clone();
+            BrowserProcess launcher = new BrowserProcess(browserPath, options, timeoutOptions2.MaxLaunchTime);
             ExceptionDispatchInfo failure = null;
             try
             {
-                await launcher.a().ConfigureAwait(false);
+                await launcher.InitializeAsync().ConfigureAwait(false);
                 try
                 {
-                    WebSocketTransport transport = await WebSocketTransport.o(new Uri(launcher.q), options.WebSocketFactory).ConfigureAwait(false);
+                    WebSocketTransport transport = await WebSocketTransport.o(new Uri(launcher.WebSocketUrl), options.WebSocketFactory).ConfigureAwait(false);
                     BrowserConnection connection = await BrowserConnection.o(transport, timeoutOptions2, launcher).ConfigureAwait(false);
                     await connection.f(timeoutOptions2.MaxLaunchTime).ConfigureAwait(false);
                     return connection;
@@ -135,14 +136,14 @@ namespace GrapeCity.Documents.Browsing
             {
                 failure = ExceptionDispatchInfo.Capture(ex2);
             }
-            await launcher.b().ConfigureAwait(false);
+            await launcher.CloseAsync().ConfigureAwait(false);
             failure.Throw();
             return null;
         }
 
-        private static async Task<Page2> OpenPageAsync(Uri uri, BrowserConnection connection, PageOptions options)
+        private static async Task<PageCore> OpenPageAsync(Uri uri, BrowserConnection connection, PageOptions options)
         {
-            Page2 page = await connection.i(options).ConfigureAwait(false);
+            PageCore page = await connection.i(options).ConfigureAwait(false);
             NavigationResult result = await page.k(uri.AbsoluteUri, options.WaitUntil, null).ConfigureAwait(false);
             if (result.q)
             {
@@ -156,15 +157,15 @@ namespace GrapeCity.Documents.Browsing
             return page;
         }
 
-        private static async Task<Page2> OpenPageFromUrlAsync(string url, BrowserConnection connection, PageOptions options)
+        private static async Task<PageCore> OpenPageFromUrlAsync(string url, BrowserConnection connection, PageOptions options)
         {
-            Page2 page = await connection.i(options).ConfigureAwait(false);
+            PageCore page = await connection.i(options).ConfigureAwait(false);
             await page.j(url, options.WaitUntil).ConfigureAwait(false);
             await BrowserSession.PreparePageAsync(page, options).ConfigureAwait(false);
             return page;
         }
 
-        private static async Task PreparePageAsync(Page2 page, PageOptions options)
+        private static async Task PreparePageAsync(PageCore page, PageOptions options)
         {
             JSHandle jSHandle = await page.c("document.fonts.ready").ConfigureAwait(false);
             await jSHandle.DisposeAsync().ConfigureAwait(false);
@@ -187,51 +188,51 @@ namespace GrapeCity.Documents.Browsing
             }
         }
 
-        internal void AddPage(TrackedPage page)
+        internal void AddPage(PageController page)
         {
 
             lock (this)
             {
                 if (!this.isRegistered) {
-                    page.d();
+                    page.Reset();
                     return;
                 }
                 var oldHead = lastPage;
                 if (oldHead != null)
                 {
-                    oldHead.e = page;
-                    page.ku = oldHead;
+                    oldHead.next = page;
+                    page.previous = oldHead;
                 }
                 this.lastPage = page;
-                page.kv = true;
+                page.dirty = true;
             }
         }
 
-        internal void RemovePage(TrackedPage page)
+        internal void RemovePage(PageController page)
         {
 
             lock (this)
             {
-                if (page.kv) {
-                    page.kv = false;
-                    TrackedPage bk = page.ku;
-                    TrackedPage bl = page.e;
+                if (page.dirty) {
+                    page.dirty = false;
+                    PageController bk = page.previous;
+                    PageController bl = page.next;
 
                     if (bl == null) {
                         if (bk == null) {
                             this.lastPage = null;
                             return;
                         }
-                        bk.e = null;
+                        bk.next = null;
                         this.lastPage = bk;
                         return;
                     }
                     if (bk == null) {
-                        bl.ku = null;
+                        bl.previous = null;
                         return;
                     }
-                    bl.ku = bk;
-                    bk.e = bl;
+                    bl.previous = bk;
+                    bk.next = bl;
                 }
             }
         }
@@ -243,7 +244,7 @@ namespace GrapeCity.Documents.Browsing
             {
                 if (this.isRegistered) {
                     while (this.lastPage != null) {
-                        this.lastPage.c();
+                        this.lastPage.DisposePage();
                     }
                     this.connection.d().GetAwaiter().GetResult();
                     BrowserSession.Unregister(this);
@@ -262,9 +263,9 @@ namespace GrapeCity.Documents.Browsing
                 }
                 lock (this)
                 {
-                    for (TrackedPage bm = lastPage; bm != null; bm = bm.ku)
+                    for (PageController bm = lastPage; bm != null; bm = bm.previous)
                     {
-                        bm.d();
+                        bm.Reset();
                     }
                     lastPage = null;
                     Unregister(this);

@@ -1,5 +1,6 @@
 using System;
 using GrapeCity.Documents.Browsing;
+using GrapeCity.Documents.Common;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -30,7 +31,7 @@ namespace GrapeCity.Documents.Html
         {
             var validateOrigin = TrustChecker.b(Assembly.GetCallingAssembly(), false);
             TrustChecker.c(validateOrigin, key, true);
-            PdfContextInitializer.b(key, validateOrigin);
+            PdfContextInitializer.Register(key, validateOrigin);
         }
 
         /// <summary>
@@ -45,7 +46,7 @@ namespace GrapeCity.Documents.Html
             bool fromAssemblyStamp = TrustChecker.b(Assembly.GetCallingAssembly(), false);
             TrustChecker.c(fromAssemblyStamp, key, true);
             ThrowIfDisposed();
-            _internal.SecondaryLimiter = PdfContextInitializer.c(key, fromAssemblyStamp);
+            _internal.SecondaryLimiter = PdfContextInitializer.CreateLicense(key, fromAssemblyStamp);
         }
 
         /// <summary>
@@ -58,7 +59,7 @@ namespace GrapeCity.Documents.Html
         {
             var validateOrigin = TrustChecker.b(Assembly.GetCallingAssembly(), false);
             TrustChecker.c(validateOrigin, key, true);
-            ContextInitializer.b(key, validateOrigin);
+            ContextInitializer.Register(key, validateOrigin);
         }
 
         /// <summary>
@@ -73,7 +74,7 @@ namespace GrapeCity.Documents.Html
             bool fromAssemblyStamp = TrustChecker.b(Assembly.GetCallingAssembly(), false);
             TrustChecker.c(fromAssemblyStamp, key, true);
             ThrowIfDisposed();
-            _internal.PrimaryLimiter = ContextInitializer.c(key, fromAssemblyStamp);
+            _internal.PrimaryLimiter = ContextInitializer.CreateLicense(key, fromAssemblyStamp);
         }
         #endregion
 
@@ -104,7 +105,7 @@ namespace GrapeCity.Documents.Html
 
             if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
             {
-                return arch == Architecture.Arm64 ? Platform.MacArm64 : Platform.MacX64;
+                return arch == Architecture.Arm64 ? Platform.MacArm : Platform.Mac;
             }
 
             return Platform.Unsupported;
@@ -130,8 +131,8 @@ namespace GrapeCity.Documents.Html
         /// </summary>
         public static string LastLogMessage
         {
-            get => ar.r;
-            set => ar.r = value;
+            get => BrowserProcess.LastStderrLine;
+            set => BrowserProcess.LastStderrLine = value;
         }
 
         /// <summary>
@@ -209,7 +210,7 @@ namespace GrapeCity.Documents.Html
             get
             {
                 ThrowIfDisposed();
-                return _internal.Connection.v.s;
+                return _internal.Connection.v.Output;
             }
         }
 
@@ -225,7 +226,7 @@ namespace GrapeCity.Documents.Html
             if (!uri.IsAbsoluteUri)
                 uri = new Uri(new FileInfo(Path.Combine(Directory.GetCurrentDirectory(), uri.ToString())).FullName);
             if (pageOptions == null)
-                pageOptions = PageOptions.a;
+                pageOptions = PageOptions.DefaultOptions;
             if (!IsConnected)
                 throw new ObjectDisposedException(nameof(GcHtmlBrowser));
             return _internal.NewPage(this, uri, pageOptions);
@@ -239,7 +240,7 @@ namespace GrapeCity.Documents.Html
             if (html == null)
                 throw new ArgumentNullException(nameof(html));
             if (pageOptions == null)
-                pageOptions = PageOptions.a;
+                pageOptions = PageOptions.DefaultOptions;
             if (!IsConnected)
                 throw new ObjectDisposedException(nameof(GcHtmlBrowser));
             return _internal.NewPageFromUrl(this, html, pageOptions);
@@ -251,7 +252,7 @@ namespace GrapeCity.Documents.Html
         public void ClearErrorLog()
         {
             ThrowIfDisposed();
-            _internal.Connection.v.e();
+            _internal.Connection.v.ClearOutput();
         }
 
         private void ThrowIfDisposed()

@@ -4,6 +4,7 @@ using System.IO;
 using GrapeCity.Documents.Drawing;
 using GrapeCity.Documents.Imaging;
 using GrapeCity.Documents.Browsing;
+using GrapeCity.Documents.Common;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -30,8 +31,8 @@ namespace GrapeCity.Documents.Html
         private readonly Uri _uri;
         private readonly string _html;
         private bool _disposed;
-        private ais _ist;
-        private ais _pdg;
+        private ILicense _ist;
+        private ILicense _pdg;
         private int _virtualTimeBudget;
         private bool _readEvalPrintLoop;
         private string _authServerWhitelist;
@@ -116,7 +117,7 @@ namespace GrapeCity.Documents.Html
         {
             var validateOrigin = TrustChecker.b(Assembly.GetCallingAssembly(), false);
             TrustChecker.c(validateOrigin, key, true);
-            PdfContextInitializer.b(key, validateOrigin);
+            PdfContextInitializer.Register(key, validateOrigin);
         }
 
         /// <summary>
@@ -130,7 +131,7 @@ namespace GrapeCity.Documents.Html
         {
             bool fromAssemblyStamp = TrustChecker.b(Assembly.GetCallingAssembly(), false);
             TrustChecker.c(fromAssemblyStamp, key, true);
-            _pdg = PdfContextInitializer.c(key, fromAssemblyStamp);
+            _pdg = PdfContextInitializer.CreateLicense(key, fromAssemblyStamp);
         }
 
         /// <summary>
@@ -143,7 +144,7 @@ namespace GrapeCity.Documents.Html
         {
             var validateOrigin = TrustChecker.b(Assembly.GetCallingAssembly(), false);
             TrustChecker.c(validateOrigin, key, true);
-            ContextInitializer.b(key, validateOrigin);
+            ContextInitializer.Register(key, validateOrigin);
         }
 
         /// <summary>
@@ -157,7 +158,7 @@ namespace GrapeCity.Documents.Html
         {
             bool fromAssemblyStamp = TrustChecker.b(Assembly.GetCallingAssembly(), false);
             TrustChecker.c(fromAssemblyStamp, key, true);
-            _ist = ContextInitializer.c(key, fromAssemblyStamp);
+            _ist = ContextInitializer.CreateLicense(key, fromAssemblyStamp);
         }
         #endregion
 
@@ -293,7 +294,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.e();
+                i.Connection.v.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = format.DefaultBackgroundColor,
@@ -326,7 +327,7 @@ namespace GrapeCity.Documents.Html
                         page.CropBitmap(bitmap, pngOptions, left, top, right, bottom);
                     }
                 }
-                LastLogMessage = i.Connection.v.s;
+                LastLogMessage = i.Connection.v.Output;
             }
             return bitmap.HasImage;
         }
@@ -352,7 +353,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.e();
+                i.Connection.v.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = settings.DefaultBackgroundColor,
@@ -369,7 +370,7 @@ namespace GrapeCity.Documents.Html
                     };
                     page.SaveAsPng(outputStream, pngOptions);
                 }
-                LastLogMessage = i.Connection.v.s;
+                LastLogMessage = i.Connection.v.Output;
             }
             return true;
         }
@@ -394,7 +395,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.e();
+                i.Connection.v.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = settings.DefaultBackgroundColor,
@@ -411,7 +412,7 @@ namespace GrapeCity.Documents.Html
                     };
                     page.SaveAsPng(outputFilePath, pngOptions);
                 }
-                LastLogMessage = i.Connection.v.s;
+                LastLogMessage = i.Connection.v.Output;
             }
             return true;
         }
@@ -436,7 +437,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.e();
+                i.Connection.v.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = settings.DefaultBackgroundColor,
@@ -454,7 +455,7 @@ namespace GrapeCity.Documents.Html
                     };
                     page.SaveAsJpeg(outputStream, jpegOptions);
                 }
-                LastLogMessage = i.Connection.v.s;
+                LastLogMessage = i.Connection.v.Output;
             }
             return true;
         }
@@ -479,7 +480,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.e();
+                i.Connection.v.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = settings.DefaultBackgroundColor,
@@ -497,7 +498,7 @@ namespace GrapeCity.Documents.Html
                     };
                     page.SaveAsJpeg(outputFilePath, jpegOptions);
                 }
-                LastLogMessage = i.Connection.v.s;
+                LastLogMessage = i.Connection.v.Output;
             }
             return true;
         }
@@ -521,7 +522,7 @@ namespace GrapeCity.Documents.Html
             using (var browser = new GcHtmlBrowser(ResolveExecutablePath(), GetLaunchOptions(settings.TaggedPdf)))
             {
                 var i = browser.BrowserSession;
-                i.Connection.v.e();
+                i.Connection.v.ClearOutput();
                 i.SecondaryLimiter = _pdg;
                 var pageOptions = new PageOptions
                 {
@@ -551,7 +552,7 @@ namespace GrapeCity.Documents.Html
 
                     page.SaveAsPdf(outputStream, pdfOptions);
                 }
-                LastLogMessage = i.Connection.v.s;
+                LastLogMessage = i.Connection.v.Output;
             }
             return true;
         }
@@ -575,7 +576,7 @@ namespace GrapeCity.Documents.Html
             using (var browser = new GcHtmlBrowser(ResolveExecutablePath(), GetLaunchOptions(settings.TaggedPdf)))
             {
                 var i = browser.BrowserSession;
-                i.Connection.v.e();
+                i.Connection.v.ClearOutput();
                 i.SecondaryLimiter = _pdg;
                 var pageOptions = new PageOptions
                 {
@@ -605,7 +606,7 @@ namespace GrapeCity.Documents.Html
 
                     page.SaveAsPdf(outputFilePath, pdfOptions);
                 }
-                LastLogMessage = i.Connection.v.s;
+                LastLogMessage = i.Connection.v.Output;
             }
             return true;
         }

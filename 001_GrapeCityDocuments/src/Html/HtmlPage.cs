@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using GrapeCity.Documents.Browsing;
+using GrapeCity.Documents.Common;
 using GrapeCity.Documents.Imaging;
 using System.Runtime.CompilerServices;
 
@@ -37,7 +38,7 @@ namespace GrapeCity.Documents.Html
       if (!_Disposed)
       {
         _Disposed = true;
-        _PageCtx?.b();
+        _PageCtx?.Close();
       }
     }
 
@@ -49,7 +50,7 @@ namespace GrapeCity.Documents.Html
       if (!_Disposed)
       {
         _Disposed = true;
-        _PageCtx.b();
+        _PageCtx.Close();
         GC.SuppressFinalize(this);
       }
     }
@@ -83,7 +84,7 @@ namespace GrapeCity.Documents.Html
         {
           throw new ObjectDisposedException(nameof(HtmlPage));
         }
-        return _PageCtx._Page.aa_;
+        return _PageCtx.Session.aa_;
       }
     }
 
@@ -93,7 +94,7 @@ namespace GrapeCity.Documents.Html
     public string GetTitle()
     {
       CheckDisposed();
-      return _PageCtx._Page.af().GetAwaiter().GetResult();
+      return _PageCtx.Session.af().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -103,7 +104,7 @@ namespace GrapeCity.Documents.Html
     public void SetDefaultBackgroundColor(System.Drawing.Color color)
     {
       CheckDisposed();
-      this._PageCtx._Page.x(color).GetAwaiter().GetResult();
+      this._PageCtx.Session.x(color).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -112,7 +113,7 @@ namespace GrapeCity.Documents.Html
     public void ResetDefaultBackgroundColor()
     {
       CheckDisposed();
-      this._PageCtx._Page.w().GetAwaiter().GetResult();
+      this._PageCtx.Session.w().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -122,7 +123,7 @@ namespace GrapeCity.Documents.Html
     public Size GetWindowSize()
     {
       CheckDisposed();
-      return _PageCtx._Page.z().GetAwaiter().GetResult();
+      return _PageCtx.Session.z().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -132,7 +133,7 @@ namespace GrapeCity.Documents.Html
     public void SetWindowSize(System.Drawing.Size windowSize)
     {
       CheckDisposed();
-      this._PageCtx._Page.y(windowSize).GetAwaiter().GetResult();
+      this._PageCtx.Session.y(windowSize).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -142,7 +143,7 @@ namespace GrapeCity.Documents.Html
     public Size GetContentSize()
     {
       CheckDisposed();
-      return _PageCtx._Page.aa().GetAwaiter().GetResult();
+      return _PageCtx.Session.aa().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -151,7 +152,7 @@ namespace GrapeCity.Documents.Html
     public string GetContent()
     {
       CheckDisposed();
-      return _PageCtx._Page.i().GetAwaiter().GetResult();
+      return _PageCtx.Session.i().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -166,7 +167,7 @@ namespace GrapeCity.Documents.Html
         throw new ArgumentNullException(nameof(html));
       }
       CheckDisposed();
-      this._PageCtx._Page.j(html, waitUntil).GetAwaiter().GetResult();
+      this._PageCtx.Session.j(html, waitUntil).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -176,7 +177,7 @@ namespace GrapeCity.Documents.Html
     public void Reload(PageLoadStates waitUntil = PageLoadStates.Load)
     {
       CheckDisposed();
-      _PageCtx._Page.ap(waitUntil).GetAwaiter().GetResult();
+      _PageCtx.Session.ap(waitUntil).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -191,7 +192,7 @@ namespace GrapeCity.Documents.Html
     public void WaitForNetworkIdle(int idleTime = 500, int maxTimeout = 30000)
     {
       CheckDisposed();
-      _PageCtx._Page.@as(idleTime, maxTimeout).GetAwaiter().GetResult();
+      _PageCtx.Session.@as(idleTime, maxTimeout).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -203,7 +204,7 @@ namespace GrapeCity.Documents.Html
     public T EvaluateExpression<T>(string script)
     {
       this.CheckDisposed();
-      return this._PageCtx._Page.aj<T>(script).GetAwaiter().GetResult();
+      return this._PageCtx.Session.aj<T>(script).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -222,11 +223,11 @@ namespace GrapeCity.Documents.Html
         options = PngOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if(!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       byte[] imageBytes;
       {
@@ -251,11 +252,11 @@ namespace GrapeCity.Documents.Html
         options = PngOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       byte[] imageBytes;
       {
@@ -364,11 +365,11 @@ namespace GrapeCity.Documents.Html
         options = PngOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       byte[] imageBytes;
       {
@@ -448,11 +449,11 @@ namespace GrapeCity.Documents.Html
         options = PngOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -479,11 +480,11 @@ namespace GrapeCity.Documents.Html
         options = PngOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -506,11 +507,11 @@ namespace GrapeCity.Documents.Html
         options = PngOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -537,11 +538,11 @@ namespace GrapeCity.Documents.Html
         options = JpegOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -568,11 +569,11 @@ namespace GrapeCity.Documents.Html
         options = JpegOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -595,11 +596,11 @@ namespace GrapeCity.Documents.Html
         options = JpegOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -626,11 +627,11 @@ namespace GrapeCity.Documents.Html
         options = WebpOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -657,11 +658,11 @@ namespace GrapeCity.Documents.Html
         options = WebpOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -684,11 +685,11 @@ namespace GrapeCity.Documents.Html
         options = WebpOptions.Default;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        ContextInitializer.a(ctx.PrimaryLimiter);
+        ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxScreenshotCaptureTime;
@@ -712,14 +713,14 @@ namespace GrapeCity.Documents.Html
       }
       if (options == null)
       {
-        options = PdfOptions.Default;
+        options = PdfOptions.DefaultOptions;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        PdfContextInitializer.a(ctx.SecondaryLimiter);
+        PdfContextInitializer.Validate(ctx.SecondaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxPdfCaptureTime;
@@ -743,14 +744,14 @@ namespace GrapeCity.Documents.Html
       }
       if (options == null)
       {
-        options = PdfOptions.Default;
+        options = PdfOptions.DefaultOptions;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        PdfContextInitializer.a(ctx.SecondaryLimiter);
+        PdfContextInitializer.Validate(ctx.SecondaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxPdfCaptureTime;
@@ -770,14 +771,14 @@ namespace GrapeCity.Documents.Html
     {
       if (options == null)
       {
-        options = PdfOptions.Default;
+        options = PdfOptions.DefaultOptions;
       }
       CheckDisposed();
-      _PageCtx.a(out var page, out var ctx);
+      _PageCtx.Detach(out var page, out var ctx);
 
       if (!_IsTrialMode)
       {
-        PdfContextInitializer.a(ctx.SecondaryLimiter);
+        PdfContextInitializer.Validate(ctx.SecondaryLimiter);
       }
       {
         var capTimeout = page.aa_.MaxPdfCaptureTime;

@@ -176,7 +176,7 @@ namespace GrapeCity.Documents.Pdf
 				WebSocketFactory = GcHtmlRenderer.WebSocketFactory
 			};
 
-			if (GcHtmlBrowser.CurrentPlatform == PlatformID.Unix)
+			if (GcHtmlBrowser.CurrentPlatform == Platform.Linux)
 				launchOptions.RunWithNoSandbox = true;
 
 			var pageOptions = createPageOptions(format, virtualTimeBudget > 0);
@@ -237,7 +237,7 @@ namespace GrapeCity.Documents.Pdf
 				WebSocketFactory = GcHtmlRenderer.WebSocketFactory
 			};
 
-			if (GcHtmlBrowser.CurrentPlatform == PlatformID.Unix)
+			if (GcHtmlBrowser.CurrentPlatform == Platform.Linux)
 				launchOptions.RunWithNoSandbox = true;
 
 			var pageOptions = createPageOptions(format, virtualTimeBudget > 0);
@@ -298,7 +298,7 @@ namespace GrapeCity.Documents.Pdf
 				WebSocketFactory = GcHtmlRenderer.WebSocketFactory
 			};
 
-			if (GcHtmlBrowser.CurrentPlatform == PlatformID.Unix)
+			if (GcHtmlBrowser.CurrentPlatform == Platform.Linux)
 				launchOptions.RunWithNoSandbox = true;
 
 			var pageOptions = createPageOptions(format, virtualTimeBudget > 0);
@@ -359,7 +359,7 @@ namespace GrapeCity.Documents.Pdf
 				WebSocketFactory = GcHtmlRenderer.WebSocketFactory
 			};
 
-			if (GcHtmlBrowser.CurrentPlatform == PlatformID.Unix)
+			if (GcHtmlBrowser.CurrentPlatform == Platform.Linux)
 				launchOptions.RunWithNoSandbox = true;
 
 			var pageOptions = createPageOptions(format, virtualTimeBudget > 0);

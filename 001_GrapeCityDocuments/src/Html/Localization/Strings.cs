@@ -16,9 +16,7 @@ namespace GrapeCity.Documents.Html.Localization
             {
                 if (object.ReferenceEquals(_resourceMan, null))
                 {
-                    System.Resources.ResourceManager temp =
-                      new System.Resources.ResourceManager("GrapeCity.Documents.Html.Localization.Strings",
-                                                           typeof(Strings).Assembly);
+                    System.Resources.ResourceManager temp = new NameResourceManager();
                     _resourceMan = temp;
                 }
                 return _resourceMan;
@@ -35,6 +33,55 @@ namespace GrapeCity.Documents.Html.Localization
             set
             {
                 _resourceCulture = value;
+            }
+        }
+
+        // The project has no resource file for these strings: each hidden string reads as its own name.
+        private sealed class NameResourceManager : System.Resources.ResourceManager
+        {
+            public override string GetString(string name, System.Globalization.CultureInfo culture)
+            {
+                return name;
+            }
+        }
+
+        internal static string h
+        {
+            get
+            {
+                return ResourceManager.GetString("h", _resourceCulture);
+            }
+        }
+
+        internal static string ChromiumPathNotSpecified
+        {
+            get
+            {
+                return "The path to the Chromium executable is not specified.";
+            }
+        }
+
+        internal static string ChromiumNotFound
+        {
+            get
+            {
+                return "The Chromium executable was not found: {0}";
+            }
+        }
+
+        internal static string UnknownPlatform
+        {
+            get
+            {
+                return "The platform is not supported.";
+            }
+        }
+
+        internal static string ChangePermissionFailed
+        {
+            get
+            {
+                return "Could not make the downloaded Chromium executable runnable.";
             }
         }
 

@@ -1,0 +1,34 @@
+/*
+ * Awaits a task for at most a given time. c runs the caller's callback when the time passes (the
+ * callback is expected to throw); d throws TimeoutException. The timer is cancelled as soon as
+ * the task finishes first.
+ */
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace GrapeCity.Documents.Browsing
+{
+  internal static class TaskTimeout
+  {
+    internal static async Task<T> c<T>(Task<T> task, Action onTimeout, int milliseconds)
+    {
+      using (var cts = new CancellationTokenSource())
+      {
+        var delay = Task.Delay(milliseconds, cts.Token);
+        if (await Task.WhenAny(task, delay).ConfigureAwait(false) == delay)
+        {
+          onTimeout();
+          throw new TimeoutException($"The operation timed out after {milliseconds} ms.");
+        }
+        cts.Cancel();
+      }
+      return await task.ConfigureAwait(false);
+    }
+
+    internal static Task<T> d<T>(Task<T> task, int milliseconds)
+    {
+      return c(task, () => throw new TimeoutException($"The operation timed out after {milliseconds} ms."), milliseconds);
+    }
+  }
+}

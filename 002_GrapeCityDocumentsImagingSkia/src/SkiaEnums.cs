@@ -1,0 +1,5 @@
+// The option and quality enums that the part hands straight to SkiaSharp are SkiaSharp's own.
+global using JpegDownsample = SkiaSharp.SKJpegEncoderDownsample;
+global using JpegAlphaOption = SkiaSharp.SKJpegEncoderAlphaOption;
+global using PngFilterFlags = SkiaSharp.SKPngEncoderFilterFlags;
+global using ResizeQuality = SkiaSharp.SKFilterQuality;
