@@ -1354,29 +1354,9 @@ namespace GrapeCity.Documents.Imaging.Skia
             {
               if ((flag1 | flag2) && fillBrush == null && strokePen == null && !flag4)
               {
-                int glyphCount = glyphRun.GlyphCount;
-                ushort[] glyphs = new ushort[glyphCount];
-                SKPoint[] points = new SKPoint[glyphCount];
-                GlyphInfo glyphInfo = glyphRun.FirstGlyph;
-                float num8 = 0.0f;
-                for (int index3 = 0; index3 < glyphCount; ++index3)
-                {
-                  glyphs[index3] = glyphInfo.GlyphIndex;
-                  float num9 = num8;
-                  float num10 = num7 * glyphInfo.XPlacement;
-                  if (!rightToLeft)
-                  {
-                    num8 += num7 * glyphInfo.GlyphAdvance;
-                  }
-                  else
-                  {
-                    num8 -= num7 * glyphInfo.GlyphAdvance;
-                    num9 -= num7 * glyphInfo.aa;
-                    num10 = -num10;
-                  }
-                  points[index3] = new SKPoint(num9 + num10, -num7 * glyphInfo.YPlacement);
-                  glyphInfo = glyphInfo.NextGlyph;
-                }
+                ushort[] glyphs;
+                SKPoint[] points;
+                GcSkiaGraphics.GetGlyphPositions(glyphRun, num7, out glyphs, out points);
                 SKTypeface skTypeface = fontCache.GetTypeface(font);
                 float size = format.FontSize * layout.FontScaleFactor * scale;
                 if (!format.FontSizeInGraphicUnits)
