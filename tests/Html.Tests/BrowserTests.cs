@@ -25,7 +25,7 @@ namespace Html.Tests
             try
             {
                 Assert.True(browser.IsConnected);
-                Assert.Equal(Platform.Linux, GcHtmlBrowser.CurrentPlatform);
+                Assert.Equal(System.Runtime.InteropServices.RuntimeInformation.OSArchitecture == System.Runtime.InteropServices.Architecture.X64 ? Platform.Linux : Platform.Unsupported, GcHtmlBrowser.CurrentPlatform);
                 Assert.Equal(4000, browser.TimeoutOptions.MaxCloseTime);
                 // Chromium holds its user-data folder with a SingletonLock link while it runs.
                 Assert.Single(Directory.GetFileSystemEntries(userData, "SingletonLock"));
