@@ -131,7 +131,8 @@ namespace GrapeCity.Documents.Browsing
       var watch = Stopwatch.StartNew();
       while (watch.ElapsedMilliseconds < maxTimeout)
       {
-        var quiet = page.NetworkQuietTime;
+        // The quiet time counts from this call, so requests that start just after it are waited for.
+        var quiet = Math.Min(page.NetworkQuietTime, watch.ElapsedMilliseconds);
         if (quiet >= idleTime)
           return;
         await Task.Delay((int)Math.Min(idleTime - quiet, Math.Max(1, maxTimeout - watch.ElapsedMilliseconds))).ConfigureAwait(false);
