@@ -8,11 +8,7 @@ namespace GrapeCity.Documents.Common
         /// <summary>Creates a key for the product with the given code.</summary>
         public LicenseKey(string productCode)
         {
-            ProductCode = productCode;
         }
-
-        /// <summary>The product code the key is for.</summary>
-        public string ProductCode { get; }
 
         /// <summary>The key text.</summary>
         public string cl { get; set; }
