@@ -43,7 +43,7 @@ namespace GrapeCity.Documents.Imaging.Skia
         SKTypeface skTypeface;
         if (!this.typefaces.TryGetValue(font, out skTypeface))
         {
-          skTypeface = font.FileName == null ? null : SKTypeface.FromFile(font.FileName, font.FaceIndex);
+          skTypeface = SKTypeface.FromFile(font.FileName, font.FaceIndex);
           this.typefaces.Add(font, skTypeface);
         }
         return skTypeface;

@@ -38,8 +38,6 @@ namespace GrapeCity.Documents.Drawing
             float scale = 96f / layout.Resolution;
             foreach (TextLine line in layout.Lines)
             {
-                if (line.GlyphRuns == null)
-                    continue;
                 foreach (GlyphRun run in line.GlyphRuns)
                 {
                     TextFormat format = run.Format;
@@ -54,7 +52,7 @@ namespace GrapeCity.Documents.Drawing
                         path.FillMode = FillMode.Winding;
                         float pen = 0f;
                         GlyphInfo glyph = run.FirstGlyph;
-                        for (int i = 0; i < run.GlyphCount && glyph != null; i++, glyph = glyph.NextGlyph)
+                        for (int i = 0; i < run.GlyphCount; i++, glyph = glyph.NextGlyph)
                         {
                             float originX;
                             if (!run.RightToLeft)

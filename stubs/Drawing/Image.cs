@@ -11,7 +11,6 @@ namespace GrapeCity.Documents.Drawing
         Png,
         Gif,
         Bmp,
-        Webp,
     }
 
     public enum ImageBinding
@@ -63,8 +62,6 @@ namespace GrapeCity.Documents.Drawing
                 return ImageEncoding.Gif;
             if (n >= 2 && h[0] == 'B' && h[1] == 'M')
                 return ImageEncoding.Bmp;
-            if (n >= 12 && h[0] == 'R' && h[1] == 'I' && h[2] == 'F' && h[3] == 'F' && h[8] == 'W' && h[9] == 'E' && h[10] == 'B' && h[11] == 'P')
-                return ImageEncoding.Webp;
             return ImageEncoding.Unknown;
         }
 

@@ -78,7 +78,6 @@ namespace GrapeCity.Documents.Drawing
     [System.Flags]
     public enum GcGraphicsFeatures
     {
-        None = 0,
         TransparencyLayers = 1,
         Path = 2,
     }

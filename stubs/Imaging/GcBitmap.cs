@@ -74,7 +74,6 @@ namespace GrapeCity.Documents.Imaging
         public int PixelWidth => width;
         public int PixelHeight => height;
         public float DpiX => dpiX;
-        public float DpiY => dpiY;
 
         /// <summary>The width in device independent pixels (1/96 inch) at the bitmap's resolution.</summary>
         public float Width => width * 96f / dpiX;
@@ -89,8 +88,6 @@ namespace GrapeCity.Documents.Imaging
         public bool Premultiplied { get; private set; }
 
         public LicenseState License { get; set; }
-
-        public bool IsDisposed => disposed;
 
         public void SetDpi(float dpi)
         {
@@ -444,8 +441,6 @@ namespace GrapeCity.Documents.Imaging
         {
             this.bitmap = bitmap;
         }
-
-        public GcBitmap Bitmap => bitmap;
 
         /// <summary>The resolution of the target bitmap (DPI).</summary>
         public float Resolution => bitmap.DpiX;

@@ -41,11 +41,6 @@ namespace GrapeCity.Documents.Imaging
     public enum FlipRotateAction
     {
         None = 0,
-        Rotate90 = 1,
-        Rotate180 = 2,
-        Rotate270 = 3,
-        FlipHorizontal = 4,
-        FlipVertical = 8,
     }
 }
 

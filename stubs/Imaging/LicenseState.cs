@@ -2,17 +2,14 @@
 namespace GrapeCity.Documents.Imaging
 {
     /// <summary>
-    /// The licence a bitmap or graphics was made under: a key and whether it was accepted.
+    /// The licence a bitmap or graphics was made under: whether its key was accepted.
     /// </summary>
     public class LicenseState
     {
-        internal LicenseState(string key, bool valid)
+        internal LicenseState(bool valid)
         {
-            Key = key;
             IsValid = valid;
         }
-
-        public string Key { get; }
 
         public bool IsValid { get; }
     }

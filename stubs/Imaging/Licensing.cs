@@ -38,13 +38,13 @@ namespace GrapeCity.Documents.Imaging
         /// <summary>Sets the licence that objects without their own licence use.</summary>
         public static void AddGlobalLicense(string key, bool designTime)
         {
-            globalLicense = new LicenseState(key, false);
+            globalLicense = new LicenseState(false);
         }
 
         /// <summary>Returns the licence state for a key given to one object.</summary>
         public static LicenseState TweakLicense(string key, bool designTime)
         {
-            return new LicenseState(key, false);
+            return new LicenseState(false);
         }
 
         /// <summary>True when the object's licence (or the global one) is valid.</summary>

@@ -1,6 +1,5 @@
 // Stand-in for outside code: the vendor's PDF document. It hands on to PDFsharp 6.2.4 (MIT) to hold,
 // draw on and save the document, and to PdfPig 0.1.16 (Apache-2.0) to read what a loaded page draws.
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using PdfSharp.Pdf.IO;
@@ -36,12 +35,6 @@ namespace GrapeCity.Documents.Pdf
             Pages.Reset(Pdf.PageCount);
         }
 
-        /// <summary>Saves the document to a file.</summary>
-        public void Save(string fileName)
-        {
-            Pdf.Save(fileName);
-        }
-
         /// <summary>Saves the document to a stream.</summary>
         public void Save(Stream stream)
         {
@@ -55,7 +48,7 @@ namespace GrapeCity.Documents.Pdf
     }
 
     /// <summary>The pages of a <see cref="GcPdfDocument"/>.</summary>
-    public class PageCollection : IReadOnlyList<Page>
+    public class PageCollection
     {
         private readonly GcPdfDocument doc;
         private readonly List<Page> pages = new List<Page>();
@@ -66,8 +59,6 @@ namespace GrapeCity.Documents.Pdf
         }
 
         public Page this[int index] => pages[index];
-
-        public int Count => pages.Count;
 
         /// <summary>Adds a new page (PDFsharp's default size) at the end of the document.</summary>
         public Page Add()
@@ -84,9 +75,5 @@ namespace GrapeCity.Documents.Pdf
             for (int i = 0; i < count; i++)
                 pages.Add(new Page(doc, i));
         }
-
-        public IEnumerator<Page> GetEnumerator() => pages.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

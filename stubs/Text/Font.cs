@@ -56,8 +56,6 @@ namespace GrapeCity.Documents.Text
         /// <summary>The index of the face in the file.</summary>
         public int FaceIndex { get; }
 
-        public string FontFamilyName => typeface.FamilyName;
-
         public int UnitsPerEm { get; }
 
         public int GlyphCount => typeface.GlyphCount;

@@ -70,19 +70,19 @@ namespace GrapeCity.Documents.Text
 
         public LineSection LineSection { get; internal set; }
 
-        public bool IsTab { get; internal set; }
+        public bool IsTab { get; }
 
-        public TabStopLeader TabStopLeader { get; internal set; }
+        public TabStopLeader TabStopLeader { get; }
 
-        public InlineObject InlineObject { get; internal set; }
+        public InlineObject InlineObject { get; }
 
         /// <summary>True if the run draws no decoration lines.</summary>
-        public bool p { get; internal set; }
+        public bool p { get; }
 
         /// <summary>True if the run's decoration line is drawn once along its whole span (at the span's first run).</summary>
-        public bool q { get; internal set; }
+        public bool q { get; }
 
         /// <summary>True if the run's decoration line is filled as a rectangle rather than stroked.</summary>
-        public bool r { get; internal set; }
+        public bool r { get; }
     }
 }

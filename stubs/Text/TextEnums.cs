@@ -12,8 +12,6 @@ namespace GrapeCity.Documents.Text
     public enum TrimmingGranularity
     {
         None,
-        Character,
-        Word,
     }
 
     /// <summary>The leader that fills the space of a tab.</summary>

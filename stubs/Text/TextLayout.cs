@@ -15,9 +15,6 @@ namespace GrapeCity.Documents.Text
 
         public float Height { get; internal set; }
 
-        /// <summary>The width of the line's text.</summary>
-        public float Width { get; internal set; }
-
         /// <summary>The line's runs in the order of the text.</summary>
         public GlyphRun[] GlyphRuns { get; internal set; }
     }
@@ -27,6 +24,7 @@ namespace GrapeCity.Documents.Text
     {
         private readonly StringBuilder text = new StringBuilder();
         private readonly List<TextLine> lines = new List<TextLine>();
+        private TextFormat defaultFormat;
         private bool laidOut;
 
         /// <summary>Creates a layout measured in units of 1/<paramref name="resolution"/> inch (72: points; 96: pixels).</summary>
@@ -37,8 +35,6 @@ namespace GrapeCity.Documents.Text
 
         /// <summary>The units of the layout per inch.</summary>
         public float Resolution { get; }
-
-        public TextFormat DefaultFormat { get; set; } = new TextFormat();
 
         /// <summary>The width the lines wrap at; null for no wrapping.</summary>
         public float? MaxWidth { get; set; }
@@ -57,18 +53,12 @@ namespace GrapeCity.Documents.Text
 
         public IReadOnlyList<TextLine> Lines => lines;
 
-        /// <summary>Appends text in the default format.</summary>
-        public void Append(string value)
-        {
-            text.Append(value);
-            laidOut = false;
-        }
-
         /// <summary>Appends text; the layout's text takes this format.</summary>
         public void Append(string value, TextFormat format)
         {
-            DefaultFormat = format;
-            Append(value);
+            defaultFormat = format;
+            text.Append(value);
+            laidOut = false;
         }
 
         /// <summary>Trims what doesn't fit (the stand-in trims nothing); false if there is nothing to draw.</summary>
@@ -80,15 +70,15 @@ namespace GrapeCity.Documents.Text
         }
 
         /// <summary>Lays out the text into lines.</summary>
-        public bool PerformLayout()
+        private void PerformLayout()
         {
             lines.Clear();
             laidOut = true;
             ContentX = ContentY = ContentWidth = ContentHeight = 0f;
-            TextFormat format = DefaultFormat;
+            TextFormat format = defaultFormat;
             Font font = format?.Font;
             if (font == null || text.Length == 0)
-                return false;
+                return;
             float size = format.FontSize * FontScaleFactor;
             if (!format.FontSizeInGraphicUnits)
                 size *= Resolution / 72f;
@@ -140,7 +130,6 @@ namespace GrapeCity.Documents.Text
                     line.GlyphRuns[0].Offset = layoutWidth;
                 ContentX = layoutWidth - ContentWidth;
             }
-            return true;
         }
 
         private void AddLine(List<GlyphInfo> glyphs, float width, TextFormat format, Font font, float unitsToSize, ref float y)
@@ -156,13 +145,12 @@ namespace GrapeCity.Documents.Text
             {
                 Position = y,
                 Height = (font.Ascent + font.Descent + font.LineGap) * unitsToSize,
-                Width = width * unitsToSize,
                 GlyphRuns = new[] { run },
             };
             lines.Add(line);
             y += line.Height;
-            if (line.Width > ContentWidth)
-                ContentWidth = line.Width;
+            if (width * unitsToSize > ContentWidth)
+                ContentWidth = width * unitsToSize;
         }
     }
 }

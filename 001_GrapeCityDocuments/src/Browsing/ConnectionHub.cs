@@ -8,7 +8,6 @@
  * the process to exit, up to the given time.
  */
 using System;
-using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using GrapeCity.Documents.Html;

@@ -24,7 +24,6 @@ namespace GrapeCity.Documents.Browsing
   {
     private readonly BrowserPage page;
     private readonly string browserContextId;
-    private bool closed;
 
     internal readonly TimeoutOptions aa_;
 
@@ -39,9 +38,9 @@ namespace GrapeCity.Documents.Browsing
     private TargetSession Session => page.Session;
     private PageSession Main => page.MainFrame.Session;
 
-    internal async Task<NavigationResult> k(string url, PageLoadStates waitUntil, string referrer)
+    internal Task<NavigationResult> k(string url, PageLoadStates waitUntil, string referrer)
     {
-      return await NavigateAsync("Page.navigate", new { url, referrer, frameId = page.MainFrame.o_ }, waitUntil).ConfigureAwait(false);
+      return NavigateAsync("Page.navigate", new { url, referrer, frameId = page.MainFrame.o_ }, waitUntil);
     }
 
     internal Task ap(PageLoadStates waitUntil)
@@ -226,20 +225,14 @@ namespace GrapeCity.Documents.Browsing
 
     internal async Task br()
     {
-      if (closed)
-        return;
-      closed = true;
       await page.CloseAsync().ConfigureAwait(false);
-      if (Session.Connection.s)
+      try
       {
-        try
-        {
-          await Session.Connection.SendAsync("Target.disposeBrowserContext", new { browserContextId }).ConfigureAwait(false);
-        }
-        catch (HtmlException)
-        {
-          // The browser went away while the page closed.
-        }
+        await Session.Connection.SendAsync("Target.disposeBrowserContext", new { browserContextId }).ConfigureAwait(false);
+      }
+      catch (HtmlException)
+      {
+        // The browser went away while the page closed.
       }
     }
   }

@@ -1,7 +1,7 @@
 /*
- * Awaits a task for at most a given time. c runs the caller's callback when the time passes (the
- * callback is expected to throw); d throws TimeoutException. The timer is cancelled as soon as
- * the task finishes first.
+ * Awaits a task for at most a given time. When the time passes, c runs the caller's callback,
+ * which may throw its own exception, and otherwise throws TimeoutException; d has no callback of
+ * its own. The timer is cancelled as soon as the task finishes first.
  */
 using System;
 using System.Threading;
@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Browsing
 
     internal static Task<T> d<T>(Task<T> task, int milliseconds)
     {
-      return c(task, () => throw new TimeoutException($"The operation timed out after {milliseconds} ms."), milliseconds);
+      return c(task, () => { }, milliseconds);
     }
   }
 }

@@ -15,7 +15,6 @@ namespace GrapeCity.Documents.Pdf.Graphics
 
         public FormXObject(GcPdfDocument doc, Page page, Stream stream, RectangleF bounds)
         {
-            Doc = doc;
             var pdf = PdfReader.Open(new MemoryStream(page.Doc.Loaded), PdfDocumentOpenMode.Modify);
             for (int i = pdf.PageCount - 1; i >= 0; i--)
                 if (i != page.Index)
@@ -34,8 +33,5 @@ namespace GrapeCity.Documents.Pdf.Graphics
             ms.Position = 0;
             Form = XPdfForm.FromStream(ms);
         }
-
-        /// <summary>The document the form belongs to.</summary>
-        public GcPdfDocument Doc { get; }
     }
 }
