@@ -359,20 +359,6 @@ namespace GrapeCity.Documents.Imaging
             return new GcBitmapGraphics(this);
         }
 
-        /// <summary>Encodes the image as PNG (through SkiaSharp).</summary>
-        public void SaveAsPng(Stream stream)
-        {
-            using (var skBmp = ToSKBitmap())
-            using (var skData = skBmp.Encode(SKEncodedImageFormat.Png, 100))
-                skData.SaveTo(stream);
-        }
-
-        public void SaveAsPng(string fileName)
-        {
-            using (var fs = File.Create(fileName))
-                SaveAsPng(fs);
-        }
-
         // A premultiplied SKBitmap copy of the pixels.
         internal SKBitmap ToSKBitmap()
         {

@@ -87,7 +87,6 @@ namespace Html.Tests
             Assert.True(g.DrawHtml(new Uri(file), 200, 200, clip, out size));
             Assert.Equal(new SizeF(100, 50), size);
             File.Delete(file);
-            bitmap.SaveAsPng(Path.Combine(Path.GetTempPath(), "drawhtml.png"));
 
             AssertPixel(0xFF000000, bitmap, 9, 20);
             AssertPixel(Red, bitmap, 10, 20);
