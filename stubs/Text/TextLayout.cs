@@ -1,9 +1,11 @@
-// Stand-in for outside code: the vendor's text layout. Not a text engine: text appended in one format
-// is laid out into lines that break at new lines and, when MaxWidth is set, wrap at spaces; each line
-// is one glyph run, glyph ids and advances from the font through SkiaSharp (no shaping, no kerning).
-// A right-to-left layout reverses each line: its first glyph is at the right.
+// Stand-in for outside code: the vendor's text layout. Not a text engine: text appended in several
+// formats is laid out into lines that break at new lines and, when MaxWidth is set, wrap at spaces; a
+// line holds one glyph run for each stretch of one format, glyph ids and advances from each format's
+// font through SkiaSharp (no shaping, no kerning, no bidi). A right-to-left layout reverses each line:
+// its first glyph is at the right.
+using System;
 using System.Collections.Generic;
-using System.Text;
+using System.Linq;
 
 namespace GrapeCity.Documents.Text
 {
@@ -19,12 +21,11 @@ namespace GrapeCity.Documents.Text
         public GlyphRun[] GlyphRuns { get; internal set; }
     }
 
-    /// <summary>Text in one format laid out into lines.</summary>
+    /// <summary>Text in one or more formats laid out into lines.</summary>
     public class TextLayout
     {
-        private readonly StringBuilder text = new StringBuilder();
+        private readonly List<KeyValuePair<string, TextFormat>> pieces = new List<KeyValuePair<string, TextFormat>>();
         private readonly List<TextLine> lines = new List<TextLine>();
-        private TextFormat defaultFormat;
         private bool laidOut;
 
         /// <summary>Creates a layout measured in units of 1/<paramref name="resolution"/> inch (72: points; 96: pixels).</summary>
@@ -53,11 +54,10 @@ namespace GrapeCity.Documents.Text
 
         public IReadOnlyList<TextLine> Lines => lines;
 
-        /// <summary>Appends text; the layout's text takes this format.</summary>
+        /// <summary>Appends text in its own format.</summary>
         public void Append(string value, TextFormat format)
         {
-            defaultFormat = format;
-            text.Append(value);
+            pieces.Add(new KeyValuePair<string, TextFormat>(value, format));
             laidOut = false;
         }
 
@@ -75,82 +75,123 @@ namespace GrapeCity.Documents.Text
             lines.Clear();
             laidOut = true;
             ContentX = ContentY = ContentWidth = ContentHeight = 0f;
-            TextFormat format = defaultFormat;
-            Font font = format?.Font;
-            if (font == null || text.Length == 0)
+            if (pieces.Sum(p => p.Key.Length) == 0 || pieces.Exists(p => p.Value?.Font == null))
                 return;
-            float size = format.FontSize * FontScaleFactor;
-            if (!format.FontSizeInGraphicUnits)
-                size *= Resolution / 72f;
-            float unitsToSize = size / font.UnitsPerEm;
-            float widthLimit = MaxWidth.HasValue ? MaxWidth.Value / unitsToSize : float.MaxValue;
+            float widthLimit = MaxWidth ?? float.MaxValue;
             float y = 0f;
-            foreach (string paragraph in text.ToString().Replace("\r\n", "\n").Split('\n'))
+            List<GlyphInfo> glyphs = new List<GlyphInfo>();
+            List<TextFormat> formats = new List<TextFormat>();
+            List<bool> spaces = new List<bool>();
+            float Advance(int k) => glyphs[k].GlyphAdvance * UnitsToSize(formats[k]);
+            // a paragraph's lines: greedy wrapping at the last space before the glyph that passes the width
+            void AddParagraph(TextFormat emptyFormat)
             {
-                List<GlyphInfo> glyphs = new List<GlyphInfo>();
-                List<bool> spaces = new List<bool>();
-                for (int i = 0; i < paragraph.Length; i += char.IsSurrogatePair(paragraph, i) ? 2 : 1)
-                {
-                    int cp = char.ConvertToUtf32(paragraph, i);
-                    ushort glyph = font.GetGlyph(cp);
-                    float advance = font.GetGlyphAdvance(glyph);
-                    glyphs.Add(new GlyphInfo { GlyphIndex = glyph, GlyphAdvance = advance, aa = advance });
-                    spaces.Add(cp == ' ');
-                }
-                // greedy wrapping at the last space before the glyph that passes the width
                 int start = 0, breakAt = -1;
-                float width = 0f, breakWidth = 0f;
+                float width = 0f;
                 for (int k = 0; k < glyphs.Count; k++)
                 {
                     if (spaces[k] && k > start && !spaces[k - 1])
-                    {
                         breakAt = k;
-                        breakWidth = width;
-                    }
-                    if (!spaces[k] && breakAt > start && width + glyphs[k].GlyphAdvance > widthLimit)
+                    if (!spaces[k] && breakAt > start && width + Advance(k) > widthLimit)
                     {
-                        AddLine(glyphs.GetRange(start, breakAt - start), breakWidth, format, font, unitsToSize, ref y);
+                        AddLine(glyphs, formats, start, breakAt, emptyFormat, ref y);
                         for (start = breakAt; spaces[start]; start++)
                         {
                         }
                         width = 0f;
                         for (int j = start; j < k; j++)
-                            width += glyphs[j].GlyphAdvance;
+                            width += Advance(j);
                     }
-                    width += glyphs[k].GlyphAdvance;
+                    width += Advance(k);
                 }
-                AddLine(glyphs.GetRange(start, glyphs.Count - start), width, format, font, unitsToSize, ref y);
+                AddLine(glyphs, formats, start, glyphs.Count, emptyFormat, ref y);
+                glyphs.Clear();
+                formats.Clear();
+                spaces.Clear();
             }
+            TextFormat format = null;
+            foreach (KeyValuePair<string, TextFormat> piece in pieces)
+            {
+                string value = piece.Key.Replace("\r\n", "\n");
+                format = piece.Value;
+                for (int i = 0; i < value.Length; i += char.IsSurrogatePair(value, i) ? 2 : 1)
+                {
+                    if (value[i] == '\n')
+                    {
+                        AddParagraph(format);
+                        continue;
+                    }
+                    int cp = char.ConvertToUtf32(value, i);
+                    ushort glyph = format.Font.GetGlyph(cp);
+                    float advance = format.Font.GetGlyphAdvance(glyph);
+                    glyphs.Add(new GlyphInfo { GlyphIndex = glyph, GlyphAdvance = advance, aa = advance });
+                    formats.Add(format);
+                    spaces.Add(cp == ' ');
+                }
+            }
+            AddParagraph(format);
             ContentHeight = y;
             if (FlowDirection == FlowDirection.RightToLeft)
             {
-                // each line starts at the right edge and runs leftwards
+                // each line starts at the right edge and its runs run leftwards
                 float layoutWidth = MaxWidth ?? ContentWidth;
                 foreach (TextLine line in lines)
-                    line.GlyphRuns[0].Offset = layoutWidth;
+                {
+                    float x = layoutWidth;
+                    foreach (GlyphRun run in line.GlyphRuns)
+                    {
+                        run.Offset = x;
+                        x -= run.Length;
+                    }
+                }
                 ContentX = layoutWidth - ContentWidth;
             }
         }
 
-        private void AddLine(List<GlyphInfo> glyphs, float width, TextFormat format, Font font, float unitsToSize, ref float y)
+        /// <summary>The factor from a format's font units to the layout's units.</summary>
+        private float UnitsToSize(TextFormat format)
         {
-            for (int i = 0; i + 1 < glyphs.Count; i++)
-                glyphs[i].NextGlyph = glyphs[i + 1];
-            GlyphRun run = new GlyphRun(format, unitsToSize, glyphs, FlowDirection == FlowDirection.RightToLeft)
+            float size = format.FontSize * FontScaleFactor;
+            if (!format.FontSizeInGraphicUnits)
+                size *= Resolution / 72f;
+            return size / format.Font.UnitsPerEm;
+        }
+
+        // Adds the line of glyphs start to end: a run for each stretch of one format (an empty line is one
+        // empty run), on the baseline of the largest ascent, as high as its highest run.
+        private void AddLine(List<GlyphInfo> glyphs, List<TextFormat> formats, int start, int end, TextFormat emptyFormat, ref float y)
+        {
+            List<GlyphRun> runs = new List<GlyphRun>();
+            LineSection section = new LineSection();
+            float offset = 0f, ascent = 0f, height = 0f;
+            for (int i = start; i < end || runs.Count == 0;)
             {
-                BaselineOffset = font.Ascent * unitsToSize,
-                LineSection = new LineSection(),
-            };
-            TextLine line = new TextLine
-            {
-                Position = y,
-                Height = (font.Ascent + font.Descent + font.LineGap) * unitsToSize,
-                GlyphRuns = new[] { run },
-            };
-            lines.Add(line);
-            y += line.Height;
-            if (width * unitsToSize > ContentWidth)
-                ContentWidth = width * unitsToSize;
+                TextFormat format = i < end ? formats[i] : emptyFormat;
+                int next = i;
+                while (next < end && formats[next] == format)
+                    next++;
+                List<GlyphInfo> runGlyphs = glyphs.GetRange(i, next - i);
+                for (int k = 0; k + 1 < runGlyphs.Count; k++)
+                    runGlyphs[k].NextGlyph = runGlyphs[k + 1];
+                Font font = format.Font;
+                float unitsToSize = UnitsToSize(format);
+                GlyphRun run = new GlyphRun(format, unitsToSize, runGlyphs, FlowDirection == FlowDirection.RightToLeft)
+                {
+                    Offset = offset,
+                    LineSection = section,
+                };
+                runs.Add(run);
+                offset += run.Length;
+                ascent = Math.Max(ascent, font.Ascent * unitsToSize);
+                height = Math.Max(height, (font.Ascent + font.Descent + font.LineGap) * unitsToSize);
+                i = next;
+            }
+            foreach (GlyphRun run in runs)
+                run.BaselineOffset = ascent;
+            lines.Add(new TextLine { Position = y, Height = height, GlyphRuns = runs.ToArray() });
+            y += height;
+            if (offset > ContentWidth)
+                ContentWidth = offset;
         }
     }
 }

@@ -22,6 +22,11 @@ namespace Imaging.Skia.Tests
             format.FontSize = 36;
             var layout = new TextLayout { MaxWidth = maxWidth, FlowDirection = flow };
             layout.Append(text, format);
+            return Draw(layout, x, y, asPath);
+        }
+
+        private static SKBitmap Draw(TextLayout layout, float x, float y, bool asPath = false)
+        {
             using (var g = new GcSkiaGraphics(400, 200, false, Color.White) { DrawTextAsPath = asPath })
             {
                 g.DrawTextLayout(layout, new PointF(x, y));
@@ -98,6 +103,48 @@ namespace Imaging.Skia.Tests
                     bands++;
             Assert.Equal(kind == "double" ? 2 : 1, bands);
             Assert.InRange(Ink(bmp).Right, 10 + Em(651 * 6) - 1, 10 + Em(651 * 6) + 1);
+        }
+
+        // Three runs of "HH" (3084 font units each) keep their own colours and back colours, in the order of
+        // the flow; right to left, the first run ends at the right edge.
+        [Theory]
+        [InlineData(FlowDirection.LeftToRight)]
+        [InlineData(FlowDirection.RightToLeft)]
+        public void DrawTextLayout_DrawsEachRunInItsOwnFormat(FlowDirection flow)
+        {
+            var layout = new TextLayout { FlowDirection = flow };
+            layout.Append("HH", new TextFormat { Font = Sans, FontSize = 36, ForeColor = Color.Red });
+            layout.Append("HH", new TextFormat { Font = Sans, FontSize = 36, BackColor = Color.Yellow });
+            layout.Append("HH", new TextFormat { Font = Sans, FontSize = 36, ForeColor = Color.Blue });
+            SKBitmap bmp = Draw(layout, 10, 10);
+            float RunLeft(int run) => 10 + Em(3084) * (flow == FlowDirection.LeftToRight ? run : 2 - run);
+            // above the capitals, only the back colour has ink
+            SKRectI back = Ink(bmp, 12, 13);
+            Assert.InRange(back.Left, RunLeft(1) - 1, RunLeft(1) + 1);
+            Assert.InRange(back.Right, RunLeft(1) + Em(3084) - 1, RunLeft(1) + Em(3084) + 1);
+            Assert.Equal(SKColors.Yellow, bmp.GetPixel(back.MidX, 12));
+            // the middle of the first H's stem (201 to 403 font units) of each run
+            int stem = (int)(10 + Em(Sans.Ascent) - Em(700));
+            Assert.Equal(SKColors.Red, bmp.GetPixel((int)(RunLeft(0) + Em(302)), stem));
+            Assert.Equal(SKColors.Black, bmp.GetPixel((int)(RunLeft(1) + Em(302)), stem));
+            Assert.Equal(SKColors.Blue, bmp.GetPixel((int)(RunLeft(2) + Em(302)), stem));
+        }
+
+        // An underline over runs of 36 and 18 pt on one line is one line: the same rows under both runs,
+        // from the first run's start to the second's end.
+        [Fact]
+        public void DrawTextLayout_JoinsTheUnderlineOfRunsOfDifferentSizes()
+        {
+            var layout = new TextLayout();
+            layout.Append("   ", new TextFormat { Font = Sans, FontSize = 36, Underline = true });
+            layout.Append("   ", new TextFormat { Font = Sans, FontSize = 18, Underline = true });
+            SKBitmap bmp = Draw(layout, 10, 10);
+            int[] large = InkRows(bmp, (int)(10 + Em(651))), small = InkRows(bmp, (int)(10 + Em(651 * 3.5f)));
+            Assert.NotEmpty(large);
+            Assert.Equal(large, small);
+            SKRectI ink = Ink(bmp);
+            Assert.InRange(ink.Left, 9, 11);
+            Assert.InRange(ink.Right, 10 + Em(651 * 4.5f) - 1, 10 + Em(651 * 4.5f) + 1);
         }
 
         [Fact]
