@@ -608,7 +608,7 @@ namespace GrapeCity.Documents.Imaging.Skia
             if (codecResult != SKCodecResult.Success && codecResult != SKCodecResult.IncompleteInput)
             {
                 bmp.Dispose();
-                return;
+                throw new Exception(string.Format(Strings.ImageLoadingFailed, codecResult));
             }
 
             this.skBmp = bmp;
