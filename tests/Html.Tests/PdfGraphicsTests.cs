@@ -67,11 +67,12 @@ namespace Html.Tests
         }
 
         // with a browser from a URI, and with its own browser (obsolete) from a string: the content's size
-        // in points, without the page background
+        // in the graphics' units, as DrawHtml gives it, without the page background
         [Fact]
         public void MeasureHtml_GivesTheContentSize()
         {
             var g = new GcPdfDocument().Pages.Add().Graphics;
+            g.Resolution = 96;
             var file = HtmlFile();
             SizeF size1;
             try
@@ -84,12 +85,12 @@ namespace Html.Tests
                 File.Delete(file);
             }
             GcHtmlRenderer.PathToGcHtmlToPdf = Chromium.Path;
+            g.Resolution = 72;
             var size2 = g.MeasureHtml(Html, new HtmlToPdfFormat(false));
-            foreach (var size in new[] { size1, size2 })
-            {
-                Assert.Equal(153, size.Width, 1.5);
-                Assert.Equal(40.5, size.Height, 1.5);
-            }
+            Assert.Equal(204, size1.Width, 1.5);
+            Assert.Equal(54, size1.Height, 1.5);
+            Assert.Equal(153, size2.Width, 1.5);
+            Assert.Equal(40.5, size2.Height, 1.5);
         }
     }
 }

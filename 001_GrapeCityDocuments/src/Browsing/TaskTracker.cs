@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Browsing
         public async Task TrackAsync(Func<Task> taskFactory)
         {
             var task = taskFactory();
-            if (task.IsCompleted)
+            if (task.IsCompletedSuccessfully)
                 return;
             lock (pendingTasks) pendingTasks.Add(task);
             try

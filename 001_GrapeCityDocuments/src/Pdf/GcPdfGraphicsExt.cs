@@ -140,7 +140,10 @@ namespace GrapeCity.Documents.Pdf
 
 						contentBounds = PdfPageHelper.f(page, hasPageBackground);
 
-						return contentBounds.Size;
+						return new SizeF(
+							contentBounds.Size.Width * graphics.Resolution / 72,
+							contentBounds.Size.Height * graphics.Resolution / 72
+						);
 					}
 				}
 			}
