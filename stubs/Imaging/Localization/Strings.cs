@@ -1,4 +1,4 @@
-// Stand-in for outside (vendor) code: the imaging library's messages that part 002 reads.
+// Stand-in for outside (vendor) code: the imaging library's messages that Documents.Imaging.Skia reads.
 // Hidden resource names have their own name as the value.
 namespace GrapeCity.Documents.Imaging.Localization
 {
