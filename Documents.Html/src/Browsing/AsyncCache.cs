@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Browsing
       }
       // The key becomes argument {0} of the format: for example, the format "Key {0} not found"
       // with key 7 gives "Key 7 not found".
-      TValue local = await TaskTimeout.c<TValue>(tcs.Task, () => { this.RemoveWaiter(key, tcs); throw new HtmlException(string.Format(CultureInfo.CurrentCulture, this.timeoutMessageFormat, key)); }, 1000).ConfigureAwait(false);
+      TValue local = await TaskTimeout.WaitAsync<TValue>(tcs.Task, () => { this.RemoveWaiter(key, tcs); throw new HtmlException(string.Format(CultureInfo.CurrentCulture, this.timeoutMessageFormat, key)); }, 1000).ConfigureAwait(false);
       this.RemoveWaiter(key, tcs);
       return local;
     }
@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Browsing
         this.RemoveWaiter(key, tcs);
         return x;
       }
-      TValue local = await TaskTimeout.c<TValue>(tcs.Task, () => this.RemoveWaiter(key, tcs), 1000).ConfigureAwait(false);
+      TValue local = await TaskTimeout.WaitAsync<TValue>(tcs.Task, () => this.RemoveWaiter(key, tcs), 1000).ConfigureAwait(false);
       this.RemoveWaiter(key, tcs);
       return local;
     }

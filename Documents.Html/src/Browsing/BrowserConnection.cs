@@ -1,12 +1,12 @@
 /*
- * The DevTools connection of one browser. o wires a transport to the browser process and asks the
+ * The DevTools connection of one browser. CreateAsync wires a transport to the browser process and asks the
  * browser to report its targets; the browser's answer completes the process's ready source, which
- * f waits for. Commands go out as ConnectionRequest with a new id each and are answered through a
+ * WaitForReadyAsync waits for. Commands go out as ConnectionRequest with a new id each and are answered through a
  * pending task per id; an error reply fails that task with HtmlException. Events that carry a
  * session id go to that target's session; Target.attachedToTarget makes a new session and stores
  * it by target id in an AsyncCache, so the page that asked for the attachment can await it.
- * i opens a page: a new browser context, a target in it, attached, its page set up and the page
- * options applied. d closes the browser and ends its process. When the socket closes, or Abort is
+ * NewPageAsync opens a page: a new browser context, a target in it, attached, its page set up and the page
+ * options applied. CloseAsync closes the browser and ends its process. When the socket closes, or Abort is
  * called, every pending command fails and every session is told it is disconnected.
  */
 using System;
@@ -41,26 +41,26 @@ namespace GrapeCity.Documents.Browsing
     /// <summary>
     /// Whether the connection is open.
     /// </summary>
-    internal volatile bool s;
-    internal readonly BrowserProcess v;
-    internal readonly TimeoutOptions x;
+    internal volatile bool IsConnected;
+    internal readonly BrowserProcess BrowserProcess;
+    internal readonly TimeoutOptions Timeouts;
 
     private BrowserConnection(WebSocketTransport transport, TimeoutOptions timeouts, BrowserProcess process)
     {
       this.transport = transport;
-      this.x = timeouts;
-      this.v = process;
+      this.Timeouts = timeouts;
+      this.BrowserProcess = process;
       this.attachedTargets = new AsyncCache<string, TargetSession>(new ConcurrentDictionary<string, TargetSession>(), "Target {0} was not attached.");
     }
 
-    internal Process q => v.Process;
+    internal Process Process => BrowserProcess.Process;
 
-    internal static Task<BrowserConnection> o(WebSocketTransport transport, TimeoutOptions timeouts, BrowserProcess process)
+    internal static Task<BrowserConnection> CreateAsync(WebSocketTransport transport, TimeoutOptions timeouts, BrowserProcess process)
     {
       var connection = new BrowserConnection(transport, timeouts, process);
       transport.MessageReceived += connection.OnMessage;
       transport.Closed += () => connection.Abort(connection.closeReason);
-      connection.s = true;
+      connection.IsConnected = true;
       transport.Start();
       connection.SendAsync("Target.setDiscoverTargets", new { discover = true }).ContinueWith(t =>
       {
@@ -72,12 +72,12 @@ namespace GrapeCity.Documents.Browsing
       return Task.FromResult(connection);
     }
 
-    internal Task f(int milliseconds)
+    internal Task WaitForReadyAsync(int milliseconds)
     {
-      return TaskTimeout.d(v.ReadyCompletion.Task, milliseconds);
+      return TaskTimeout.WaitAsync(BrowserProcess.ReadyCompletion.Task, milliseconds);
     }
 
-    internal async Task<PageCore> i(PageOptions options)
+    internal async Task<PageCore> NewPageAsync(PageOptions options)
     {
       var context = await SendAsync<CreateBrowserContextResponse>("Target.createBrowserContext").ConfigureAwait(false);
       var created = await SendAsync("Target.createTarget", new { url = "about:blank", browserContextId = context.BrowserContextId }).ConfigureAwait(false);
@@ -86,12 +86,12 @@ namespace GrapeCity.Documents.Browsing
       var session = await attachedTargets.GetAsync(targetId).ConfigureAwait(false);
 
       var page = new BrowserPage(session);
-      var core = new PageCore(page, (options.TimeoutOptions ?? x).Clone(), context.BrowserContextId);
+      var core = new PageCore(page, (options.TimeoutOptions ?? Timeouts).Clone(), context.BrowserContextId);
       await page.InitializeAsync(options.Username, options.Password).ConfigureAwait(false);
       if (options.WindowSize.HasValue)
-        await core.y(options.WindowSize.Value).ConfigureAwait(false);
+        await core.SetWindowSizeAsync(options.WindowSize.Value).ConfigureAwait(false);
       if (options.DefaultBackgroundColor.HasValue)
-        await core.x(options.DefaultBackgroundColor.Value).ConfigureAwait(false);
+        await core.SetBackgroundColorAsync(options.DefaultBackgroundColor.Value).ConfigureAwait(false);
       if (options.DisableScriptExecution)
         await session.SendAsync("Emulation.setScriptExecutionDisabled", new EmulationSetScriptExecutionDisabledRequest { Value = true }).ConfigureAwait(false);
       if (options.IgnoreHTTPSErrors)
@@ -101,27 +101,27 @@ namespace GrapeCity.Documents.Browsing
       return core;
     }
 
-    internal async Task d()
+    internal async Task CloseAsync()
     {
-      if (s)
+      if (IsConnected)
       {
         try
         {
-          await TaskTimeout.d(SendAsync("Browser.close"), x.MaxCloseTime).ConfigureAwait(false);
+          await TaskTimeout.WaitAsync(SendAsync("Browser.close"), Timeouts.MaxCloseTime).ConfigureAwait(false);
         }
         catch (Exception)
         {
           // The browser closes the socket as it exits, which may fail the command.
         }
-        await v.WaitAsync(TimeSpan.FromMilliseconds(x.MaxCloseTime)).ConfigureAwait(false);
+        await BrowserProcess.WaitAsync(TimeSpan.FromMilliseconds(Timeouts.MaxCloseTime)).ConfigureAwait(false);
       }
       Abort(closeReason);
-      await v.CloseAsync().ConfigureAwait(false);
+      await BrowserProcess.CloseAsync().ConfigureAwait(false);
     }
 
     internal async Task<JObject> SendAsync(string method, object args = null, string sessionId = null)
     {
-      if (!s)
+      if (!IsConnected)
         throw new HtmlException(closeReason);
       var id = Interlocked.Increment(ref lastId);
       var source = new TaskCompletionSource<JObject>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -153,9 +153,9 @@ namespace GrapeCity.Documents.Browsing
     {
       lock (pending)
       {
-        if (!s)
+        if (!IsConnected)
           return;
-        s = false;
+        IsConnected = false;
         closeReason = reason;
       }
       transport.Close();

@@ -46,7 +46,7 @@ namespace GrapeCity.Documents.Browsing
 
     internal PageTarget PageTarget { get; } = new PageTarget();
     internal TargetSession Session { get; }
-    internal PageCore z { get; set; }
+    internal PageCore Core { get; set; }
     internal FrameNode MainFrame { get; private set; }
 
     /// <summary>
@@ -136,7 +136,7 @@ namespace GrapeCity.Documents.Browsing
           {
             Frame = frame,
             IsActive = (string)args["type"] != "BackForwardCacheRestore",
-            Result = new NavigationResult { q = payload["unreachableUrl"] == null }
+            Result = new NavigationResult { IsLoaded = payload["unreachableUrl"] == null }
           });
           break;
         }
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Browsing
           frame.IsFrame = false;
           if ((string)args["reason"] != "swap")
           {
-            frames.TryRemove(frame.o_, out _);
+            frames.TryRemove(frame.Id, out _);
             frame.Remove();
             frame.Session.MarkClosed();
           }

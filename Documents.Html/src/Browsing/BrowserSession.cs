@@ -79,7 +79,7 @@ namespace GrapeCity.Documents.Browsing
         {
             this.browserRef = new WeakReference<GcHtmlBrowser>(browser, false);
             this.connection = LaunchAsync(browserPath, options).GetAwaiter().GetResult();
-            this.process = this.connection.q;
+            this.process = this.connection.Process;
             BrowserSession.Register(this);
         }
 
@@ -88,7 +88,7 @@ namespace GrapeCity.Documents.Browsing
         internal HtmlPage NewPage(GcHtmlBrowser browser, Uri uri, PageOptions options)
         {
             PageCore page = null;
-            TimeoutOptions bj = options.TimeoutOptions ?? this.connection.x;
+            TimeoutOptions bj = options.TimeoutOptions ?? this.connection.Timeouts;
             using (new OperationScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
             {
                 page = BrowserSession.OpenPageAsync(uri, this.connection, options).GetAwaiter().GetResult();
@@ -103,7 +103,7 @@ namespace GrapeCity.Documents.Browsing
         internal HtmlPage NewPageFromUrl(GcHtmlBrowser browser, string url, PageOptions options)
         {
             PageCore page = null;
-            TimeoutOptions bj = options.TimeoutOptions ?? this.connection.x;
+            TimeoutOptions bj = options.TimeoutOptions ?? this.connection.Timeouts;
             using (new OperationScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
             {
                 page = BrowserSession.OpenPageFromUrlAsync(url, this.connection, options).GetAwaiter().GetResult();
@@ -122,9 +122,9 @@ namespace GrapeCity.Documents.Browsing
                 await launcher.InitializeAsync().ConfigureAwait(false);
                 try
                 {
-                    WebSocketTransport transport = await WebSocketTransport.o(new Uri(launcher.WebSocketUrl), options.WebSocketFactory).ConfigureAwait(false);
-                    BrowserConnection connection = await BrowserConnection.o(transport, timeoutOptions2, launcher).ConfigureAwait(false);
-                    await connection.f(timeoutOptions2.MaxLaunchTime).ConfigureAwait(false);
+                    WebSocketTransport transport = await WebSocketTransport.ConnectAsync(new Uri(launcher.WebSocketUrl), options.WebSocketFactory).ConfigureAwait(false);
+                    BrowserConnection connection = await BrowserConnection.CreateAsync(transport, timeoutOptions2, launcher).ConfigureAwait(false);
+                    await connection.WaitForReadyAsync(timeoutOptions2.MaxLaunchTime).ConfigureAwait(false);
                     return connection;
                 }
                 catch (Exception ex)
@@ -143,15 +143,15 @@ namespace GrapeCity.Documents.Browsing
 
         private static async Task<PageCore> OpenPageAsync(Uri uri, BrowserConnection connection, PageOptions options)
         {
-            PageCore page = await connection.i(options).ConfigureAwait(false);
-            NavigationResult result = await page.k(uri.AbsoluteUri, options.WaitUntil, null).ConfigureAwait(false);
-            if (result.q)
+            PageCore page = await connection.NewPageAsync(options).ConfigureAwait(false);
+            NavigationResult result = await page.GoToAsync(uri.AbsoluteUri, options.WaitUntil, null).ConfigureAwait(false);
+            if (result.IsLoaded)
             {
                 await BrowserSession.PreparePageAsync(page, options).ConfigureAwait(false);
             }
             else
             {
-                await page.br().ConfigureAwait(false);
+                await page.CloseAsync().ConfigureAwait(false);
                 page = null;
             }
             return page;
@@ -159,32 +159,32 @@ namespace GrapeCity.Documents.Browsing
 
         private static async Task<PageCore> OpenPageFromUrlAsync(string url, BrowserConnection connection, PageOptions options)
         {
-            PageCore page = await connection.i(options).ConfigureAwait(false);
-            await page.j(url, options.WaitUntil).ConfigureAwait(false);
+            PageCore page = await connection.NewPageAsync(options).ConfigureAwait(false);
+            await page.SetContentAsync(url, options.WaitUntil).ConfigureAwait(false);
             await BrowserSession.PreparePageAsync(page, options).ConfigureAwait(false);
             return page;
         }
 
         private static async Task PreparePageAsync(PageCore page, PageOptions options)
         {
-            JSHandle jSHandle = await page.c("document.fonts.ready").ConfigureAwait(false);
+            JSHandle jSHandle = await page.EvaluateHandleAsync("document.fonts.ready").ConfigureAwait(false);
             await jSHandle.DisposeAsync().ConfigureAwait(false);
             if (options.LoadLazyImages)
             {
-                int millisecondsTimeOut = page.aa_.MaxNavigationTime;
-                int num = (int)await page.ai("document.body.scrollHeight").ConfigureAwait(false);
-                Size size = await page.z().ConfigureAwait(false);
+                int millisecondsTimeOut = page.Timeouts.MaxNavigationTime;
+                int num = (int)await page.EvaluateTokenAsync("document.body.scrollHeight").ConfigureAwait(false);
+                Size size = await page.GetWindowSizeAsync().ConfigureAwait(false);
                 int height = size.Height;
                 if (height < num)
                 {
                     for (int i = height; i < num; i += height)
                     {
-                        await page.ai("window.scrollTo(0, " + i.ToString() + ")").ConfigureAwait(false);
-                        await page.@as(50, millisecondsTimeOut).ConfigureAwait(false);
+                        await page.EvaluateTokenAsync("window.scrollTo(0, " + i.ToString() + ")").ConfigureAwait(false);
+                        await page.WaitForNetworkIdleAsync(50, millisecondsTimeOut).ConfigureAwait(false);
                     }
-                    await page.ai("window.scrollTo(0, -1)").ConfigureAwait(false);
+                    await page.EvaluateTokenAsync("window.scrollTo(0, -1)").ConfigureAwait(false);
                 }
-                await page.@as(50, millisecondsTimeOut).ConfigureAwait(false);
+                await page.WaitForNetworkIdleAsync(50, millisecondsTimeOut).ConfigureAwait(false);
             }
         }
 
@@ -246,7 +246,7 @@ namespace GrapeCity.Documents.Browsing
                     while (this.lastPage != null) {
                         this.lastPage.DisposePage();
                     }
-                    this.connection.d().GetAwaiter().GetResult();
+                    this.connection.CloseAsync().GetAwaiter().GetResult();
                     BrowserSession.Unregister(this);
                 }
             }

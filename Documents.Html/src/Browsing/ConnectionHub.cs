@@ -51,7 +51,7 @@ namespace GrapeCity.Documents.Browsing
         process.BeginErrorReadLine();
 
         var launchTime = browserProcess.DebugPort;
-        await TaskTimeout.c(urlSource.Task, () => throw new HtmlException(
+        await TaskTimeout.WaitAsync(urlSource.Task, () => throw new HtmlException(
           $"The browser did not start within {launchTime} ms.{Environment.NewLine}{browserProcess.Output}"), launchTime).ConfigureAwait(false);
       }
 

@@ -38,12 +38,12 @@ namespace GrapeCity.Documents.Browsing
   }
 
   /// <summary>
-  /// The outcome of a navigation: q is true when the document loaded, false when the browser
+  /// The outcome of a navigation: IsLoaded is true when the document loaded, false when the browser
   /// could not load it.
   /// </summary>
   internal class NavigationResult
   {
-    internal bool q { get; set; }
+    internal bool IsLoaded { get; set; }
   }
 
   /// <summary>

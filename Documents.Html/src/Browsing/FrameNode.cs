@@ -1,5 +1,5 @@
 /*
- * One frame of a page: its id (o_), the load states it has reached, its child frames and the
+ * One frame of a page: its id, the load states it has reached, its child frames and the
  * PageSession that evaluates scripts in it. IsFrame turns false when the frame leaves the page's
  * process (a cross-site frame moved to its own target): such a child is then skipped when the
  * page's load states are checked, because its events no longer reach this page. Children is
@@ -14,7 +14,7 @@ namespace GrapeCity.Documents.Browsing
   {
     internal FrameNode(BrowserPage page, string id, FrameNode parent)
     {
-      o_ = id;
+      Id = id;
       Parent = parent;
       IsFrame = true;
       Children = new List<FrameNode>();
@@ -23,7 +23,7 @@ namespace GrapeCity.Documents.Browsing
         parent.Children = new List<FrameNode>(parent.Children) { this };
     }
 
-    internal string o_ { get; }
+    internal string Id { get; }
     internal FrameNode Parent { get; }
     internal bool IsFrame { get; set; }
     internal PageLoadStates LifecycleState { get; set; }

@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Browsing
       {
         session.Connection.Abort($"{operation} timed out after {timeout} ms.");
         session.ForceClose();
-        session.Connection.v.CloseAsync();
+        session.Connection.BrowserProcess.CloseAsync();
       }, null, timeout, Timeout.Infinite);
     }
 

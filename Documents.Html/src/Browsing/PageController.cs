@@ -1,6 +1,6 @@
 /*
  * Links a page core to its public page object and to the session that tracks it. The constructor
- * registers the controller with the session. Close waits synchronously on the core's br() task and
+ * registers the controller with the session. Close waits synchronously on the core's CloseAsync task and
  * unregisters only after that returns. The next and previous fields make each controller a node in
  * a doubly linked list.
  */
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Browsing
       session.AddPage(this);
     }
 
-    internal PageCore Session
+    internal PageCore Core
     {
       get
       {
@@ -50,7 +50,7 @@ namespace GrapeCity.Documents.Browsing
 
     internal void Close()
     {
-      this.pageCore.br().GetAwaiter().GetResult();
+      this.pageCore.CloseAsync().GetAwaiter().GetResult();
       this.browserSession.RemovePage(this);
     }
 

@@ -1,6 +1,6 @@
 /*
  * One browser page: navigates, evaluates scripts in its main frame, sizes its window, takes
- * screenshots and prints it to PDF, and closes it. aa_ holds the page's own copy of the time
+ * screenshots and prints it to PDF, and closes it. Timeouts holds the page's own copy of the time
  * limits. A navigation or reload clears the main frame's load states first and then waits for
  * the requested ones, or fails after MaxNavigationTime. Screenshots capture the visible area, the
  * whole content (FullPage) or the clip, at the options' scale, as PNG, JPEG (with its quality) or
@@ -25,25 +25,25 @@ namespace GrapeCity.Documents.Browsing
     private readonly BrowserPage page;
     private readonly string browserContextId;
 
-    internal readonly TimeoutOptions aa_;
+    internal readonly TimeoutOptions Timeouts;
 
     internal PageCore(BrowserPage page, TimeoutOptions timeouts, string browserContextId)
     {
       this.page = page;
-      this.aa_ = timeouts;
+      this.Timeouts = timeouts;
       this.browserContextId = browserContextId;
-      page.z = this;
+      page.Core = this;
     }
 
     private TargetSession Session => page.Session;
     private PageSession Main => page.MainFrame.Session;
 
-    internal Task<NavigationResult> k(string url, PageLoadStates waitUntil, string referrer)
+    internal Task<NavigationResult> GoToAsync(string url, PageLoadStates waitUntil, string referrer)
     {
-      return NavigateAsync("Page.navigate", new { url, referrer, frameId = page.MainFrame.o_ }, waitUntil);
+      return NavigateAsync("Page.navigate", new { url, referrer, frameId = page.MainFrame.Id }, waitUntil);
     }
 
-    internal Task ap(PageLoadStates waitUntil)
+    internal Task ReloadAsync(PageLoadStates waitUntil)
     {
       return NavigateAsync("Page.reload", null, waitUntil);
     }
@@ -52,67 +52,67 @@ namespace GrapeCity.Documents.Browsing
     {
       var frame = page.MainFrame;
       frame.LifecycleState = 0;
-      using (var waiter = new PageLoadWaiter(page, frame, waitUntil, aa_.MaxNavigationTime))
+      using (var waiter = new PageLoadWaiter(page, frame, waitUntil, Timeouts.MaxNavigationTime))
       {
         var response = await Session.SendAsync(method, args).ConfigureAwait(false);
         if (!string.IsNullOrEmpty((string)response["errorText"]))
-          return new NavigationResult { q = false };
+          return new NavigationResult { IsLoaded = false };
         // A navigation within the same document starts no new document and reports no load states.
         if (method == "Page.navigate" && response["loaderId"] == null)
-          return new NavigationResult { q = true };
+          return new NavigationResult { IsLoaded = true };
         await (await Task.WhenAny(waiter.Completion, waiter.Ready).ConfigureAwait(false)).ConfigureAwait(false);
-        return waiter.ActiveFrame ?? new NavigationResult { q = true };
+        return waiter.ActiveFrame ?? new NavigationResult { IsLoaded = true };
       }
     }
 
-    internal Task j(string html, PageLoadStates waitUntil)
+    internal Task SetContentAsync(string html, PageLoadStates waitUntil)
     {
       return Main.NavigateTo(html, waitUntil);
     }
 
-    internal Task<JSHandle> c(string script)
+    internal Task<JSHandle> EvaluateHandleAsync(string script)
     {
       return Main.EvaluateHandle(script);
     }
 
-    internal Task<JToken> ai(string script)
+    internal Task<JToken> EvaluateTokenAsync(string script)
     {
       return Main.EvaluateToken(script);
     }
 
-    internal Task<T> aj<T>(string script)
+    internal Task<T> EvaluateValueAsync<T>(string script)
     {
       return Main.EvaluateValue<T>(script);
     }
 
-    internal Task<string> af()
+    internal Task<string> GetTitleAsync()
     {
       return Main.GetTitle();
     }
 
-    internal Task<string> i()
+    internal Task<string> GetContentAsync()
     {
       return Main.GetPageContent();
     }
 
-    internal async Task<Size> z()
+    internal async Task<Size> GetWindowSizeAsync()
     {
       var size = await Main.EvaluateToken("[window.innerWidth, window.innerHeight]").ConfigureAwait(false);
       return new Size((int)size[0], (int)size[1]);
     }
 
-    internal Task y(Size size)
+    internal Task SetWindowSizeAsync(Size size)
     {
       return Session.SendAsync("Emulation.setDeviceMetricsOverride", new EmulationSetDeviceMetricsOverrideRequest { Width = size.Width, Height = size.Height });
     }
 
-    internal async Task<Size> aa()
+    internal async Task<Size> GetContentSizeAsync()
     {
       var content = (await Session.SendAsync("Page.getLayoutMetrics").ConfigureAwait(false))["cssContentSize"];
       return new Size((int)Math.Ceiling((double)content["width"]), (int)Math.Ceiling((double)content["height"]));
     }
 
-    internal Task x(Color color)
+    internal Task SetBackgroundColorAsync(Color color)
     {
       return Session.SendAsync("Emulation.setDefaultBackgroundColorOverride", new EmulationSetDefaultBackgroundColorOverrideRequest
       {
@@ -120,12 +120,12 @@ namespace GrapeCity.Documents.Browsing
       });
     }
 
-    internal Task w()
+    internal Task ResetBackgroundColorAsync()
     {
       return Session.SendAsync("Emulation.setDefaultBackgroundColorOverride", new EmulationSetDefaultBackgroundColorOverrideRequest());
     }
 
-    internal async Task @as(int idleTime, int maxTimeout)
+    internal async Task WaitForNetworkIdleAsync(int idleTime, int maxTimeout)
     {
       var watch = Stopwatch.StartNew();
       while (watch.ElapsedMilliseconds < maxTimeout)
@@ -138,7 +138,7 @@ namespace GrapeCity.Documents.Browsing
       }
     }
 
-    internal async Task<byte[]> u(ImageOptions options)
+    internal async Task<byte[]> ScreenshotDataAsync(ImageOptions options)
     {
       var format = options is JpegOptions ? "jpeg" : options is WebpOptions ? "webp" : "png";
       RectangleF clip;
@@ -148,7 +148,7 @@ namespace GrapeCity.Documents.Browsing
       }
       else if (options.FullPage)
       {
-        clip = new RectangleF(PointF.Empty, await aa().ConfigureAwait(false));
+        clip = new RectangleF(PointF.Empty, await GetContentSizeAsync().ConfigureAwait(false));
       }
       else
       {
@@ -165,18 +165,18 @@ namespace GrapeCity.Documents.Browsing
       return Convert.FromBase64String((string)response["data"]);
     }
 
-    internal async Task s(string path, ImageOptions options)
+    internal async Task ScreenshotAsync(string path, ImageOptions options)
     {
-      File.WriteAllBytes(path, await u(options).ConfigureAwait(false));
+      File.WriteAllBytes(path, await ScreenshotDataAsync(options).ConfigureAwait(false));
     }
 
-    internal async Task t(Stream stream, ImageOptions options)
+    internal async Task ScreenshotAsync(Stream stream, ImageOptions options)
     {
-      var bytes = await u(options).ConfigureAwait(false);
+      var bytes = await ScreenshotDataAsync(options).ConfigureAwait(false);
       await stream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
     }
 
-    internal async Task<byte[]> n(PdfOptions options)
+    internal async Task<byte[]> PdfDataAsync(PdfOptions options)
     {
       var margins = options.Margins ?? new PdfMargins();
       double? width = options.PageWidth, height = options.PageHeight;
@@ -207,23 +207,23 @@ namespace GrapeCity.Documents.Browsing
         preferCSSPageSize = options.PreferCSSPageSize,
         // The --disable-pdf-tagging launch flag reaches only Chromium's own command-line printing,
         // so a browser launched with it is asked here for an untagged PDF.
-        generateTaggedPDF = !Session.Connection.q.StartInfo.Arguments.Contains("--disable-pdf-tagging")
+        generateTaggedPDF = !Session.Connection.Process.StartInfo.Arguments.Contains("--disable-pdf-tagging")
       }).ConfigureAwait(false);
       return Convert.FromBase64String((string)response["data"]);
     }
 
-    internal async Task l(string path, PdfOptions options)
+    internal async Task PdfAsync(string path, PdfOptions options)
     {
-      File.WriteAllBytes(path, await n(options).ConfigureAwait(false));
+      File.WriteAllBytes(path, await PdfDataAsync(options).ConfigureAwait(false));
     }
 
-    internal async Task m(Stream stream, PdfOptions options)
+    internal async Task PdfAsync(Stream stream, PdfOptions options)
     {
-      var bytes = await n(options).ConfigureAwait(false);
+      var bytes = await PdfDataAsync(options).ConfigureAwait(false);
       await stream.WriteAsync(bytes, 0, bytes.Length).ConfigureAwait(false);
     }
 
-    internal async Task br()
+    internal async Task CloseAsync()
     {
       await page.CloseAsync().ConfigureAwait(false);
       try

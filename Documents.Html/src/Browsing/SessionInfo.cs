@@ -1,7 +1,8 @@
 /*
  * A frame's script context: evaluates expressions, and calls functions with arguments, in that
- * context. c and f return a handle to the result, which stays in the page; a and d return the
- * result by value as a JToken, and b and e convert it to T. Promises are awaited. A script that
+ * context. EvaluateHandle and EvaluateHandleWithArgs return a handle to the result, which stays in
+ * the page; EvaluateToken and EvaluateTokenWithArgs return the result by value as a JToken, and
+ * EvaluateValue and EvaluateValueWithArgs convert it to T. Promises are awaited. A script that
  * throws fails the call with HtmlException carrying the script's error.
  */
 using System.Linq;
@@ -23,35 +24,35 @@ namespace GrapeCity.Documents.Browsing
       this.contextId = contextId;
     }
 
-    internal async Task<JSHandle> c(string expression)
+    internal async Task<JSHandle> EvaluateHandle(string expression)
     {
       return new JSHandle(session, await Evaluate(expression, false).ConfigureAwait(false));
     }
 
-    internal async Task<JSHandle> f(string function, object[] args)
+    internal async Task<JSHandle> EvaluateHandleWithArgs(string function, object[] args)
     {
       return new JSHandle(session, await Call(function, args, false).ConfigureAwait(false));
     }
 
-    internal async Task<JToken> a(string expression)
+    internal async Task<JToken> EvaluateToken(string expression)
     {
       return (await Evaluate(expression, true).ConfigureAwait(false)).Value;
     }
 
-    internal async Task<JToken> d(string function, object[] args)
+    internal async Task<JToken> EvaluateTokenWithArgs(string function, object[] args)
     {
       return (await Call(function, args, true).ConfigureAwait(false)).Value;
     }
 
-    internal async Task<T> b<T>(string expression)
+    internal async Task<T> EvaluateValue<T>(string expression)
     {
-      var value = await a(expression).ConfigureAwait(false);
+      var value = await EvaluateToken(expression).ConfigureAwait(false);
       return value == null ? default(T) : value.ToObject<T>();
     }
 
-    internal async Task<T> e<T>(string function, object[] args)
+    internal async Task<T> EvaluateValueWithArgs<T>(string function, object[] args)
     {
-      var value = await d(function, args).ConfigureAwait(false);
+      var value = await EvaluateTokenWithArgs(function, args).ConfigureAwait(false);
       return value == null ? default(T) : value.ToObject<T>();
     }
 

@@ -1,7 +1,7 @@
 /*
- * Awaits a task for at most a given time. When the time passes, c runs the caller's callback,
- * which may throw its own exception, and otherwise throws TimeoutException; d has no callback of
- * its own. The timer is cancelled as soon as the task finishes first.
+ * Awaits a task for at most a given time. When the time passes, WaitAsync runs the caller's callback,
+ * which may throw its own exception, and otherwise throws TimeoutException; the overload without a
+ * callback has none. The timer is cancelled as soon as the task finishes first.
  */
 using System;
 using System.Threading;
@@ -11,7 +11,7 @@ namespace GrapeCity.Documents.Browsing
 {
   internal static class TaskTimeout
   {
-    internal static async Task<T> c<T>(Task<T> task, Action onTimeout, int milliseconds)
+    internal static async Task<T> WaitAsync<T>(Task<T> task, Action onTimeout, int milliseconds)
     {
       using (var cts = new CancellationTokenSource())
       {
@@ -26,9 +26,9 @@ namespace GrapeCity.Documents.Browsing
       return await task.ConfigureAwait(false);
     }
 
-    internal static Task<T> d<T>(Task<T> task, int milliseconds)
+    internal static Task<T> WaitAsync<T>(Task<T> task, int milliseconds)
     {
-      return c(task, () => { }, milliseconds);
+      return WaitAsync(task, () => { }, milliseconds);
     }
   }
 }

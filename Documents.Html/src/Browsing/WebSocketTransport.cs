@@ -1,5 +1,5 @@
 /*
- * Carries DevTools messages over the browser's WebSocket. o connects, through the user's factory
+ * Carries DevTools messages over the browser's WebSocket. ConnectAsync connects, through the user's factory
  * when there is one, or else with a ClientWebSocket. Start begins a receive loop that joins the
  * frames of each text message and raises MessageReceived with it, in arrival order, and raises
  * Closed once when the socket closes or fails. Sends are serialized, because a WebSocket allows
@@ -28,7 +28,7 @@ namespace GrapeCity.Documents.Browsing
     internal event Action<string> MessageReceived;
     internal event Action Closed;
 
-    internal static async Task<WebSocketTransport> o(Uri url, WebSocketFactory factory)
+    internal static async Task<WebSocketTransport> ConnectAsync(Uri url, WebSocketFactory factory)
     {
       WebSocket socket;
       if (factory != null)

@@ -193,14 +193,14 @@ namespace GrapeCity.Documents.Html
             get
             {
                 ThrowIfDisposed();
-                return _internal.Connection.x;
+                return _internal.Connection.Timeouts;
             }
         }
 
         /// <summary>
         /// Determines whether this session is connected to DevTools.
         /// </summary>
-        public bool IsConnected => !_disposed && _internal.Connection.s;
+        public bool IsConnected => !_disposed && _internal.Connection.IsConnected;
 
         /// <summary>
         /// Contains the text written to the Chromium error stream.
@@ -210,7 +210,7 @@ namespace GrapeCity.Documents.Html
             get
             {
                 ThrowIfDisposed();
-                return _internal.Connection.v.Output;
+                return _internal.Connection.BrowserProcess.Output;
             }
         }
 
@@ -252,7 +252,7 @@ namespace GrapeCity.Documents.Html
         public void ClearErrorLog()
         {
             ThrowIfDisposed();
-            _internal.Connection.v.ClearOutput();
+            _internal.Connection.BrowserProcess.ClearOutput();
         }
 
         private void ThrowIfDisposed()

@@ -294,7 +294,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.ClearOutput();
+                i.Connection.BrowserProcess.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = format.DefaultBackgroundColor,
@@ -327,7 +327,7 @@ namespace GrapeCity.Documents.Html
                         page.CropBitmap(bitmap, pngOptions, left, top, right, bottom);
                     }
                 }
-                LastLogMessage = i.Connection.v.Output;
+                LastLogMessage = i.Connection.BrowserProcess.Output;
             }
             return bitmap.HasImage;
         }
@@ -353,7 +353,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.ClearOutput();
+                i.Connection.BrowserProcess.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = settings.DefaultBackgroundColor,
@@ -370,7 +370,7 @@ namespace GrapeCity.Documents.Html
                     };
                     page.SaveAsPng(outputStream, pngOptions);
                 }
-                LastLogMessage = i.Connection.v.Output;
+                LastLogMessage = i.Connection.BrowserProcess.Output;
             }
             return true;
         }
@@ -395,7 +395,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.ClearOutput();
+                i.Connection.BrowserProcess.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = settings.DefaultBackgroundColor,
@@ -412,7 +412,7 @@ namespace GrapeCity.Documents.Html
                     };
                     page.SaveAsPng(outputFilePath, pngOptions);
                 }
-                LastLogMessage = i.Connection.v.Output;
+                LastLogMessage = i.Connection.BrowserProcess.Output;
             }
             return true;
         }
@@ -437,7 +437,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.ClearOutput();
+                i.Connection.BrowserProcess.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = settings.DefaultBackgroundColor,
@@ -455,7 +455,7 @@ namespace GrapeCity.Documents.Html
                     };
                     page.SaveAsJpeg(outputStream, jpegOptions);
                 }
-                LastLogMessage = i.Connection.v.Output;
+                LastLogMessage = i.Connection.BrowserProcess.Output;
             }
             return true;
         }
@@ -480,7 +480,7 @@ namespace GrapeCity.Documents.Html
             {
                 var i = browser.BrowserSession;
                 i.PrimaryLimiter = _ist;
-                i.Connection.v.ClearOutput();
+                i.Connection.BrowserProcess.ClearOutput();
                 var pageOptions = new PageOptions
                 {
                     DefaultBackgroundColor = settings.DefaultBackgroundColor,
@@ -498,7 +498,7 @@ namespace GrapeCity.Documents.Html
                     };
                     page.SaveAsJpeg(outputFilePath, jpegOptions);
                 }
-                LastLogMessage = i.Connection.v.Output;
+                LastLogMessage = i.Connection.BrowserProcess.Output;
             }
             return true;
         }
@@ -522,7 +522,7 @@ namespace GrapeCity.Documents.Html
             using (var browser = new GcHtmlBrowser(ResolveExecutablePath(), GetLaunchOptions(settings.TaggedPdf)))
             {
                 var i = browser.BrowserSession;
-                i.Connection.v.ClearOutput();
+                i.Connection.BrowserProcess.ClearOutput();
                 i.SecondaryLimiter = _pdg;
                 var pageOptions = new PageOptions
                 {
@@ -552,7 +552,7 @@ namespace GrapeCity.Documents.Html
 
                     page.SaveAsPdf(outputStream, pdfOptions);
                 }
-                LastLogMessage = i.Connection.v.Output;
+                LastLogMessage = i.Connection.BrowserProcess.Output;
             }
             return true;
         }
@@ -576,7 +576,7 @@ namespace GrapeCity.Documents.Html
             using (var browser = new GcHtmlBrowser(ResolveExecutablePath(), GetLaunchOptions(settings.TaggedPdf)))
             {
                 var i = browser.BrowserSession;
-                i.Connection.v.ClearOutput();
+                i.Connection.BrowserProcess.ClearOutput();
                 i.SecondaryLimiter = _pdg;
                 var pageOptions = new PageOptions
                 {
@@ -606,7 +606,7 @@ namespace GrapeCity.Documents.Html
 
                     page.SaveAsPdf(outputFilePath, pdfOptions);
                 }
-                LastLogMessage = i.Connection.v.Output;
+                LastLogMessage = i.Connection.BrowserProcess.Output;
             }
             return true;
         }

@@ -84,7 +84,7 @@ namespace GrapeCity.Documents.Html
         {
           throw new ObjectDisposedException(nameof(HtmlPage));
         }
-        return _PageCtx.Session.aa_;
+        return _PageCtx.Core.Timeouts;
       }
     }
 
@@ -94,7 +94,7 @@ namespace GrapeCity.Documents.Html
     public string GetTitle()
     {
       CheckDisposed();
-      return _PageCtx.Session.af().GetAwaiter().GetResult();
+      return _PageCtx.Core.GetTitleAsync().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -104,7 +104,7 @@ namespace GrapeCity.Documents.Html
     public void SetDefaultBackgroundColor(System.Drawing.Color color)
     {
       CheckDisposed();
-      this._PageCtx.Session.x(color).GetAwaiter().GetResult();
+      this._PageCtx.Core.SetBackgroundColorAsync(color).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -113,7 +113,7 @@ namespace GrapeCity.Documents.Html
     public void ResetDefaultBackgroundColor()
     {
       CheckDisposed();
-      this._PageCtx.Session.w().GetAwaiter().GetResult();
+      this._PageCtx.Core.ResetBackgroundColorAsync().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ namespace GrapeCity.Documents.Html
     public Size GetWindowSize()
     {
       CheckDisposed();
-      return _PageCtx.Session.z().GetAwaiter().GetResult();
+      return _PageCtx.Core.GetWindowSizeAsync().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -133,7 +133,7 @@ namespace GrapeCity.Documents.Html
     public void SetWindowSize(System.Drawing.Size windowSize)
     {
       CheckDisposed();
-      this._PageCtx.Session.y(windowSize).GetAwaiter().GetResult();
+      this._PageCtx.Core.SetWindowSizeAsync(windowSize).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -143,7 +143,7 @@ namespace GrapeCity.Documents.Html
     public Size GetContentSize()
     {
       CheckDisposed();
-      return _PageCtx.Session.aa().GetAwaiter().GetResult();
+      return _PageCtx.Core.GetContentSizeAsync().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -152,7 +152,7 @@ namespace GrapeCity.Documents.Html
     public string GetContent()
     {
       CheckDisposed();
-      return _PageCtx.Session.i().GetAwaiter().GetResult();
+      return _PageCtx.Core.GetContentAsync().GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -167,7 +167,7 @@ namespace GrapeCity.Documents.Html
         throw new ArgumentNullException(nameof(html));
       }
       CheckDisposed();
-      this._PageCtx.Session.j(html, waitUntil).GetAwaiter().GetResult();
+      this._PageCtx.Core.SetContentAsync(html, waitUntil).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -177,7 +177,7 @@ namespace GrapeCity.Documents.Html
     public void Reload(PageLoadStates waitUntil = PageLoadStates.Load)
     {
       CheckDisposed();
-      _PageCtx.Session.ap(waitUntil).GetAwaiter().GetResult();
+      _PageCtx.Core.ReloadAsync(waitUntil).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -192,7 +192,7 @@ namespace GrapeCity.Documents.Html
     public void WaitForNetworkIdle(int idleTime = 500, int maxTimeout = 30000)
     {
       CheckDisposed();
-      _PageCtx.Session.@as(idleTime, maxTimeout).GetAwaiter().GetResult();
+      _PageCtx.Core.WaitForNetworkIdleAsync(idleTime, maxTimeout).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Html
     public T EvaluateExpression<T>(string script)
     {
       this.CheckDisposed();
-      return this._PageCtx.Session.aj<T>(script).GetAwaiter().GetResult();
+      return this._PageCtx.Core.EvaluateValueAsync<T>(script).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -231,10 +231,10 @@ namespace GrapeCity.Documents.Html
       }
       byte[] imageBytes;
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.Render"))
         {
-          imageBytes = page.u(options).GetAwaiter().GetResult();
+          imageBytes = page.ScreenshotDataAsync(options).GetAwaiter().GetResult();
         }
       }
       bitmap.Load(imageBytes, 0);
@@ -260,10 +260,10 @@ namespace GrapeCity.Documents.Html
       }
       byte[] imageBytes;
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.RenderAndCrop"))
         {
-          imageBytes = page.u(options).GetAwaiter().GetResult();
+          imageBytes = page.ScreenshotDataAsync(options).GetAwaiter().GetResult();
         }
       }
       using (var tempBitmap = new GcBitmap(imageBytes))
@@ -373,10 +373,10 @@ namespace GrapeCity.Documents.Html
       }
       byte[] imageBytes;
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.RenderAndCrop"))
         {
-          imageBytes = page.u(options).GetAwaiter().GetResult();
+          imageBytes = page.ScreenshotDataAsync(options).GetAwaiter().GetResult();
         }
       }
 
@@ -456,10 +456,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.SaveAsPng"))
         {
-          page.s(outputFilePath, options).GetAwaiter().GetResult();
+          page.ScreenshotAsync(outputFilePath, options).GetAwaiter().GetResult();
         }
       }
     }
@@ -487,10 +487,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.SaveAsPng"))
         {
-          page.t(outputStream, options).GetAwaiter().GetResult();
+          page.ScreenshotAsync(outputStream, options).GetAwaiter().GetResult();
         }
       }
     }
@@ -514,10 +514,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.ToPngBytes"))
         {
-          return page.u(options).GetAwaiter().GetResult();
+          return page.ScreenshotDataAsync(options).GetAwaiter().GetResult();
         }
       }
     }
@@ -545,10 +545,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.SaveAsJpeg"))
         {
-          page.s(outputFilePath, options).GetAwaiter().GetResult();
+          page.ScreenshotAsync(outputFilePath, options).GetAwaiter().GetResult();
         }
       }
     }
@@ -576,10 +576,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.SaveAsJpeg"))
         {
-          page.t(outputStream, options).GetAwaiter().GetResult();
+          page.ScreenshotAsync(outputStream, options).GetAwaiter().GetResult();
         }
       }
     }
@@ -603,10 +603,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.ToJpegBytes"))
         {
-          return page.u(options).GetAwaiter().GetResult();
+          return page.ScreenshotDataAsync(options).GetAwaiter().GetResult();
         }
       }
     }
@@ -634,10 +634,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.SaveAsWebp"))
         {
-          page.s(outputFilePath, options).GetAwaiter().GetResult();
+          page.ScreenshotAsync(outputFilePath, options).GetAwaiter().GetResult();
         }
       }
     }
@@ -665,10 +665,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.SaveAsWebp"))
         {
-          page.t(outputStream, options).GetAwaiter().GetResult();
+          page.ScreenshotAsync(outputStream, options).GetAwaiter().GetResult();
         }
       }
     }
@@ -692,10 +692,10 @@ namespace GrapeCity.Documents.Html
         ContextInitializer.Validate(ctx.PrimaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxScreenshotCaptureTime;
+        var capTimeout = page.Timeouts.MaxScreenshotCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.ToWebpBytes"))
         {
-          return page.u(options).GetAwaiter().GetResult();
+          return page.ScreenshotDataAsync(options).GetAwaiter().GetResult();
         }
       }
     }
@@ -723,10 +723,10 @@ namespace GrapeCity.Documents.Html
         PdfContextInitializer.Validate(ctx.SecondaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxPdfCaptureTime;
+        var capTimeout = page.Timeouts.MaxPdfCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.SaveAsPdf"))
         {
-          page.l(outputFilePath, options).GetAwaiter().GetResult();
+          page.PdfAsync(outputFilePath, options).GetAwaiter().GetResult();
         }
       }
     }
@@ -754,10 +754,10 @@ namespace GrapeCity.Documents.Html
         PdfContextInitializer.Validate(ctx.SecondaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxPdfCaptureTime;
+        var capTimeout = page.Timeouts.MaxPdfCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.SaveAsPdf"))
         {
-          page.m(outputStream, options).GetAwaiter().GetResult();
+          page.PdfAsync(outputStream, options).GetAwaiter().GetResult();
         }
       }
     }
@@ -781,10 +781,10 @@ namespace GrapeCity.Documents.Html
         PdfContextInitializer.Validate(ctx.SecondaryLimiter);
       }
       {
-        var capTimeout = page.aa_.MaxPdfCaptureTime;
+        var capTimeout = page.Timeouts.MaxPdfCaptureTime;
         using (new OperationScope(ctx, capTimeout, "HtmlPage.ToPdfBytes"))
         {
-          return page.n(options).GetAwaiter().GetResult();
+          return page.PdfDataAsync(options).GetAwaiter().GetResult();
         }
       }
     }

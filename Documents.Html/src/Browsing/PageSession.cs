@@ -31,7 +31,7 @@ namespace GrapeCity.Documents.Browsing
         {
             this.target = target;
             this.page = page;
-            this.timeouts = page.z.aa_;
+            this.timeouts = page.Core.Timeouts;
             // Passing null creates the first pending source, so GetSession has a task to hand out
             // before any session exists.
             this.SetSessionResult(null);
@@ -73,39 +73,39 @@ namespace GrapeCity.Documents.Browsing
             // Checked only when called, so tasks already handed out before MarkClosed are not
             // affected.
             if (this.closed)
-                throw new HtmlException(string.Format(Strings.Str19, this.Target.o_));
+                throw new HtmlException(string.Format(Strings.Str19, this.Target.Id));
             return this.sessionSource.Task;
         }
 
         internal async Task<JSHandle> EvaluateHandle(string text)
         {
-            var _page = (await this.GetSession().ConfigureAwait(false));
-            return await _page.c(text).ConfigureAwait(false);
+            var context = await this.GetSession().ConfigureAwait(false);
+            return await context.EvaluateHandle(text).ConfigureAwait(false);
         }
         internal async Task<JSHandle> EvaluateHandleWithArgs(string text, params object[] args)
         {
-            var _page = (await this.GetSession().ConfigureAwait(false));
-            return await _page.f(text, args).ConfigureAwait(false);
+            var context = await this.GetSession().ConfigureAwait(false);
+            return await context.EvaluateHandleWithArgs(text, args).ConfigureAwait(false);
         }
         internal async Task<T> EvaluateValue<T>(string text)
         {
-            var _page = (await this.GetSession().ConfigureAwait(false));
-            return await _page.b<T>(text).ConfigureAwait(false);
+            var context = await this.GetSession().ConfigureAwait(false);
+            return await context.EvaluateValue<T>(text).ConfigureAwait(false);
         }
         internal async Task<JToken> EvaluateToken(string text)
         {
-            var _page = (await this.GetSession().ConfigureAwait(false));
-            return await _page.a(text).ConfigureAwait(false);
+            var context = await this.GetSession().ConfigureAwait(false);
+            return await context.EvaluateToken(text).ConfigureAwait(false);
         }
         internal async Task<T> EvaluateValueWithArgs<T>(string text, params object[] args)
         {
-            var _page = (await this.GetSession().ConfigureAwait(false));
-            return await _page.e<T>(text, args).ConfigureAwait(false);
+            var context = await this.GetSession().ConfigureAwait(false);
+            return await context.EvaluateValueWithArgs<T>(text, args).ConfigureAwait(false);
         }
         internal async Task<JToken> EvaluateTokenWithArgs(string text, params object[] args)
         {
-            var _page = (await this.GetSession().ConfigureAwait(false));
-            return await _page.d(text, args).ConfigureAwait(false);
+            var context = await this.GetSession().ConfigureAwait(false);
+            return await context.EvaluateTokenWithArgs(text, args).ConfigureAwait(false);
         }
         internal async Task<string> GetPageContent()
         {
@@ -119,12 +119,12 @@ namespace GrapeCity.Documents.Browsing
             // document.open, write and close replace the frame's whole document. The markup goes
             // in as an argument, not spliced into the script text.
             await this.EvaluateTokenWithArgs("html => {\r\n                    document.open();\r\n                    document.write(html);\r\n                    document.close();\r\n                }", html).ConfigureAwait(false);
-            using (var a = new PageLoadWaiter(this.page, this.Target, states, maxNavigationTime))
+            using (var waiter = new PageLoadWaiter(this.page, this.Target, states, maxNavigationTime))
             {
                 // WhenAny returns whichever task finishes first. Awaiting that task again passes
                 // on its fault or cancellation, and the using block disposes the waiter either
                 // way.
-                await (await Task.WhenAny(a.Completion, a.Ready).ConfigureAwait(false)).ConfigureAwait(false);
+                await (await Task.WhenAny(waiter.Completion, waiter.Ready).ConfigureAwait(false)).ConfigureAwait(false);
             }
         }
         internal async Task<string> GetTitle()
