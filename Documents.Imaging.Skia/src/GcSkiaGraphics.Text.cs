@@ -81,7 +81,7 @@ namespace GrapeCity.Documents.Imaging.Skia
     }
 
     /// <summary>The outline of a run's glyphs as a path, from the run's origin on the baseline, in graphic units.</summary>
-    private IPath aq(GlyphRun glyphRun, Font font, float unitsToSize)
+    private IPath GetGlyphRunOutline(GlyphRun glyphRun, Font font, float unitsToSize)
     {
       ushort[] glyphs;
       SKPoint[] points;
@@ -106,7 +106,7 @@ namespace GrapeCity.Documents.Imaging.Skia
     /// Draws a decoration line once along its whole span: at the span's first run, from that run's start
     /// over the span's length (in the direction of the run).
     /// </summary>
-    private void am(
+    private void DrawDecorationSpan(
       GcGraphics.SU span,
       int index,
       GlyphRun glyphRun,
@@ -134,7 +134,7 @@ namespace GrapeCity.Documents.Imaging.Skia
     }
 
     /// <summary>Draws a run's decoration line as a filled rectangle centred on y.</summary>
-    private void an(
+    private void DrawRunDecoration(
       GlyphRun glyphRun,
       float lineThickness,
       float y,
@@ -196,7 +196,7 @@ namespace GrapeCity.Documents.Imaging.Skia
     /// layers that take the text colour in <paramref name="color" />; <paramref name="pen" /> (synthetic bold)
     /// strokes the outlines. Skia draws the font's own palette.
     /// </summary>
-    private void bd(GlyphRun glyphRun, Font font, float unitsToSize, Color color, Color[] palette, Pen pen)
+    private void DrawColorGlyphRun(GlyphRun glyphRun, Font font, float unitsToSize, Color color, Color[] palette, Pen pen)
     {
       ushort[] glyphs;
       SKPoint[] points;
@@ -215,14 +215,14 @@ namespace GrapeCity.Documents.Imaging.Skia
       }
       if (pen == null)
         return;
-      using (IPath path = this.aq(glyphRun, font, unitsToSize))
+      using (IPath path = this.GetGlyphRunOutline(glyphRun, font, unitsToSize))
         this.DrawPath(path, pen);
     }
 
     /// <summary>Draws a run of a colour font with PostScript (CFF) outlines; Skia draws these as it does TrueType ones.</summary>
-    private void bh(GlyphRun glyphRun, Font font, float unitsToSize, Color color, Color[] palette, Pen pen)
+    private void DrawCffColorGlyphRun(GlyphRun glyphRun, Font font, float unitsToSize, Color color, Color[] palette, Pen pen)
     {
-      this.bd(glyphRun, font, unitsToSize, color, palette, pen);
+      this.DrawColorGlyphRun(glyphRun, font, unitsToSize, color, palette, pen);
     }
   }
 }

@@ -184,7 +184,7 @@ namespace GrapeCity.Documents.Imaging.Skia
         if (!(this.transform != value))
           return;
         this.CheckDisposed();
-        NumberChecks.fm(value);
+        NumberChecks.CheckMatrix(value);
         this.canvas.SetMatrix(SkiaConverters.ToSkiaMatrix(value));
         this.transform = value;
       }
@@ -455,7 +455,7 @@ namespace GrapeCity.Documents.Imaging.Skia
         return;
       float x = location.X;
       float y = location.Y;
-      if (NumberChecks.fn(x) || NumberChecks.fn(y))
+      if (NumberChecks.IsNotFinite(x) || NumberChecks.IsNotFinite(y))
         return;
       float num1 = 96f / layout.Resolution;
       RectangleF contentBounds = new RectangleF(layout.ContentX * num1 + x, layout.ContentY * num1 + y, layout.ContentWidth * num1, layout.ContentHeight * num1);
@@ -486,7 +486,7 @@ namespace GrapeCity.Documents.Imaging.Skia
 
     protected override void InternalDrawTextLayoutAsPath(TextLayout layout, PointF location)
     {
-      if (NumberChecks.fn(location.X) || NumberChecks.fn(location.Y))
+      if (NumberChecks.IsNotFinite(location.X) || NumberChecks.IsNotFinite(location.Y))
         return;
       bool aliased = this.aliased;
       this.aliased = false;
@@ -504,7 +504,7 @@ namespace GrapeCity.Documents.Imaging.Skia
 
     protected override IClipRegion InternalCreateClipRegion(RectangleF bounds)
     {
-      return NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height) ? new GcSkiaGraphics.ClipRegion(RectangleF.Empty) : new GcSkiaGraphics.ClipRegion(bounds);
+      return NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height) ? new GcSkiaGraphics.ClipRegion(RectangleF.Empty) : new GcSkiaGraphics.ClipRegion(bounds);
     }
 
     protected override IPath InternalCreatePath() => new SkiaPath();
@@ -578,7 +578,7 @@ namespace GrapeCity.Documents.Imaging.Skia
 
     protected override void InternalDrawLine(PointF p1, PointF p2, Pen pen)
     {
-      if (NumberChecks.fn(p1.X) || NumberChecks.fn(p1.Y) || NumberChecks.fn(p2.X) || NumberChecks.fn(p2.Y))
+      if (NumberChecks.IsNotFinite(p1.X) || NumberChecks.IsNotFinite(p1.Y) || NumberChecks.IsNotFinite(p2.X) || NumberChecks.IsNotFinite(p2.Y))
         return;
       using (SKPaint paint = this.CreatePenPaint(pen))
         this.canvas.DrawLine(p1.X, p1.Y, p2.X, p2.Y, paint);
@@ -652,7 +652,7 @@ namespace GrapeCity.Documents.Imaging.Skia
         if (length < 3)
           return;
         PointF point1 = points[0];
-        if (NumberChecks.fn(point1.X) || NumberChecks.fn(point1.Y))
+        if (NumberChecks.IsNotFinite(point1.X) || NumberChecks.IsNotFinite(point1.Y))
           return;
         float x = point1.X;
         float width = point1.X;
@@ -661,7 +661,7 @@ namespace GrapeCity.Documents.Imaging.Skia
         for (int index = 1; index < length; ++index)
         {
           point1 = points[index];
-          if (NumberChecks.fn(point1.X) || NumberChecks.fn(point1.Y))
+          if (NumberChecks.IsNotFinite(point1.X) || NumberChecks.IsNotFinite(point1.Y))
             return;
           x = Math.Min(x, point1.X);
           width = Math.Max(width, point1.X);
@@ -703,7 +703,7 @@ namespace GrapeCity.Documents.Imaging.Skia
 
     protected override void InternalDrawRectangle(RectangleF bounds, Pen pen)
     {
-      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+      if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height))
         return;
       using (SKPaint paint = this.CreatePenPaint(pen))
         this.canvas.DrawRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, paint);
@@ -721,7 +721,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       }
       else
       {
-        if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+        if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height))
           return;
         if (!brushBounds.HasValue)
           brushBounds = new RectangleF?(bounds);
@@ -736,7 +736,7 @@ namespace GrapeCity.Documents.Imaging.Skia
 
     protected override void InternalFillRectangle(RectangleF bounds, Color color)
     {
-      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+      if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height))
         return;
       using (SKPaint paint = this.CreateColorPaint(color))
         this.canvas.DrawRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, paint);
@@ -744,7 +744,7 @@ namespace GrapeCity.Documents.Imaging.Skia
 
     protected override void InternalDrawEllipse(RectangleF bounds, Pen pen)
     {
-      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+      if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height))
         return;
       using (SKPaint paint = this.CreatePenPaint(pen))
       {
@@ -766,7 +766,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       }
       else
       {
-        if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+        if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height))
           return;
         if (!brushBounds.HasValue)
           brushBounds = new RectangleF?(bounds);
@@ -783,7 +783,7 @@ namespace GrapeCity.Documents.Imaging.Skia
 
     protected override void InternalFillEllipse(RectangleF bounds, Color color)
     {
-      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height))
+      if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height))
         return;
       using (SKPaint paint = this.CreateColorPaint(color))
       {
@@ -799,7 +799,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       float radiusY,
       Pen pen)
     {
-      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height) || NumberChecks.fn(radiusX) || NumberChecks.fn(radiusY))
+      if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height) || NumberChecks.IsNotFinite(radiusX) || NumberChecks.IsNotFinite(radiusY))
         return;
       using (SKPaint paint = this.CreatePenPaint(pen))
         this.canvas.DrawRoundRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, radiusX, radiusY, paint);
@@ -819,7 +819,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       }
       else
       {
-        if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height) || NumberChecks.fn(radiusX) || NumberChecks.fn(radiusY))
+        if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height) || NumberChecks.IsNotFinite(radiusX) || NumberChecks.IsNotFinite(radiusY))
           return;
         if (!brushBounds.HasValue)
           brushBounds = new RectangleF?(bounds);
@@ -838,7 +838,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       float radiusY,
       Color color)
     {
-      if (NumberChecks.fn(bounds.X) || NumberChecks.fn(bounds.Y) || NumberChecks.fn(bounds.Width) || NumberChecks.fn(bounds.Height) || NumberChecks.fn(radiusX) || NumberChecks.fn(radiusY))
+      if (NumberChecks.IsNotFinite(bounds.X) || NumberChecks.IsNotFinite(bounds.Y) || NumberChecks.IsNotFinite(bounds.Width) || NumberChecks.IsNotFinite(bounds.Height) || NumberChecks.IsNotFinite(radiusX) || NumberChecks.IsNotFinite(radiusY))
         return;
       using (SKPaint paint = this.CreateColorPaint(color))
         this.canvas.DrawRoundRect(bounds.X, bounds.Y, bounds.Width, bounds.Height, radiusX, radiusY, paint);
@@ -846,7 +846,7 @@ namespace GrapeCity.Documents.Imaging.Skia
 
     protected override void InternalDrawImage(RectangleF dstRect, IImage image, float opacity)
     {
-      if (NumberChecks.fn(dstRect.X) || NumberChecks.fn(dstRect.Y) || NumberChecks.fn(dstRect.Width) || NumberChecks.fn(dstRect.Height) || NumberChecks.fn(opacity))
+      if (NumberChecks.IsNotFinite(dstRect.X) || NumberChecks.IsNotFinite(dstRect.Y) || NumberChecks.IsNotFinite(dstRect.Width) || NumberChecks.IsNotFinite(dstRect.Height) || NumberChecks.IsNotFinite(opacity))
         return;
       if (dstRect.Width >= 0.0001f && dstRect.Height >= 0.0001f)
       {
@@ -886,7 +886,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       for (int index = 0; index < count; ++index)
       {
         PointF pointF = points[index];
-        if (NumberChecks.fn(pointF.X) || NumberChecks.fn(pointF.Y))
+        if (NumberChecks.IsNotFinite(pointF.X) || NumberChecks.IsNotFinite(pointF.Y))
           return false;
       }
       return true;
@@ -1003,10 +1003,10 @@ namespace GrapeCity.Documents.Imaging.Skia
       if (brushBounds.HasValue)
       {
         empty = brushBounds.Value;
-        NumberChecks.fl(empty);
+        NumberChecks.CheckRectangle(empty);
       }
       if (brushTransform.HasValue)
-        NumberChecks.fm(brushTransform.Value);
+        NumberChecks.CheckMatrix(brushTransform.Value);
       SKPaint skPaint = new SKPaint()
       {
         Style = SKPaintStyle.Fill,
@@ -1192,70 +1192,70 @@ namespace GrapeCity.Documents.Imaging.Skia
       SKCanvas canvas = this.canvas;
       float baselineOffset = 0.0f;
       GlyphRun[] glyphRuns = line.GlyphRuns;
-      for (int index1 = 0; index1 < glyphRuns.Length; ++index1)
+      for (int runIndex = 0; runIndex < glyphRuns.Length; ++runIndex)
       {
-        GlyphRun glyphRun1 = glyphRuns[index1];
-        if (!(0.0f >= glyphRun1.Length))
+        GlyphRun glyphRun = glyphRuns[runIndex];
+        if (!(0.0f >= glyphRun.Length))
         {
-          TextFormat format = glyphRun1.Format;
-          if (format.aa && !glyphRun1.p)
+          TextFormat format = glyphRun.Format;
+          if (format.aa && !glyphRun.p)
           {
             Font font = format.Font;
-            float num3 = glyphRun1.FontUnitsToSize * scale;
+            float unitsToSize = glyphRun.FontUnitsToSize * scale;
             if (!format.Strikethrough)
             {
               strikeSpan = null;
             }
-            else if (strikeSpan == null || glyphRun1.LineSection != lineSection || Math.Abs(glyphRun1.BaselineOffset - baselineOffset) >= 0.5f)
+            else if (strikeSpan == null || glyphRun.LineSection != lineSection || Math.Abs(glyphRun.BaselineOffset - baselineOffset) >= 0.5f)
             {
               strikeSpan = new GcGraphics.SU()
               {
-                a = index1,
-                b = index1,
-                c = font.StrikethroughPosition * num3,
-                d = font.StrikethroughThickness * num3,
-                e = glyphRun1.Length
+                a = runIndex,
+                b = runIndex,
+                c = font.StrikethroughPosition * unitsToSize,
+                d = font.StrikethroughThickness * unitsToSize,
+                e = glyphRun.Length
               };
               strikeouts.Add(strikeSpan);
             }
             else
             {
-              float length1 = strikeSpan.e;
-              float length2 = glyphRun1.Length;
-              float num4 = 1f / (length1 + length2);
-              strikeSpan.c = (strikeSpan.c * length1 + font.StrikethroughPosition * num3 * length2) * num4;
-              strikeSpan.d = (strikeSpan.d * length1 + font.StrikethroughThickness * num3 * length2) * num4;
-              strikeSpan.e = length1 + length2;
-              strikeSpan.b = index1;
+              float spanLength = strikeSpan.e;
+              float runLength = glyphRun.Length;
+              float invTotalLength = 1f / (spanLength + runLength);
+              strikeSpan.c = (strikeSpan.c * spanLength + font.StrikethroughPosition * unitsToSize * runLength) * invTotalLength;
+              strikeSpan.d = (strikeSpan.d * spanLength + font.StrikethroughThickness * unitsToSize * runLength) * invTotalLength;
+              strikeSpan.e = spanLength + runLength;
+              strikeSpan.b = runIndex;
             }
             if (!format.UnderlineOrDoubleUnderline)
             {
               underlineSpan = null;
             }
-            else if (underlineSpan == null || glyphRun1.LineSection != lineSection || Math.Abs(glyphRun1.BaselineOffset - baselineOffset) >= 0.5f)
+            else if (underlineSpan == null || glyphRun.LineSection != lineSection || Math.Abs(glyphRun.BaselineOffset - baselineOffset) >= 0.5f)
             {
               underlineSpan = new GcGraphics.SU()
               {
-                a = index1,
-                b = index1,
-                c = font.UnderlinePosition * num3,
-                d = font.UnderlineThickness * num3,
-                e = glyphRun1.Length
+                a = runIndex,
+                b = runIndex,
+                c = font.UnderlinePosition * unitsToSize,
+                d = font.UnderlineThickness * unitsToSize,
+                e = glyphRun.Length
               };
               underlines.Add(underlineSpan);
             }
             else
             {
-              float length1 = underlineSpan.e;
-              float length2 = glyphRun1.Length;
-              float num5 = 1f / (length1 + length2);
-              underlineSpan.c = (underlineSpan.c * length1 + font.UnderlinePosition * num3 * length2) * num5;
-              underlineSpan.d = (underlineSpan.d * length1 + font.UnderlineThickness * num3 * length2) * num5;
-              underlineSpan.e = length1 + length2;
-              underlineSpan.b = index1;
+              float spanLength = underlineSpan.e;
+              float runLength = glyphRun.Length;
+              float invTotalLength = 1f / (spanLength + runLength);
+              underlineSpan.c = (underlineSpan.c * spanLength + font.UnderlinePosition * unitsToSize * runLength) * invTotalLength;
+              underlineSpan.d = (underlineSpan.d * spanLength + font.UnderlineThickness * unitsToSize * runLength) * invTotalLength;
+              underlineSpan.e = spanLength + runLength;
+              underlineSpan.b = runIndex;
             }
-            baselineOffset = glyphRun1.BaselineOffset;
-            lineSection = glyphRun1.LineSection;
+            baselineOffset = glyphRun.BaselineOffset;
+            lineSection = glyphRun.LineSection;
           }
           else
           {
@@ -1264,13 +1264,13 @@ namespace GrapeCity.Documents.Imaging.Skia
           }
         }
       }
-      int num1 = 0;
-      int num2 = 0;
+      int strikeIndex = 0;
+      int underlineIndex = 0;
       strikeSpan = strikeouts.Count > 0 ? strikeouts[0] : null;
       underlineSpan = underlines.Count > 0 ? underlines[0] : null;
-      for (int index2 = 0; index2 < glyphRuns.Length; ++index2)
+      for (int runIndex = 0; runIndex < glyphRuns.Length; ++runIndex)
       {
-        GlyphRun glyphRun = glyphRuns[index2];
+        GlyphRun glyphRun = glyphRuns[runIndex];
         if (!(0.0f >= glyphRun.Length))
         {
           TextFormat format = glyphRun.Format;
@@ -1280,92 +1280,92 @@ namespace GrapeCity.Documents.Imaging.Skia
           if (strokePen != null && strokePen.Color.A == 0)
             strokePen = null;
           Color color = format.ForeColor;
-          uint num3 = (uint) color.ToArgb();
-          bool flag1 = false;
-          if (((int) num3 & -16777216) != 0)
-            flag1 = true;
+          uint foreArgb = (uint) color.ToArgb();
+          bool fillWithColor = false;
+          if (((int) foreArgb & -16777216) != 0)
+            fillWithColor = true;
           else
-            num3 = 0U;
-          bool flag2 = format.Palette != null && font.IsColorFont;
+            foreArgb = 0U;
+          bool drawAsColorFont = format.Palette != null && font.IsColorFont;
           if (fillBrush is SolidBrush solidBrush)
           {
             if ((solidBrush.Color.ToArgb() & -16777216) != 0)
             {
               color = solidBrush.Color;
-              flag1 = true;
+              fillWithColor = true;
             }
-            flag2 = false;
+            drawAsColorFont = false;
             fillBrush = null;
           }
           if (format.Hollow)
           {
-            flag2 = false;
+            drawAsColorFont = false;
             if (strokePen == null)
             {
-              if (num3 == 0U)
+              if (foreArgb == 0U)
                 continue;
-              strokePen = new Pen(format.ForeColor, format.StrokePen != null ? format.StrokePen.Width : NumberChecks.fd(format, layout));
+              strokePen = new Pen(format.ForeColor, format.StrokePen != null ? format.StrokePen.Width : NumberChecks.HollowTextOutlineWidth(format, layout));
             }
           }
           else
           {
             if (fillBrush != null)
             {
-              flag2 = false;
+              drawAsColorFont = false;
             }
             else
             {
-              if (!flag1 && !flag2 && strokePen == null)
+              if (!fillWithColor && !drawAsColorFont && strokePen == null)
                 continue;
             }
           }
           InlineObject inlineObject = glyphRun.InlineObject;
-          float num6 = glyphRun.Length * scale;
-          float num7 = glyphRun.FontUnitsToSize * scale;
-          float x1 = glyphRun.Offset * scale + originX;
-          float y1 = (line.Position + glyphRun.BaselineOffset) * scale + originY;
-          bool flag3 = format.FontItalic && !font.cc;
-          bool flag4 = strokePen == null && format.FontBold && !font.FontBold && font.WeightClass < 600;
+          float runLength = glyphRun.Length * scale;
+          float unitsToSize = glyphRun.FontUnitsToSize * scale;
+          float runX = glyphRun.Offset * scale + originX;
+          float baselineY = (line.Position + glyphRun.BaselineOffset) * scale + originY;
+          bool syntheticItalic = format.FontItalic && !font.cc;
+          bool syntheticBold = strokePen == null && format.FontBold && !font.FontBold && font.WeightClass < 600;
           bool rightToLeft = glyphRun.RightToLeft;
           if (glyphRun.IsTab)
           {
             TabStopLeader tabStopLeader = glyphRun.TabStopLeader;
-            if (tabStopLeader != TabStopLeader.None && num3 != 0U)
-              this.DrawTabLeader(font, tabStopLeader, format.ForeColor, rightToLeft, num7, num6, x1, y1);
+            if (tabStopLeader != TabStopLeader.None && foreArgb != 0U)
+              this.DrawTabLeader(font, tabStopLeader, format.ForeColor, rightToLeft, unitsToSize, runLength, runX, baselineY);
           }
           else if (inlineObject == null)
           {
-            Matrix3x2 m = Matrix3x2.CreateTranslation(x1, y1);
+            Matrix3x2 runMatrix = Matrix3x2.CreateTranslation(runX, baselineY);
             if (format.ad)
-              m = Matrix3x2.CreateScale(format.CharWidthFactor, 1f) * m;
-            if (flag3)
-              m = Matrix3x2.CreateSkew(font.ItalicAngle * ((float) Math.PI / 180f), 0.0f) * m;
-            this.Transform = m * transform;
+              runMatrix = Matrix3x2.CreateScale(format.CharWidthFactor, 1f) * runMatrix;
+            if (syntheticItalic)
+              runMatrix = Matrix3x2.CreateSkew(font.ItalicAngle * ((float) Math.PI / 180f), 0.0f) * runMatrix;
+            this.Transform = runMatrix * transform;
             Pen pen = null;
-            if (flag4)
+            if (syntheticBold)
             {
-              float num8 = format.FontSize * layout.FontScaleFactor;
+              float fontSize = format.FontSize * layout.FontScaleFactor;
               if (!format.FontSizeInGraphicUnits)
-                num8 *= layout.Resolution / 72f;
-              pen = new Pen(color, num8 * 0.02f);
+                fontSize *= layout.Resolution / 72f;
+              pen = new Pen(color, fontSize * 0.02f);
             }
             IPath path = null;
             if (!format.Hollow)
             {
-              if ((flag1 | flag2) && fillBrush == null && strokePen == null && !flag4)
+              if ((fillWithColor | drawAsColorFont) && fillBrush == null && strokePen == null && !syntheticBold)
               {
                 ushort[] glyphs;
                 SKPoint[] points;
-                GcSkiaGraphics.GetGlyphPositions(glyphRun, num7, out glyphs, out points);
+                GcSkiaGraphics.GetGlyphPositions(glyphRun, unitsToSize, out glyphs, out points);
                 SKTypeface skTypeface = fontCache.GetTypeface(font);
                 float size = format.FontSize * layout.FontScaleFactor * scale;
                 if (!format.FontSizeInGraphicUnits)
                   size *= layout.Resolution / 72f;
-                using (SKFont font1 = new SKFont(skTypeface, size, 1f, 0.0f))
+                using (SKFont skFont = new SKFont(skTypeface, size, 1f, 0.0f))
                 {
                   using (SKTextBlobBuilder skTextBlobBuilder = new SKTextBlobBuilder())
                   {
-                    skTextBlobBuilder.AddPositionedRun(new ReadOnlySpan<ushort>(glyphs), font1, new ReadOnlySpan<SKPoint>(points));
+                    skTextBlobBuilder.AddPositionedRun(new ReadOnlySpan<ushort>(glyphs), skFont, new ReadOnlySpan<SKPoint>(points));
                     using (SKTextBlob text = skTextBlobBuilder.Build())
                     {
                       SKPaint skPaint = new SKPaint();
@@ -1378,11 +1378,11 @@ namespace GrapeCity.Documents.Imaging.Skia
                   }
                 }
               }
-              else if (!flag2)
+              else if (!drawAsColorFont)
               {
-                if (flag1 || fillBrush != null)
+                if (fillWithColor || fillBrush != null)
                 {
-                  path = this.aq(glyphRun, font, num7);
+                  path = this.GetGlyphRunOutline(glyphRun, font, unitsToSize);
                   if (fillBrush == null)
                   {
                     this.FillPath(path, color);
@@ -1390,113 +1390,111 @@ namespace GrapeCity.Documents.Imaging.Skia
                   else
                   {
                     Matrix3x2 invert;
-                    Matrix3x2.Invert(m, out invert);
+                    Matrix3x2.Invert(runMatrix, out invert);
                     this.FillPath(path, fillBrush, new RectangleF?(contentBounds), new Matrix3x2?(invert));
                   }
-                  if (flag4 && strokePen == null)
+                  if (syntheticBold && strokePen == null)
                     this.DrawPath(path, pen);
                 }
               }
               else if (!font.PostScript)
-                this.bd(glyphRun, font, num7, color, format.Palette, pen);
+                this.DrawColorGlyphRun(glyphRun, font, unitsToSize, color, format.Palette, pen);
               else
-                this.bh(glyphRun, font, num7, color, format.Palette, pen);
+                this.DrawCffColorGlyphRun(glyphRun, font, unitsToSize, color, format.Palette, pen);
             }
             if (strokePen != null)
             {
               if (path == null)
-                path = this.aq(glyphRun, font, num7);
+                path = this.GetGlyphRunOutline(glyphRun, font, unitsToSize);
               this.DrawPath(path, strokePen);
             }
             if (path != null)
               path.Dispose();
             this.Transform = transform;
           }
-          if (num3 != 0U && !glyphRun.p)
+          if (foreArgb != 0U && !glyphRun.p)
           {
             if (rightToLeft)
-              x1 -= num6;
+              runX -= runLength;
             if (format.Strikethrough)
             {
-              while (strikeSpan.b < index2)
-                strikeSpan = strikeouts[++num1];
-              float y2_1 = y1 - strikeSpan.c;
+              while (strikeSpan.b < runIndex)
+                strikeSpan = strikeouts[++strikeIndex];
+              float strikeY = baselineY - strikeSpan.c;
               float lineThickness = strikeSpan.d;
-              float x1_1 = x1;
-              float x2 = x1 + num6;
+              float runEndX = runX + runLength;
               if (glyphRun.q)
-                this.am(strikeSpan, index2, glyphRun, lineThickness, y2_1, x1_1, x2, num7);
+                this.DrawDecorationSpan(strikeSpan, runIndex, glyphRun, lineThickness, strikeY, runX, runEndX, unitsToSize);
               else if (glyphRun.r)
               {
-                this.an(glyphRun, lineThickness, y2_1, x1_1, x2, num7);
+                this.DrawRunDecoration(glyphRun, lineThickness, strikeY, runX, runEndX, unitsToSize);
               }
               else
               {
                 SKPaint skPaint = new SKPaint();
                 skPaint.Style = SKPaintStyle.Stroke;
-                skPaint.Color = new SKColor(num3);
+                skPaint.Color = new SKColor(foreArgb);
                 skPaint.BlendMode = this.skBlendMode;
                 skPaint.StrokeWidth = lineThickness;
                 skPaint.IsAntialias = true;
                 using (SKPaint paint = skPaint)
-                  canvas.DrawLine(new SKPoint(x1_1, y2_1), new SKPoint(x2, y2_1), paint);
+                  canvas.DrawLine(new SKPoint(runX, strikeY), new SKPoint(runEndX, strikeY), paint);
               }
             }
             if (format.UnderlineOrDoubleUnderline)
             {
-              while (underlineSpan.b < index2)
-                underlineSpan = underlines[++num2];
-              float y2_2 = y1 - underlineSpan.c;
-              float num11 = underlineSpan.d;
-              float x1_2 = x1;
-              float x2 = x1 + num6;
+              while (underlineSpan.b < runIndex)
+                underlineSpan = underlines[++underlineIndex];
+              float underlineY = baselineY - underlineSpan.c;
+              float underlineThickness = underlineSpan.d;
+              float runEndX = runX + runLength;
               if (!format.DoubleUnderline)
               {
                 if (glyphRun.q)
-                  this.am(underlineSpan, index2, glyphRun, num11, y2_2, x1_2, x2, num7);
+                  this.DrawDecorationSpan(underlineSpan, runIndex, glyphRun, underlineThickness, underlineY, runX, runEndX, unitsToSize);
                 else if (glyphRun.r)
                 {
-                  this.an(glyphRun, num11, y2_2, x1_2, x2, num7);
+                  this.DrawRunDecoration(glyphRun, underlineThickness, underlineY, runX, runEndX, unitsToSize);
                 }
                 else
                 {
                   SKPaint skPaint = new SKPaint();
                   skPaint.Style = SKPaintStyle.Stroke;
-                  skPaint.Color = new SKColor(num3);
+                  skPaint.Color = new SKColor(foreArgb);
                   skPaint.BlendMode = this.skBlendMode;
-                  skPaint.StrokeWidth = num11;
+                  skPaint.StrokeWidth = underlineThickness;
                   skPaint.IsAntialias = true;
                   using (SKPaint paint = skPaint)
-                    canvas.DrawLine(new SKPoint(x1_2, y2_2), new SKPoint(x2, y2_2), paint);
+                    canvas.DrawLine(new SKPoint(runX, underlineY), new SKPoint(runEndX, underlineY), paint);
                 }
               }
               else
               {
-                float num12 = num11 * 0.5f;
-                float y2_3 = y2_2 - num12 * 1.5f;
-                float y2_4 = y2_2 + num12 * 1.5f;
+                float halfThickness = underlineThickness * 0.5f;
+                float upperY = underlineY - halfThickness * 1.5f;
+                float lowerY = underlineY + halfThickness * 1.5f;
                 if (glyphRun.q)
                 {
-                  this.am(underlineSpan, index2, glyphRun, num12, y2_3, x1_2, x2, num7);
-                  this.am(underlineSpan, index2, glyphRun, num12, y2_4, x1_2, x2, num7);
+                  this.DrawDecorationSpan(underlineSpan, runIndex, glyphRun, halfThickness, upperY, runX, runEndX, unitsToSize);
+                  this.DrawDecorationSpan(underlineSpan, runIndex, glyphRun, halfThickness, lowerY, runX, runEndX, unitsToSize);
                 }
                 else if (glyphRun.r)
                 {
-                  this.an(glyphRun, num12, y2_3, x1_2, x2, num7);
-                  this.an(glyphRun, num12, y2_4, x1_2, x2, num7);
+                  this.DrawRunDecoration(glyphRun, halfThickness, upperY, runX, runEndX, unitsToSize);
+                  this.DrawRunDecoration(glyphRun, halfThickness, lowerY, runX, runEndX, unitsToSize);
                 }
                 else
                 {
                   SKPaint skPaint = new SKPaint();
                   skPaint.Style = SKPaintStyle.Stroke;
-                  skPaint.Color = new SKColor(num3);
+                  skPaint.Color = new SKColor(foreArgb);
                   skPaint.BlendMode = this.skBlendMode;
-                  skPaint.StrokeWidth = num12;
+                  skPaint.StrokeWidth = halfThickness;
                   skPaint.IsAntialias = true;
                   using (SKPaint paint = skPaint)
                   {
-                    canvas.DrawLine(new SKPoint(x1_2, y2_3), new SKPoint(x2, y2_3), paint);
-                    canvas.DrawLine(new SKPoint(x1_2, y2_4), new SKPoint(x2, y2_4), paint);
+                    canvas.DrawLine(new SKPoint(runX, upperY), new SKPoint(runEndX, upperY), paint);
+                    canvas.DrawLine(new SKPoint(runX, lowerY), new SKPoint(runEndX, lowerY), paint);
                   }
                 }
               }

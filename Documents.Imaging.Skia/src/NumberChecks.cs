@@ -10,24 +10,24 @@ namespace GrapeCity.Documents.Imaging.Skia
   internal static class NumberChecks
   {
     /// <summary>True if the value is not a usable number (NaN or infinite).</summary>
-    internal static bool fn(float value) => float.IsNaN(value) || float.IsInfinity(value);
+    internal static bool IsNotFinite(float value) => float.IsNaN(value) || float.IsInfinity(value);
 
     /// <summary>Throws if a rectangle has a value that is not a usable number.</summary>
-    internal static void fl(RectangleF value)
+    internal static void CheckRectangle(RectangleF value)
     {
-      if (NumberChecks.fn(value.X) || NumberChecks.fn(value.Y) || NumberChecks.fn(value.Width) || NumberChecks.fn(value.Height))
+      if (NumberChecks.IsNotFinite(value.X) || NumberChecks.IsNotFinite(value.Y) || NumberChecks.IsNotFinite(value.Width) || NumberChecks.IsNotFinite(value.Height))
         throw new ArgumentException("The rectangle has a value that is not a number.", nameof (value));
     }
 
     /// <summary>Throws if a matrix has a value that is not a usable number.</summary>
-    internal static void fm(Matrix3x2 value)
+    internal static void CheckMatrix(Matrix3x2 value)
     {
-      if (NumberChecks.fn(value.M11) || NumberChecks.fn(value.M12) || NumberChecks.fn(value.M21) || NumberChecks.fn(value.M22) || NumberChecks.fn(value.M31) || NumberChecks.fn(value.M32))
+      if (NumberChecks.IsNotFinite(value.M11) || NumberChecks.IsNotFinite(value.M12) || NumberChecks.IsNotFinite(value.M21) || NumberChecks.IsNotFinite(value.M22) || NumberChecks.IsNotFinite(value.M31) || NumberChecks.IsNotFinite(value.M32))
         throw new ArgumentException("The matrix has a value that is not a number.", nameof (value));
     }
 
     /// <summary>The width of the outline of hollow text that has no stroke pen: 2% of the font size in graphic units.</summary>
-    internal static float fd(TextFormat format, TextLayout layout)
+    internal static float HollowTextOutlineWidth(TextFormat format, TextLayout layout)
     {
       float size = format.FontSize * layout.FontScaleFactor;
       if (!format.FontSizeInGraphicUnits)
