@@ -134,8 +134,7 @@ namespace GrapeCity.Documents.Imaging.Skia
                 case ImageEncoding.Png:
                 case ImageEncoding.Gif:
                 {
-                    ImageBinding binding = image.Binding;
-                    switch (binding)
+                    switch (image.Binding)
                     {
                         case ImageBinding.File:
                             Load(image.FilePath, clipRect);
@@ -280,15 +279,15 @@ namespace GrapeCity.Documents.Imaging.Skia
         float IImage.VerticalResolution => 96;
         FlipRotateAction IImage.Rotation => FlipRotateAction.None;
         ExifProfile? IImage.ExifProfile => null;
-        GcBitmap IImage.ToGcBitmap(out bool supportAlphaZero)
+        GcBitmap IImage.ToGcBitmap(out bool disposeResult)
         {
-            supportAlphaZero = true;
+            disposeResult = true;
             return ToGcBitmap();
         }
 
-        GcBitmap IImage.ToGcBitmap(bool supportAlphaZero, out bool success)
+        GcBitmap IImage.ToGcBitmap(bool supportAlphaZero, out bool disposeResult)
         {
-            success = true;
+            disposeResult = true;
             return ToGcBitmap();
         }
 
@@ -484,7 +483,7 @@ namespace GrapeCity.Documents.Imaging.Skia
             }
             finally
             {
-                ((IDisposable?)codec)?.Dispose();
+                codec?.Dispose();
             }
         }
 
@@ -518,7 +517,7 @@ namespace GrapeCity.Documents.Imaging.Skia
             }
             finally
             {
-                ((IDisposable?)codec)?.Dispose();
+                codec?.Dispose();
             }
         }
 
@@ -804,14 +803,14 @@ namespace GrapeCity.Documents.Imaging.Skia
             }
 
             GcBitmap ret;
-            bool premul = info.AlphaType == SKAlphaType.Opaque;
-            using (GcBitmap wrap = new GcBitmap(skBmp.GetPixels(), info.Width, info.Height, premul, true, 96f, 96f))
+            bool opaque = info.AlphaType == SKAlphaType.Opaque;
+            using (GcBitmap wrap = new GcBitmap(skBmp.GetPixels(), info.Width, info.Height, opaque, true, 96f, 96f))
             {
                 ret = wrap.Clone(false, false);
             }
 
             ret.License = license;
-            if (!premul)
+            if (!opaque)
             {
                 ret.ConvertFromPremultipliedAlpha();
             }
@@ -888,13 +887,13 @@ namespace GrapeCity.Documents.Imaging.Skia
                 skBmp = converted;
             }
 
-            bool premul = info.AlphaType == SKAlphaType.Opaque;
-            using (GcBitmap wrap = new GcBitmap(skBmp.GetPixels(), info.Width, info.Height, premul, true, 96f, 96f))
+            bool opaque = info.AlphaType == SKAlphaType.Opaque;
+            using (GcBitmap wrap = new GcBitmap(skBmp.GetPixels(), info.Width, info.Height, opaque, true, 96f, 96f))
             {
                 wrap.Clone(destBmp, false, false);
             }
 
-            if (!premul)
+            if (!opaque)
             {
                 destBmp.ConvertFromPremultipliedAlpha();
             }
@@ -966,8 +965,7 @@ namespace GrapeCity.Documents.Imaging.Skia
                 throw new Exception(Strings.ImageRequired);
             }
 
-            var type = skBmp.Info.ColorType;
-            return new GcSkiaBitmap(skBmp.Copy(type)) { License = this.license, };
+            return new GcSkiaBitmap(skBmp.Copy(skBmp.Info.ColorType)) { License = this.license, };
         }
 
         /// <summary>

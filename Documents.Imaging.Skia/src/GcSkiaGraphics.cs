@@ -94,9 +94,9 @@ namespace GrapeCity.Documents.Imaging.Skia
     {
       if (width <= 0 || height <= 0)
         throw new Exception(Strings.ZeroImageSize);
-      long num = (long) width * (long) height;
-      if (num > 536870911L)
-        throw new Exception(string.Format(Strings.TooManyPixels, (object) num, (object) 536870911, (object) nameof (GcSkiaGraphics)));
+      long pixelCount = (long) width * height;
+      if (pixelCount > 536870911L)
+        throw new Exception(string.Format(Strings.TooManyPixels, pixelCount, 536870911, nameof (GcSkiaGraphics)));
       SKSurface skSurface = SKSurface.Create(new SKImageInfo(width, height, SKImageInfo.PlatformColorType, opaque ? SKAlphaType.Opaque : SKAlphaType.Premul));
       this.surface = skSurface;
       this.canvas = skSurface.Canvas;
@@ -114,8 +114,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       this.bitmap = bitmap;
       this.license = bitmap.License;
       bitmap.Graphics = this;
-      SKBitmap skBitmap = bitmap.SKBitmap;
-      this.canvas = new SKCanvas(skBitmap);
+      this.canvas = new SKCanvas(bitmap.SKBitmap);
       this.width = bitmap.PixelWidth;
       this.height = bitmap.PixelHeight;
       this.opaque = bitmap.Opaque;
@@ -181,7 +180,7 @@ namespace GrapeCity.Documents.Imaging.Skia
       get => this.transform;
       set
       {
-        if (!(this.transform != value))
+        if (this.transform == value)
           return;
         this.CheckDisposed();
         NumberChecks.CheckMatrix(value);
@@ -215,7 +214,7 @@ namespace GrapeCity.Documents.Imaging.Skia
         else
         {
           SkiaFontCache current = this.ownFontCache;
-          if ((object) current == (object) value)
+          if (current == value)
             return;
           current?.ReleaseReference();
           this.ownFontCache = value;
@@ -237,40 +236,40 @@ namespace GrapeCity.Documents.Imaging.Skia
       this.CheckDisposed();
       if (this.bitmap != null)
         return this.bitmap.ToGcBitmap(clipRect);
-      int num1 = 0;
-      int num2 = 0;
-      int a = this.width;
-      int num3 = this.height;
+      int srcX = 0;
+      int srcY = 0;
+      int pixelWidth = this.width;
+      int pixelHeight = this.height;
       if (clipRect.HasValue)
       {
         Rectangle rectangle = clipRect.Value;
-        a = Math.Min(a, rectangle.Right);
-        num3 = Math.Min(num3, rectangle.Bottom);
+        pixelWidth = Math.Min(pixelWidth, rectangle.Right);
+        pixelHeight = Math.Min(pixelHeight, rectangle.Bottom);
         if (rectangle.X >= 0)
         {
-          a -= rectangle.X;
-          num1 = rectangle.X;
+          pixelWidth -= rectangle.X;
+          srcX = rectangle.X;
         }
         if (rectangle.Y >= 0)
         {
-          num3 -= rectangle.Y;
-          num2 = rectangle.Y;
+          pixelHeight -= rectangle.Y;
+          srcY = rectangle.Y;
         }
-        if (a <= 0 || num3 <= 0)
+        if (pixelWidth <= 0 || pixelHeight <= 0)
           throw new Exception(Strings.ZeroImageSize);
       }
       LicenseManager.b(this.license);
-      GcBitmap gcBitmap = new GcBitmap(a, num3, this.opaque, 96f, 96f, false)
+      GcBitmap gcBitmap = new GcBitmap(pixelWidth, pixelHeight, this.opaque, 96f, 96f, false)
       {
         License = this.license
       };
-      SKImageInfo dstInfo = new SKImageInfo(a, num3, SKColorType.Bgra8888, this.opaque ? SKAlphaType.Opaque : SKAlphaType.Unpremul);
-      this.surface.ReadPixels(dstInfo, gcBitmap.RawData, a << 2, num1, num2);
+      SKImageInfo dstInfo = new SKImageInfo(pixelWidth, pixelHeight, SKColorType.Bgra8888, this.opaque ? SKAlphaType.Opaque : SKAlphaType.Unpremul);
+      this.surface.ReadPixels(dstInfo, gcBitmap.RawData, pixelWidth << 2, srcX, srcY);
       return gcBitmap;
     }
 
     /// <summary>
-    /// Draws the surface data onto a <see cref="T:GrapeCity.Documents.Imaging.GcBitmap" />.
+    /// Draws the surface data onto pixelWidth <see cref="T:GrapeCity.Documents.Imaging.GcBitmap" />.
     /// </summary>
     /// <param name="bmp">The bitmap to draw to. The bitmap data will be (re)created if necessary.</param>
     /// <param name="clipRect">The region to draw in the surface. The default value is Null, which means the entire surface is drawn.</param>
@@ -285,32 +284,32 @@ namespace GrapeCity.Documents.Imaging.Skia
       }
       else
       {
-        int num1 = 0;
-        int num2 = 0;
-        int a = this.width;
-        int num3 = this.height;
+        int srcX = 0;
+        int srcY = 0;
+        int pixelWidth = this.width;
+        int pixelHeight = this.height;
         if (clipRect.HasValue)
         {
           Rectangle rectangle = clipRect.Value;
-          a = Math.Min(a, rectangle.Right);
-          num3 = Math.Min(num3, rectangle.Bottom);
+          pixelWidth = Math.Min(pixelWidth, rectangle.Right);
+          pixelHeight = Math.Min(pixelHeight, rectangle.Bottom);
           if (rectangle.X >= 0)
           {
-            a -= rectangle.X;
-            num1 = rectangle.X;
+            pixelWidth -= rectangle.X;
+            srcX = rectangle.X;
           }
           if (rectangle.Y >= 0)
           {
-            num3 -= rectangle.Y;
-            num2 = rectangle.Y;
+            pixelHeight -= rectangle.Y;
+            srcY = rectangle.Y;
           }
-          if (a <= 0 || num3 <= 0)
+          if (pixelWidth <= 0 || pixelHeight <= 0)
             throw new Exception(Strings.ZeroImageSize);
         }
         LicenseManager.b(this.license ?? bmp.License);
-        bmp.CreateImage(a, num3, this.opaque, 96f, 96f);
-        SKImageInfo dstInfo = new SKImageInfo(a, num3, SKColorType.Bgra8888, this.opaque ? SKAlphaType.Opaque : SKAlphaType.Unpremul);
-        this.surface.ReadPixels(dstInfo, bmp.RawData, a << 2, num1, num2);
+        bmp.CreateImage(pixelWidth, pixelHeight, this.opaque, 96f, 96f);
+        SKImageInfo dstInfo = new SKImageInfo(pixelWidth, pixelHeight, SKColorType.Bgra8888, this.opaque ? SKAlphaType.Opaque : SKAlphaType.Unpremul);
+        this.surface.ReadPixels(dstInfo, bmp.RawData, pixelWidth << 2, srcX, srcY);
       }
     }
 
@@ -321,33 +320,33 @@ namespace GrapeCity.Documents.Imaging.Skia
         return this.bitmap.ToSkiaImage(clipRect);
       LicenseManager.b(this.license);
       SKSurface skSurface = this.surface;
-      SKImage obj;
+      SKImage snapshot;
       if (!clipRect.HasValue)
       {
-        obj = skSurface.Snapshot();
+        snapshot = skSurface.Snapshot();
       }
       else
       {
         Rectangle rectangle = clipRect.Value;
         int x = 0;
         int y = 0;
-        int num1 = Math.Min(this.width, rectangle.Right);
-        int num2 = Math.Min(this.height, rectangle.Bottom);
+        int clipWidth = Math.Min(this.width, rectangle.Right);
+        int clipHeight = Math.Min(this.height, rectangle.Bottom);
         if (rectangle.X >= 0)
         {
-          num1 -= rectangle.X;
+          clipWidth -= rectangle.X;
           x = rectangle.X;
         }
         if (rectangle.Y >= 0)
         {
-          num2 -= rectangle.Y;
+          clipHeight -= rectangle.Y;
           y = rectangle.Y;
         }
-        if (num1 <= 0 || num2 <= 0)
+        if (clipWidth <= 0 || clipHeight <= 0)
           throw new Exception(Strings.ZeroImageSize);
-        obj = skSurface.Snapshot(new SKRectI(x, y, x + num1, y + num2));
+        snapshot = skSurface.Snapshot(new SKRectI(x, y, x + clipWidth, y + clipHeight));
       }
-      return new GcSkiaImage(obj)
+      return new GcSkiaImage(snapshot)
       {
         License = this.license
       };
@@ -457,21 +456,21 @@ namespace GrapeCity.Documents.Imaging.Skia
       float y = location.Y;
       if (NumberChecks.IsNotFinite(x) || NumberChecks.IsNotFinite(y))
         return;
-      float num1 = 96f / layout.Resolution;
-      RectangleF contentBounds = new RectangleF(layout.ContentX * num1 + x, layout.ContentY * num1 + y, layout.ContentWidth * num1, layout.ContentHeight * num1);
+      float scale = 96f / layout.Resolution;
+      RectangleF contentBounds = new RectangleF(layout.ContentX * scale + x, layout.ContentY * scale + y, layout.ContentWidth * scale, layout.ContentHeight * scale);
       foreach (TextLine line in layout.Lines)
       {
         if (line.GlyphRuns != null)
-          this.InternalDrawTextLineBackground(layout, num1, line, x, y);
+          this.InternalDrawTextLineBackground(layout, scale, line, x, y);
       }
-      List<GcGraphics.SU> su1 = new List<GcGraphics.SU>();
-      List<GcGraphics.SU> su2 = new List<GcGraphics.SU>();
+      List<GcGraphics.SU> strikeouts = new List<GcGraphics.SU>();
+      List<GcGraphics.SU> underlines = new List<GcGraphics.SU>();
       if (layout.FlowDirection == FlowDirection.LeftToRight)
       {
         foreach (TextLine line in layout.Lines)
         {
           if (line.GlyphRuns != null)
-            this.DrawTextLineLeftToRight(layout, num1, line, x, y, contentBounds, su1, su2);
+            this.DrawTextLineLeftToRight(layout, scale, line, x, y, contentBounds, strikeouts, underlines);
         }
       }
       else
@@ -479,7 +478,7 @@ namespace GrapeCity.Documents.Imaging.Skia
         foreach (TextLine line in layout.Lines)
         {
           if (line.GlyphRuns != null)
-            this.DrawTextLineRightToLeft(layout, num1, line, x, y, contentBounds, su1, su2);
+            this.DrawTextLineRightToLeft(layout, scale, line, x, y, contentBounds, strikeouts, underlines);
         }
       }
     }
@@ -651,25 +650,25 @@ namespace GrapeCity.Documents.Imaging.Skia
         int length = points.Length;
         if (length < 3)
           return;
-        PointF point1 = points[0];
-        if (NumberChecks.IsNotFinite(point1.X) || NumberChecks.IsNotFinite(point1.Y))
+        PointF point = points[0];
+        if (NumberChecks.IsNotFinite(point.X) || NumberChecks.IsNotFinite(point.Y))
           return;
-        float x = point1.X;
-        float width = point1.X;
-        float y = point1.Y;
-        float height = point1.Y;
+        float minX = point.X;
+        float maxX = point.X;
+        float minY = point.Y;
+        float maxY = point.Y;
         for (int index = 1; index < length; ++index)
         {
-          point1 = points[index];
-          if (NumberChecks.IsNotFinite(point1.X) || NumberChecks.IsNotFinite(point1.Y))
+          point = points[index];
+          if (NumberChecks.IsNotFinite(point.X) || NumberChecks.IsNotFinite(point.Y))
             return;
-          x = Math.Min(x, point1.X);
-          width = Math.Max(width, point1.X);
-          y = Math.Min(y, point1.Y);
-          height = Math.Max(height, point1.Y);
+          minX = Math.Min(minX, point.X);
+          maxX = Math.Max(maxX, point.X);
+          minY = Math.Min(minY, point.Y);
+          maxY = Math.Max(maxY, point.Y);
         }
         if (!brushBounds.HasValue)
-          brushBounds = new RectangleF?(new RectangleF(x, y, width - x, height - y));
+          brushBounds = new RectangleF?(new RectangleF(minX, minY, maxX - minX, maxY - minY));
         using (SKPaint paint = this.CreateBrushPaint(brush, brushBounds, brushTransform))
         {
           if (paint == null)
@@ -748,9 +747,9 @@ namespace GrapeCity.Documents.Imaging.Skia
         return;
       using (SKPaint paint = this.CreatePenPaint(pen))
       {
-        float num1 = bounds.Width * 0.5f;
-        float num2 = bounds.Height * 0.5f;
-        this.canvas.DrawOval(bounds.X + num1, bounds.Y + num2, num1, num2, paint);
+        float radiusX = bounds.Width * 0.5f;
+        float radiusY = bounds.Height * 0.5f;
+        this.canvas.DrawOval(bounds.X + radiusX, bounds.Y + radiusY, radiusX, radiusY, paint);
       }
     }
 
@@ -774,9 +773,9 @@ namespace GrapeCity.Documents.Imaging.Skia
         {
           if (paint == null)
             return;
-          float num1 = bounds.Width * 0.5f;
-          float num2 = bounds.Height * 0.5f;
-          this.canvas.DrawOval(bounds.X + num1, bounds.Y + num2, num1, num2, paint);
+          float radiusX = bounds.Width * 0.5f;
+          float radiusY = bounds.Height * 0.5f;
+          this.canvas.DrawOval(bounds.X + radiusX, bounds.Y + radiusY, radiusX, radiusY, paint);
         }
       }
     }
@@ -787,9 +786,9 @@ namespace GrapeCity.Documents.Imaging.Skia
         return;
       using (SKPaint paint = this.CreateColorPaint(color))
       {
-        float num1 = bounds.Width * 0.5f;
-        float num2 = bounds.Height * 0.5f;
-        this.canvas.DrawOval(bounds.X + num1, bounds.Y + num2, num1, num2, paint);
+        float radiusX = bounds.Width * 0.5f;
+        float radiusY = bounds.Height * 0.5f;
+        this.canvas.DrawOval(bounds.X + radiusX, bounds.Y + radiusY, radiusX, radiusY, paint);
       }
     }
 
@@ -869,11 +868,11 @@ namespace GrapeCity.Documents.Imaging.Skia
               this.canvas.DrawBitmap(gcSkiaBitmap.SKBitmap, SkiaConverters.ToSkiaRect(dstRect), paint);
               return;
             }
-            bool flag;
-            GcBitmap gcBitmap = image.ToGcBitmap(out flag);
+            bool disposeResult;
+            GcBitmap gcBitmap = image.ToGcBitmap(out disposeResult);
             using (GcSkiaImage tempImage = new GcSkiaImage(gcBitmap))
               this.canvas.DrawImage(tempImage.SKImage, SkiaConverters.ToSkiaRect(dstRect), paint);
-            if (!flag)
+            if (!disposeResult)
               return;
             gcBitmap.Dispose();
           }
@@ -967,15 +966,15 @@ namespace GrapeCity.Documents.Imaging.Skia
         int length = pattern == null ? 0 : pattern.Length;
         if (length > 0)
         {
-          List<float> numList = new List<float>((length & 1) != 0 ? length << 1 : length);
+          List<float> intervals = new List<float>((length & 1) != 0 ? length << 1 : length);
           for (int index = 0; index < length; ++index)
-            numList.Add(pattern[index] * width);
+            intervals.Add(pattern[index] * width);
           if ((length & 1) != 0)
           {
             for (int index = 0; index < length; ++index)
-              numList.Add(pattern[index] * width);
+              intervals.Add(pattern[index] * width);
           }
-          skPaint.PathEffect = SKPathEffect.CreateDash(numList.ToArray(), pen.DashOffset * width);
+          skPaint.PathEffect = SKPathEffect.CreateDash(intervals.ToArray(), pen.DashOffset * width);
         }
       }
       return skPaint;
@@ -999,11 +998,11 @@ namespace GrapeCity.Documents.Imaging.Skia
       RectangleF? brushBounds,
       Matrix3x2? brushTransform)
     {
-      RectangleF empty = RectangleF.Empty;
+      RectangleF bounds = RectangleF.Empty;
       if (brushBounds.HasValue)
       {
-        empty = brushBounds.Value;
-        NumberChecks.CheckRectangle(empty);
+        bounds = brushBounds.Value;
+        NumberChecks.CheckRectangle(bounds);
       }
       if (brushTransform.HasValue)
         NumberChecks.CheckMatrix(brushTransform.Value);
@@ -1015,65 +1014,65 @@ namespace GrapeCity.Documents.Imaging.Skia
       if (!this.aliased)
         skPaint.IsAntialias = true;
       if (brush is LinearGradientBrush linearBrush)
-        GcSkiaGraphics.ApplyLinearGradient(skPaint, linearBrush, empty, brushTransform);
+        GcSkiaGraphics.ApplyLinearGradient(skPaint, linearBrush, bounds, brushTransform);
       else if (brush is RadialGradientBrush radialBrush)
-        GcSkiaGraphics.ApplyRadialGradient(skPaint, radialBrush, empty, brushTransform);
+        GcSkiaGraphics.ApplyRadialGradient(skPaint, radialBrush, bounds, brushTransform);
       else if (brush is HatchBrush hatchBrush)
         GcSkiaGraphics.ApplyHatchBrush(skPaint, hatchBrush, this.transform);
       else if (brush is ImageBrush imageBrush)
-        GcSkiaGraphics.ApplyImageBrush(skPaint, imageBrush, empty.X, empty.Y, brushTransform);
+        GcSkiaGraphics.ApplyImageBrush(skPaint, imageBrush, bounds.X, bounds.Y, brushTransform);
       return skPaint;
     }
 
     private static void ApplyLinearGradient(SKPaint paint, LinearGradientBrush brush, RectangleF bounds, Matrix3x2? brushTransform)
     {
-      IList<GradientStop> list = brush.GradientStops;
-      int num = list == null ? 0 : list.Count;
-      float[] numArray = new float[num + 2];
-      SKColor[] skColorArray = new SKColor[num + 2];
-      numArray[0] = 0.0f;
-      skColorArray[0] = SkiaConverters.ToSkiaColor(brush.StartColor);
-      int index = 1;
-      for (int index1 = 0; index1 < num; ++index1)
+      IList<GradientStop> stops = brush.GradientStops;
+      int stopCount = stops == null ? 0 : stops.Count;
+      float[] positions = new float[stopCount + 2];
+      SKColor[] colors = new SKColor[stopCount + 2];
+      positions[0] = 0.0f;
+      colors[0] = SkiaConverters.ToSkiaColor(brush.StartColor);
+      int next = 1;
+      for (int i = 0; i < stopCount; ++i)
       {
-        GradientStop gradientStop = list[index1];
-        numArray[index] = gradientStop.Offset;
-        skColorArray[index] = SkiaConverters.ToSkiaColor(gradientStop.Color);
-        ++index;
+        GradientStop gradientStop = stops[i];
+        positions[next] = gradientStop.Offset;
+        colors[next] = SkiaConverters.ToSkiaColor(gradientStop.Color);
+        ++next;
       }
-      numArray[index] = 1f;
-      skColorArray[index] = SkiaConverters.ToSkiaColor(brush.EndColor);
-      float num1 = bounds.Width * brush.StartPoint.X + bounds.X;
-      float num2 = bounds.Height * brush.StartPoint.Y + bounds.Y;
-      SKPoint start = new SKPoint(num1, num2);
-      float num3 = bounds.Width * brush.EndPoint.X + bounds.X;
-      float num4 = bounds.Height * brush.EndPoint.Y + bounds.Y;
-      SKPoint end = new SKPoint(num3, num4);
+      positions[next] = 1f;
+      colors[next] = SkiaConverters.ToSkiaColor(brush.EndColor);
+      float startX = bounds.Width * brush.StartPoint.X + bounds.X;
+      float startY = bounds.Height * brush.StartPoint.Y + bounds.Y;
+      SKPoint start = new SKPoint(startX, startY);
+      float endX = bounds.Width * brush.EndPoint.X + bounds.X;
+      float endY = bounds.Height * brush.EndPoint.Y + bounds.Y;
+      SKPoint end = new SKPoint(endX, endY);
       if (!brushTransform.HasValue)
-        paint.Shader = SKShader.CreateLinearGradient(start, end, skColorArray, numArray, SKShaderTileMode.Clamp);
+        paint.Shader = SKShader.CreateLinearGradient(start, end, colors, positions, SKShaderTileMode.Clamp);
       else
-        paint.Shader = SKShader.CreateLinearGradient(start, end, skColorArray, numArray, SKShaderTileMode.Clamp, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+        paint.Shader = SKShader.CreateLinearGradient(start, end, colors, positions, SKShaderTileMode.Clamp, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
     }
 
     private static void ApplyRadialGradient(SKPaint paint, RadialGradientBrush brush, RectangleF bounds, Matrix3x2? brushTransform)
     {
-      IList<GradientStop> list = brush.GradientStops;
-      int num1 = list == null ? 0 : list.Count;
-      float[] numArray = new float[num1 + 2];
-      SKColor[] skColorArray = new SKColor[num1 + 2];
-      numArray[0] = 0.0f;
-      skColorArray[0] = SkiaConverters.ToSkiaColor(brush.StartColor);
-      int index1 = 1;
-      for (int index2 = 0; index2 < num1; ++index2)
+      IList<GradientStop> stops = brush.GradientStops;
+      int stopCount = stops == null ? 0 : stops.Count;
+      float[] positions = new float[stopCount + 2];
+      SKColor[] colors = new SKColor[stopCount + 2];
+      positions[0] = 0.0f;
+      colors[0] = SkiaConverters.ToSkiaColor(brush.StartColor);
+      int next = 1;
+      for (int i = 0; i < stopCount; ++i)
       {
-        GradientStop gradientStop = list[index2];
-        numArray[index1] = gradientStop.Offset;
-        skColorArray[index1] = SkiaConverters.ToSkiaColor(gradientStop.Color);
-        ++index1;
+        GradientStop gradientStop = stops[i];
+        positions[next] = gradientStop.Offset;
+        colors[next] = SkiaConverters.ToSkiaColor(gradientStop.Color);
+        ++next;
       }
-      numArray[index1] = 1f;
-      skColorArray[index1] = SkiaConverters.ToSkiaColor(brush.EndColor);
-      int index = index1 + 1;
+      positions[next] = 1f;
+      colors[next] = SkiaConverters.ToSkiaColor(brush.EndColor);
+      int positionCount = next + 1;
       SKShaderTileMode tileMode = brush.ExtendEndCircle ? SKShaderTileMode.Clamp : SKShaderTileMode.Decal;
       if (brush.HasCircles)
       {
@@ -1086,30 +1085,30 @@ namespace GrapeCity.Documents.Imaging.Skia
         brush.a(bounds, out point1, out point2, out r1, out r2, out reverse, out swap);
         if (reverse)
         {
-          Array.Reverse((Array) skColorArray);
-          Array.Reverse((Array) numArray);
-          for (int index2 = 0; index2 < index; ++index2)
-            numArray[index2] = 1f - numArray[index2];
+          Array.Reverse(colors);
+          Array.Reverse(positions);
+          for (int i = 0; i < positionCount; ++i)
+            positions[i] = 1f - positions[i];
         }
         if (point2 == point1 && r1 == 0f)
         {
           if (!brushTransform.HasValue)
-            paint.Shader = SKShader.CreateRadialGradient(SkiaConverters.ToSkiaPoint(point2), r2, skColorArray, numArray, tileMode);
+            paint.Shader = SKShader.CreateRadialGradient(SkiaConverters.ToSkiaPoint(point2), r2, colors, positions, tileMode);
           else
-            paint.Shader = SKShader.CreateRadialGradient(SkiaConverters.ToSkiaPoint(point2), r2, skColorArray, numArray, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+            paint.Shader = SKShader.CreateRadialGradient(SkiaConverters.ToSkiaPoint(point2), r2, colors, positions, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
         }
         else if (!brushTransform.HasValue)
-          paint.Shader = SKShader.CreateTwoPointConicalGradient(SkiaConverters.ToSkiaPoint(point1), r1, SkiaConverters.ToSkiaPoint(point2), r2, skColorArray, numArray, tileMode);
+          paint.Shader = SKShader.CreateTwoPointConicalGradient(SkiaConverters.ToSkiaPoint(point1), r1, SkiaConverters.ToSkiaPoint(point2), r2, colors, positions, tileMode);
         else
-          paint.Shader = SKShader.CreateTwoPointConicalGradient(SkiaConverters.ToSkiaPoint(point1), r1, SkiaConverters.ToSkiaPoint(point2), r2, skColorArray, numArray, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+          paint.Shader = SKShader.CreateTwoPointConicalGradient(SkiaConverters.ToSkiaPoint(point1), r1, SkiaConverters.ToSkiaPoint(point2), r2, colors, positions, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
       }
       else
       {
         float width = bounds.Width;
         float height = bounds.Height;
-        float num2 = width * 0.5f + bounds.X;
-        float num3 = height * 0.5f + bounds.Y;
-        SKPoint center = new SKPoint(num2, num3);
+        float centerX = width * 0.5f + bounds.X;
+        float centerY = height * 0.5f + bounds.Y;
+        SKPoint center = new SKPoint(centerX, centerY);
         float radius;
         if (brush.CoverRectangle)
           radius = (float) (Math.Sqrt((double) (width * width + height * height)) / 2.0);
@@ -1119,46 +1118,46 @@ namespace GrapeCity.Documents.Imaging.Skia
         if (gradientOrigin.X == 0.5f && gradientOrigin.Y == 0.5f)
         {
           if (!brushTransform.HasValue)
-            paint.Shader = SKShader.CreateRadialGradient(center, radius, skColorArray, numArray, tileMode);
+            paint.Shader = SKShader.CreateRadialGradient(center, radius, colors, positions, tileMode);
           else
-            paint.Shader = SKShader.CreateRadialGradient(center, radius, skColorArray, numArray, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+            paint.Shader = SKShader.CreateRadialGradient(center, radius, colors, positions, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
         }
         else
         {
-          float num4 = bounds.Width * gradientOrigin.X + bounds.X;
-          float num5 = bounds.Height * gradientOrigin.Y + bounds.Y;
-          SKPoint start = new SKPoint(num4, num5);
+          float originX = bounds.Width * gradientOrigin.X + bounds.X;
+          float originY = bounds.Height * gradientOrigin.Y + bounds.Y;
+          SKPoint start = new SKPoint(originX, originY);
           if (!brushTransform.HasValue)
-            paint.Shader = SKShader.CreateTwoPointConicalGradient(start, 0.0f, center, radius, skColorArray, numArray, tileMode);
+            paint.Shader = SKShader.CreateTwoPointConicalGradient(start, 0.0f, center, radius, colors, positions, tileMode);
           else
-            paint.Shader = SKShader.CreateTwoPointConicalGradient(start, 0.0f, center, radius, skColorArray, numArray, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
+            paint.Shader = SKShader.CreateTwoPointConicalGradient(start, 0.0f, center, radius, colors, positions, tileMode, SkiaConverters.ToSkiaMatrix(brushTransform.Value));
         }
       }
     }
 
     private static void ApplyImageBrush(SKPaint paint, ImageBrush brush, float offsetX, float offsetY, Matrix3x2? brushTransform)
     {
-      Matrix3x2 translation = Matrix3x2.CreateTranslation(offsetX, offsetY);
+      Matrix3x2 shaderMatrix = Matrix3x2.CreateTranslation(offsetX, offsetY);
       if (brushTransform.HasValue)
-        translation = brushTransform.Value * translation;
+        shaderMatrix = brushTransform.Value * shaderMatrix;
       IImage image = brush.Image;
       if (image is GcSkiaImage gcSkiaImage)
       {
-        paint.Shader = SKShader.CreateImage(gcSkiaImage.SKImage, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(translation));
+        paint.Shader = SKShader.CreateImage(gcSkiaImage.SKImage, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(shaderMatrix));
       }
       else
       {
         if (image is GcSkiaBitmap gcSkiaBitmap)
         {
-          paint.Shader = SKShader.CreateBitmap(gcSkiaBitmap.SKBitmap, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(translation));
+          paint.Shader = SKShader.CreateBitmap(gcSkiaBitmap.SKBitmap, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(shaderMatrix));
         }
         else
         {
-          bool flag;
-          GcBitmap gcBitmap = image.ToGcBitmap(out flag);
+          bool disposeResult;
+          GcBitmap gcBitmap = image.ToGcBitmap(out disposeResult);
           using (GcSkiaImage tempImage = new GcSkiaImage(gcBitmap))
-            paint.Shader = SKShader.CreateImage(tempImage.SKImage, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(translation));
-          if (!flag)
+            paint.Shader = SKShader.CreateImage(tempImage.SKImage, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(shaderMatrix));
+          if (!disposeResult)
             return;
           gcBitmap.Dispose();
         }
@@ -1548,18 +1547,18 @@ namespace GrapeCity.Documents.Imaging.Skia
           matrix.M21 = -matrix.M21;
           matrix.M22 = -matrix.M22;
           this.Transform = matrix;
-          float[] numArray = new float[length];
-          float num = 0.0f;
+          float[] positions = new float[length];
+          float penX = 0.0f;
           for (int index = 0; index < length; ++index)
           {
-            numArray[index] = num;
-            num += glyphAdvances[index];
+            positions[index] = penX;
+            penX += glyphAdvances[index];
           }
           using (SKFont skFont = new SKFont(skTypeface, 1f, 1f, 0.0f))
           {
             using (SKTextBlobBuilder skTextBlobBuilder = new SKTextBlobBuilder())
             {
-              skTextBlobBuilder.AddHorizontalRun(new ReadOnlySpan<ushort>(glyphs, 0, length), skFont, new ReadOnlySpan<float>(numArray), 0.0f);
+              skTextBlobBuilder.AddHorizontalRun(new ReadOnlySpan<ushort>(glyphs, 0, length), skFont, new ReadOnlySpan<float>(positions), 0.0f);
               using (SKTextBlob text = skTextBlobBuilder.Build())
               {
                 SKPaint skPaint = new SKPaint();
