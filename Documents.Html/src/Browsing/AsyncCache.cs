@@ -38,32 +38,32 @@ namespace GrapeCity.Documents.Browsing
       // Registering before the lookup covers a Set that runs after a miss; without this order,
       // that Set would find no waiter and this call would wait for nothing.
       this.AddWaiter(key, tcs);
-      TValue x;
-      if (this.values.TryGetValue(key, out x))
+      TValue value;
+      if (this.values.TryGetValue(key, out value))
       {
         this.RemoveWaiter(key, tcs);
-        return x;
+        return value;
       }
       // The key becomes argument {0} of the format: for example, the format "Key {0} not found"
       // with key 7 gives "Key 7 not found".
-      TValue local = await TaskTimeout.WaitAsync<TValue>(tcs.Task, () => { this.RemoveWaiter(key, tcs); throw new HtmlException(string.Format(CultureInfo.CurrentCulture, this.timeoutMessageFormat, key)); }, 1000).ConfigureAwait(false);
+      TValue result = await TaskTimeout.WaitAsync<TValue>(tcs.Task, () => { this.RemoveWaiter(key, tcs); throw new HtmlException(string.Format(CultureInfo.CurrentCulture, this.timeoutMessageFormat, key)); }, 1000).ConfigureAwait(false);
       this.RemoveWaiter(key, tcs);
-      return local;
+      return result;
     }
 
     internal async Task<TValue> GetWithoutTimeoutAsync(TKey key)
     {
       TaskCompletionSource<TValue> tcs = new TaskCompletionSource<TValue>(TaskCreationOptions.RunContinuationsAsynchronously);
       this.AddWaiter(key, tcs);
-      TValue x;
-      if (this.values.TryGetValue(key, out x))
+      TValue value;
+      if (this.values.TryGetValue(key, out value))
       {
         this.RemoveWaiter(key, tcs);
-        return x;
+        return value;
       }
-      TValue local = await TaskTimeout.WaitAsync<TValue>(tcs.Task, () => this.RemoveWaiter(key, tcs), 1000).ConfigureAwait(false);
+      TValue result = await TaskTimeout.WaitAsync<TValue>(tcs.Task, () => this.RemoveWaiter(key, tcs), 1000).ConfigureAwait(false);
       this.RemoveWaiter(key, tcs);
-      return local;
+      return result;
     }
 
     internal void Set(TKey key, TValue value)

@@ -132,7 +132,7 @@ namespace GrapeCity.Documents.Browsing
           var frame = Find(payload["id"]);
           if (frame == null)
             return;
-          PageTarget.OnAttachedToTarget(new FrameNavigation
+          PageTarget.OnFrameNavigated(new FrameNavigation
           {
             Frame = frame,
             IsActive = (string)args["type"] != "BackForwardCacheRestore",
@@ -145,7 +145,7 @@ namespace GrapeCity.Documents.Browsing
           var frame = Find(args["frameId"]);
           if (frame == null)
             return;
-          frame.IsFrame = false;
+          frame.IsAttached = false;
           if ((string)args["reason"] != "swap")
           {
             frames.TryRemove(frame.Id, out _);

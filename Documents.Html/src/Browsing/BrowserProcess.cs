@@ -20,7 +20,7 @@ namespace GrapeCity.Documents.Browsing
 
   internal class BrowserProcess
   {
-    private readonly ConnectionHub _connectionHandle;
+    private readonly ConnectionHub _hub;
     private readonly StringBuilder _chromeOutput;
 
     private static string _lastStderrMessage = string.Empty;
@@ -29,25 +29,25 @@ namespace GrapeCity.Documents.Browsing
     private string _lastChromeOutput;
     private readonly bool _dumpToConsole;
     private bool _newChromeOutput;
-    private readonly TaskCompletionSource<bool> _browserConnectedTaskSource;
-    private readonly TaskCompletionSource<string> _browserReadyTaskSource;
-    private readonly int _debugPort;
+    private readonly TaskCompletionSource<bool> _readyTaskSource;
+    private readonly TaskCompletionSource<string> _webSocketUrlTaskSource;
+    private readonly int _launchTimeout;
     private readonly Process _browserProcess;
     private readonly TempDirectory _userDataDir;
 
-    public BrowserProcess(string chromePath, LaunchOptions options, int debugPort)
+    public BrowserProcess(string chromePath, LaunchOptions options, int launchTimeout)
     {
       // RunContinuationsAsynchronously stops awaiting code from running inline on whatever thread
       // completes these sources.
-      _browserConnectedTaskSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-      _browserReadyTaskSource = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
-      _debugPort = debugPort;
+      _readyTaskSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+      _webSocketUrlTaskSource = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+      _launchTimeout = launchTimeout;
 
       // The hub and its connection refer to each other, so the hub is built first and then given a
       // connection that points back to it.
       var connectionHub = new ConnectionHub();
       connectionHub.Connection = new ConnectionHub.HubConnection(connectionHub);
-      _connectionHandle = connectionHub;
+      _hub = connectionHub;
 
       // Standard error is redirected so that ErrorDataReceived can deliver its lines, and
       // redirection requires UseShellExecute to be false.
@@ -156,9 +156,9 @@ namespace GrapeCity.Documents.Browsing
 
     }
 
-    internal TaskCompletionSource<bool> ReadyCompletion => _browserConnectedTaskSource;
-    internal TaskCompletionSource<string> WebSocketUrlCompletion => _browserReadyTaskSource;
-    internal int DebugPort => _debugPort;
+    internal TaskCompletionSource<bool> ReadyCompletion => _readyTaskSource;
+    internal TaskCompletionSource<string> WebSocketUrlCompletion => _webSocketUrlTaskSource;
+    internal int LaunchTimeout => _launchTimeout;
 
     public Process Process => _browserProcess;
 
@@ -223,17 +223,17 @@ namespace GrapeCity.Documents.Browsing
     /// </summary>
     public Task InitializeAsync()
     {
-      return _connectionHandle.Launcher.InitializeAsync(this);
+      return _hub.Launcher.InitializeAsync(this);
     }
 
     public Task CloseAsync()
     {
-      return _connectionHandle.Launcher.CloseAsync(this);
+      return _hub.Launcher.CloseAsync(this);
     }
 
     public Task WaitAsync(TimeSpan timeout)
     {
-      return _connectionHandle.Launcher.WaitAsync(this, timeout);
+      return _hub.Launcher.WaitAsync(this, timeout);
     }
 
     /// <summary>

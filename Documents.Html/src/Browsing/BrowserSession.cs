@@ -29,48 +29,48 @@ namespace GrapeCity.Documents.Browsing
         internal ILicense PrimaryLimiter;
         internal ILicense SecondaryLimiter;
 
-        private static void Register(BrowserSession session) // add
+        private static void Register(BrowserSession session)
         {
             lock (SessionsLock)
             {
-                BrowserSession bk = BrowserSession.lastSession;
-                if (bk != null)
+                BrowserSession tail = BrowserSession.lastSession;
+                if (tail != null)
                 {
-                    bk.nextSession = session;
-                    session.previousSession = bk;
+                    tail.nextSession = session;
+                    session.previousSession = tail;
                 }
                 BrowserSession.lastSession = session;
                 session.isRegistered = true;
             }
         }
 
-        private static void Unregister(BrowserSession session) // remove
+        private static void Unregister(BrowserSession session)
         {
             lock (SessionsLock)
             {
                 if (session.isRegistered)
                 {
                     session.isRegistered = false;
-                    BrowserSession bk = session.previousSession;
-                    BrowserSession bl = session.nextSession;
-                    if (bl == null)
+                    BrowserSession previous = session.previousSession;
+                    BrowserSession next = session.nextSession;
+                    if (next == null)
                     {
-                        if (bk == null)
+                        if (previous == null)
                         {
                             BrowserSession.lastSession = null;
                             return;
                         }
-                        bk.nextSession = null;
-                        BrowserSession.lastSession = bk;
+                        previous.nextSession = null;
+                        BrowserSession.lastSession = previous;
                         return;
                     }
-                    if (bk == null)
+                    if (previous == null)
                     {
-                        bl.previousSession = null;
+                        next.previousSession = null;
                         return;
                     }
-                    bl.previousSession = bk;
-                    bk.nextSession = bl;
+                    next.previousSession = previous;
+                    previous.nextSession = next;
                 }
             }
         }
@@ -88,8 +88,8 @@ namespace GrapeCity.Documents.Browsing
         internal HtmlPage NewPage(GcHtmlBrowser browser, Uri uri, PageOptions options)
         {
             PageCore page = null;
-            TimeoutOptions bj = options.TimeoutOptions ?? this.connection.Timeouts;
-            using (new OperationScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
+            TimeoutOptions timeouts = options.TimeoutOptions ?? this.connection.Timeouts;
+            using (new OperationScope(this, timeouts.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
             {
                 page = BrowserSession.OpenPageAsync(uri, this.connection, options).GetAwaiter().GetResult();
             }
@@ -100,13 +100,13 @@ namespace GrapeCity.Documents.Browsing
             return null;
         }
 
-        internal HtmlPage NewPageFromUrl(GcHtmlBrowser browser, string url, PageOptions options)
+        internal HtmlPage NewPageFromHtml(GcHtmlBrowser browser, string html, PageOptions options)
         {
             PageCore page = null;
-            TimeoutOptions bj = options.TimeoutOptions ?? this.connection.Timeouts;
-            using (new OperationScope(this, bj.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
+            TimeoutOptions timeouts = options.TimeoutOptions ?? this.connection.Timeouts;
+            using (new OperationScope(this, timeouts.MaxNavigationTime, "GcHtmlBrowser.NewPage"))
             {
-                page = BrowserSession.OpenPageFromUrlAsync(url, this.connection, options).GetAwaiter().GetResult();
+                page = BrowserSession.OpenPageFromHtmlAsync(html, this.connection, options).GetAwaiter().GetResult();
             }
             return new HtmlPage(page, this, browser);
         }
@@ -114,8 +114,8 @@ namespace GrapeCity.Documents.Browsing
         private static async Task<BrowserConnection> LaunchAsync(string browserPath, LaunchOptions options)
         {
             TimeoutOptions timeoutOptions = options.TimeoutOptions ?? TimeoutOptions.DefaultOptions;
-            TimeoutOptions timeoutOptions2 = timeoutOptions.Clone();
-            BrowserProcess launcher = new BrowserProcess(browserPath, options, timeoutOptions2.MaxLaunchTime);
+            TimeoutOptions timeouts = timeoutOptions.Clone();
+            BrowserProcess launcher = new BrowserProcess(browserPath, options, timeouts.MaxLaunchTime);
             ExceptionDispatchInfo failure = null;
             try
             {
@@ -123,8 +123,8 @@ namespace GrapeCity.Documents.Browsing
                 try
                 {
                     WebSocketTransport transport = await WebSocketTransport.ConnectAsync(new Uri(launcher.WebSocketUrl), options.WebSocketFactory).ConfigureAwait(false);
-                    BrowserConnection connection = await BrowserConnection.CreateAsync(transport, timeoutOptions2, launcher).ConfigureAwait(false);
-                    await connection.WaitForReadyAsync(timeoutOptions2.MaxLaunchTime).ConfigureAwait(false);
+                    BrowserConnection connection = await BrowserConnection.CreateAsync(transport, timeouts, launcher).ConfigureAwait(false);
+                    await connection.WaitForReadyAsync(timeouts.MaxLaunchTime).ConfigureAwait(false);
                     return connection;
                 }
                 catch (Exception ex)
@@ -157,27 +157,27 @@ namespace GrapeCity.Documents.Browsing
             return page;
         }
 
-        private static async Task<PageCore> OpenPageFromUrlAsync(string url, BrowserConnection connection, PageOptions options)
+        private static async Task<PageCore> OpenPageFromHtmlAsync(string html, BrowserConnection connection, PageOptions options)
         {
             PageCore page = await connection.NewPageAsync(options).ConfigureAwait(false);
-            await page.SetContentAsync(url, options.WaitUntil).ConfigureAwait(false);
+            await page.SetContentAsync(html, options.WaitUntil).ConfigureAwait(false);
             await BrowserSession.PreparePageAsync(page, options).ConfigureAwait(false);
             return page;
         }
 
         private static async Task PreparePageAsync(PageCore page, PageOptions options)
         {
-            JSHandle jSHandle = await page.EvaluateHandleAsync("document.fonts.ready").ConfigureAwait(false);
-            await jSHandle.DisposeAsync().ConfigureAwait(false);
+            JSHandle fontsReady = await page.EvaluateHandleAsync("document.fonts.ready").ConfigureAwait(false);
+            await fontsReady.DisposeAsync().ConfigureAwait(false);
             if (options.LoadLazyImages)
             {
                 int millisecondsTimeOut = page.Timeouts.MaxNavigationTime;
-                int num = (int)await page.EvaluateTokenAsync("document.body.scrollHeight").ConfigureAwait(false);
+                int scrollHeight = (int)await page.EvaluateTokenAsync("document.body.scrollHeight").ConfigureAwait(false);
                 Size size = await page.GetWindowSizeAsync().ConfigureAwait(false);
                 int height = size.Height;
-                if (height < num)
+                if (height < scrollHeight)
                 {
-                    for (int i = height; i < num; i += height)
+                    for (int i = height; i < scrollHeight; i += height)
                     {
                         await page.EvaluateTokenAsync("window.scrollTo(0, " + i.ToString() + ")").ConfigureAwait(false);
                         await page.WaitForNetworkIdleAsync(50, millisecondsTimeOut).ConfigureAwait(false);
@@ -204,7 +204,7 @@ namespace GrapeCity.Documents.Browsing
                     page.previous = oldHead;
                 }
                 this.lastPage = page;
-                page.dirty = true;
+                page.linked = true;
             }
         }
 
@@ -213,8 +213,8 @@ namespace GrapeCity.Documents.Browsing
 
             lock (this)
             {
-                if (page.dirty) {
-                    page.dirty = false;
+                if (page.linked) {
+                    page.linked = false;
                     PageController bk = page.previous;
                     PageController bl = page.next;
 

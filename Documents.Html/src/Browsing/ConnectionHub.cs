@@ -2,10 +2,9 @@
  * Holds the connection that launches, waits for and closes a browser process; the hub hands its
  * launcher role to that connection. Initialize starts the process, reads the "DevTools listening
  * on ws://..." line from its error stream and completes the process's WebSocket URL source with
- * it; it fails with the process output if the browser exits first or the launch time passes (the
- * int that BrowserSession passes to BrowserProcess as its last argument is MaxLaunchTime). Close
- * ends the process and its children and removes the temporary user-data folder; Wait waits for
- * the process to exit, up to the given time.
+ * it; it fails with the process output if the browser exits first or the launch time passes.
+ * Close ends the process and its children and removes the temporary user-data folder; Wait waits
+ * for the process to exit, up to the given time.
  */
 using System;
 using System.Text.RegularExpressions;
@@ -50,7 +49,7 @@ namespace GrapeCity.Documents.Browsing
         process.Start();
         process.BeginErrorReadLine();
 
-        var launchTime = browserProcess.DebugPort;
+        var launchTime = browserProcess.LaunchTimeout;
         await TaskTimeout.WaitAsync(urlSource.Task, () => throw new HtmlException(
           $"The browser did not start within {launchTime} ms.{Environment.NewLine}{browserProcess.Output}"), launchTime).ConfigureAwait(false);
       }

@@ -47,15 +47,15 @@ namespace GrapeCity.Documents.Browsing
   }
 
   /// <summary>
-  /// The page's target; raises AttachedToTarget when a navigation commits in one of its frames.
+  /// The page's target; raises FrameNavigated when a navigation commits in one of its frames.
   /// </summary>
   internal class PageTarget
   {
-    internal event EventHandler<FrameChangedEventArgs> AttachedToTarget;
+    internal event EventHandler<FrameChangedEventArgs> FrameNavigated;
 
-    internal void OnAttachedToTarget(FrameNavigation navigation)
+    internal void OnFrameNavigated(FrameNavigation navigation)
     {
-      AttachedToTarget?.Invoke(this, new FrameChangedEventArgs(navigation));
+      FrameNavigated?.Invoke(this, new FrameChangedEventArgs(navigation));
     }
   }
 }

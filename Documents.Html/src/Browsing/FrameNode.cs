@@ -1,6 +1,6 @@
 /*
  * One frame of a page: its id, the load states it has reached, its child frames and the
- * PageSession that evaluates scripts in it. IsFrame turns false when the frame leaves the page's
+ * PageSession that evaluates scripts in it. IsAttached turns false when the frame leaves the page's
  * process (a cross-site frame moved to its own target): such a child is then skipped when the
  * page's load states are checked, because its events no longer reach this page. Children is
  * replaced, never changed in place, so a list being walked by another thread stays whole.
@@ -16,7 +16,7 @@ namespace GrapeCity.Documents.Browsing
     {
       Id = id;
       Parent = parent;
-      IsFrame = true;
+      IsAttached = true;
       Children = new List<FrameNode>();
       Session = new PageSession(page, this);
       if (parent != null)
@@ -25,7 +25,7 @@ namespace GrapeCity.Documents.Browsing
 
     internal string Id { get; }
     internal FrameNode Parent { get; }
-    internal bool IsFrame { get; set; }
+    internal bool IsAttached { get; set; }
     internal PageLoadStates LifecycleState { get; set; }
     internal List<FrameNode> Children { get; private set; }
     internal PageSession Session { get; }

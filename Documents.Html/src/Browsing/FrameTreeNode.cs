@@ -15,7 +15,7 @@ namespace GrapeCity.Documents.Browsing
     private List<FrameTreeNode> children;
 
     /// <summary>
-    /// Children must start as an empty list, because GetChildFrames adds to it on nodes built with
+    /// Children must start as an empty list, because AddChildFrames adds to it on nodes built with
     /// this constructor.
     /// </summary>
     internal FrameTreeNode()
@@ -34,7 +34,7 @@ namespace GrapeCity.Documents.Browsing
         Url = frame.Url
       };
       Children = new List<FrameTreeNode>();
-      GetChildFrames(this, frameTree);
+      AddChildFrames(this, frameTree);
     }
 
     internal FramePayload Frame
@@ -53,7 +53,7 @@ namespace GrapeCity.Documents.Browsing
     /// Works depth-first: each child's subtree is filled before the child is appended, so siblings
     /// keep their reported order. A null child list ends that branch.
     /// </summary>
-    private void GetChildFrames(FrameTreeNode parent, PageGetFrameTreeItem frameTree)
+    private void AddChildFrames(FrameTreeNode parent, PageGetFrameTreeItem frameTree)
     {
       var childFrames = frameTree.ChildFrames;
       if (childFrames == null)
@@ -72,7 +72,7 @@ namespace GrapeCity.Documents.Browsing
             Url = item.Url
           }
         };
-        GetChildFrames(newFrame, child);
+        AddChildFrames(newFrame, child);
         parent.Children.Add(newFrame);
       }
     }

@@ -2,7 +2,7 @@
  * Links a page core to its public page object and to the session that tracks it. The constructor
  * registers the controller with the session. Close waits synchronously on the core's CloseAsync task and
  * unregisters only after that returns. The next and previous fields make each controller a node in
- * a doubly linked list.
+ * a doubly linked list, and linked is true while it is in that list.
  */
 using System;
 using GrapeCity.Documents.Html;
@@ -24,7 +24,7 @@ namespace GrapeCity.Documents.Browsing
 
     internal PageController previous = null;
 
-    internal bool dirty = false;
+    internal bool linked = false;
 
     internal PageController(PageCore core, HtmlPage page, BrowserSession session)
     {
@@ -64,7 +64,7 @@ namespace GrapeCity.Documents.Browsing
 
     internal void Reset()
     {
-      this.dirty = false;
+      this.linked = false;
       HtmlPage page;
       if (!this.htmlPage.TryGetTarget(out page))
         return;

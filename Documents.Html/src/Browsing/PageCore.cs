@@ -61,7 +61,7 @@ namespace GrapeCity.Documents.Browsing
         if (method == "Page.navigate" && response["loaderId"] == null)
           return new NavigationResult { IsLoaded = true };
         await (await Task.WhenAny(waiter.Completion, waiter.Ready).ConfigureAwait(false)).ConfigureAwait(false);
-        return waiter.ActiveFrame ?? new NavigationResult { IsLoaded = true };
+        return waiter.LastNavigationResult ?? new NavigationResult { IsLoaded = true };
       }
     }
 

@@ -19,7 +19,7 @@ namespace GrapeCity.Documents.Browsing
 
   internal class PageLoadWaiter : IDisposable
   {
-    private readonly BrowserPage _connectionHandle;
+    private readonly BrowserPage _page;
     private readonly FrameNode _frame;
     private readonly PageLoadStates _waitUntil;
     private readonly int _timeout;
@@ -27,19 +27,18 @@ namespace GrapeCity.Documents.Browsing
     private readonly TaskCompletionSource<bool> _loadTaskSource;
     private readonly TaskCompletionSource<bool> _lifecycleTaskSource;
     private readonly TaskCompletionSource<bool> _exceptionTaskSource;
-    private readonly CancellationTokenSource _legacyCts;
-    private FrameNavigation _lastAttachedToTarget;
+    private readonly CancellationTokenSource _timeoutCts;
+    private FrameNavigation _lastNavigation;
     private bool _isDomContentLoad;
     private bool _isLoad;
     private bool _isNavigationRequest;
 
-    public PageLoadWaiter(BrowserPage connectionHandle, FrameNode frame, PageLoadStates waitUntil, int timeout)
+    public PageLoadWaiter(BrowserPage page, FrameNode frame, PageLoadStates waitUntil, int timeout)
     {
-      _connectionHandle = connectionHandle;
+      _page = page;
       _frame = frame;
       _waitUntil = waitUntil;
       _timeout = timeout;
-      _isDomContentLoad = false;
       _domContentLoadTaskSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
       _loadTaskSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
@@ -47,38 +46,38 @@ namespace GrapeCity.Documents.Browsing
       _lifecycleTaskSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
 
       _exceptionTaskSource = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-      _legacyCts = new CancellationTokenSource();
+      _timeoutCts = new CancellationTokenSource();
 
-      connectionHandle.LifecycleEvent += lifecycleHandle;
-      connectionHandle.DomContentLoaded += domContentLoadHandle;
-      connectionHandle.FrameRequestedNavigation += navigateRequestHandle;
-      connectionHandle.FrameDetached += detachedHandle;
-      connectionHandle.PageTarget.AttachedToTarget += targetAttacheHandle;
-      connectionHandle.Session.Disconnected += disconnectedHandle;
-      connectionHandle.FrameAttached += attachHandle;
+      page.LifecycleEvent += lifecycleHandle;
+      page.DomContentLoaded += domContentLoadHandle;
+      page.FrameRequestedNavigation += navigateRequestHandle;
+      page.FrameDetached += detachedHandle;
+      page.PageTarget.FrameNavigated += frameNavigatedHandle;
+      page.Session.Disconnected += disconnectedHandle;
+      page.FrameAttached += attachHandle;
 
       CheckLifecycle();
     }
 
-    public Task<bool> LoadCompleted => _domContentLoadTaskSource.Task;
-    public Task<bool> NetworkIdle => _loadTaskSource.Task;
+    public Task<bool> DomContentLoaded => _domContentLoadTaskSource.Task;
+    public Task<bool> Loaded => _loadTaskSource.Task;
 
     /// <summary>
-    /// Stays null until a target-attach event reports an active navigation for this frame.
+    /// Stays null until a frame-navigated event reports an active navigation for this frame.
     /// </summary>
-    public NavigationResult ActiveFrame => _lastAttachedToTarget?.Result;
+    public NavigationResult LastNavigationResult => _lastNavigation?.Result;
 
     /// <summary>
     /// The failure task is only ever faulted here, on detach or disconnect, so awaiting Completion
     /// ends with that exception or with TaskUtilities.WithTimeout's behaviour after _timeout.
     /// </summary>
-    public Task Completion => TaskUtilities.WithTimeout(_exceptionTaskSource.Task, _timeout, _legacyCts.Token);
+    public Task Completion => TaskUtilities.WithTimeout(_exceptionTaskSource.Task, _timeout, _timeoutCts.Token);
     public Task Ready => _lifecycleTaskSource.Task;
 
     private void disconnectedHandle(object sender, EventArgs e)
     {
       // Puts the session's last received data into the error message.
-      SetException(new HtmlException(string.Format(Strings.Str29, _connectionHandle.Session.LastDataReceived)));
+      SetException(new HtmlException(string.Format(Strings.Str29, _page.Session.LastDataReceived)));
     }
 
     private void navigateRequestHandle(object sender, FrameEventArgs e)
@@ -121,7 +120,7 @@ namespace GrapeCity.Documents.Browsing
 
     /// <summary>
     /// Readiness is set as soon as the states are met, but the other two sources also need their
-    /// own flag. For example, if the states are met before DOMContentLoaded arrives, LoadCompleted
+    /// own flag. For example, if the states are met before DOMContentLoaded arrives, DomContentLoaded
     /// stays pending until that event runs this check again. TrySetResult makes repeated calls
     /// harmless.
     /// </summary>
@@ -146,12 +145,12 @@ namespace GrapeCity.Documents.Browsing
     /// <summary>
     /// Keeps only active navigations of the watched frame, and a later one replaces an earlier one.
     /// </summary>
-    private void targetAttacheHandle(object sender, FrameChangedEventArgs e)
+    private void frameNavigatedHandle(object sender, FrameChangedEventArgs e)
     {
       if (e.Navigation.Frame != _frame || !e.Navigation.IsActive)
         return;
 
-      _lastAttachedToTarget = e.Navigation;
+      _lastNavigation = e.Navigation;
     }
 
     private void domContentLoadHandle(object sender, FrameEventArgs e)
@@ -176,7 +175,7 @@ namespace GrapeCity.Documents.Browsing
 
       foreach (var child in frame.Children)
       {
-        if (child.IsFrame
+        if (child.IsAttached
           && !IsLifecycleCompleted(child, waitUntil))
         {
           return false;
@@ -192,15 +191,15 @@ namespace GrapeCity.Documents.Browsing
     /// </summary>
     public void Dispose()
     {
-      _connectionHandle.LifecycleEvent -= lifecycleHandle;
-      _connectionHandle.DomContentLoaded -= domContentLoadHandle;
-      _connectionHandle.FrameRequestedNavigation -= navigateRequestHandle;
-      _connectionHandle.FrameDetached -= detachedHandle;
-      _connectionHandle.PageTarget.AttachedToTarget -= targetAttacheHandle;
-      _connectionHandle.Session.Disconnected -= disconnectedHandle;
-      _connectionHandle.FrameAttached -= attachHandle;
-      _legacyCts.Cancel();
-      _legacyCts.Dispose();
+      _page.LifecycleEvent -= lifecycleHandle;
+      _page.DomContentLoaded -= domContentLoadHandle;
+      _page.FrameRequestedNavigation -= navigateRequestHandle;
+      _page.FrameDetached -= detachedHandle;
+      _page.PageTarget.FrameNavigated -= frameNavigatedHandle;
+      _page.Session.Disconnected -= disconnectedHandle;
+      _page.FrameAttached -= attachHandle;
+      _timeoutCts.Cancel();
+      _timeoutCts.Dispose();
     }
   }
 }

@@ -25,11 +25,11 @@ namespace GrapeCity.Documents.Browsing
         /// </summary>
         private TaskCompletionSource<SessionInfo> sessionSource;
         private bool closed;
-        private readonly FrameNode target;
+        private readonly FrameNode frame;
 
-        public PageSession(BrowserPage page, FrameNode target)
+        public PageSession(BrowserPage page, FrameNode frame)
         {
-            this.target = target;
+            this.frame = frame;
             this.page = page;
             this.timeouts = page.Core.Timeouts;
             // Passing null creates the first pending source, so GetSession has a task to hand out
@@ -37,11 +37,11 @@ namespace GrapeCity.Documents.Browsing
             this.SetSessionResult(null);
         }
 
-        internal FrameNode Target
+        internal FrameNode Frame
         {
             get
             {
-                return this.target;
+                return this.frame;
             }
         }
 
@@ -49,10 +49,10 @@ namespace GrapeCity.Documents.Browsing
         {
             get
             {
-                var t = this.sessionSource;
+                var source = this.sessionSource;
                 // True once a session has been set on the current source. A later reset with null
                 // makes it false again.
-                return t != null && t.Task.IsCompleted;
+                return source != null && source.Task.IsCompleted;
             }
         }
         internal void SetSessionResult(SessionInfo session)
@@ -73,7 +73,7 @@ namespace GrapeCity.Documents.Browsing
             // Checked only when called, so tasks already handed out before MarkClosed are not
             // affected.
             if (this.closed)
-                throw new HtmlException(string.Format(Strings.Str19, this.Target.Id));
+                throw new HtmlException(string.Format(Strings.Str19, this.Frame.Id));
             return this.sessionSource.Task;
         }
 
@@ -119,7 +119,7 @@ namespace GrapeCity.Documents.Browsing
             // document.open, write and close replace the frame's whole document. The markup goes
             // in as an argument, not spliced into the script text.
             await this.EvaluateTokenWithArgs("html => {\r\n                    document.open();\r\n                    document.write(html);\r\n                    document.close();\r\n                }", html).ConfigureAwait(false);
-            using (var waiter = new PageLoadWaiter(this.page, this.Target, states, maxNavigationTime))
+            using (var waiter = new PageLoadWaiter(this.page, this.Frame, states, maxNavigationTime))
             {
                 // WhenAny returns whichever task finishes first. Awaiting that task again passes
                 // on its fault or cancellation, and the using block disposes the waiter either

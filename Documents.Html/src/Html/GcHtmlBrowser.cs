@@ -243,7 +243,7 @@ namespace GrapeCity.Documents.Html
                 pageOptions = PageOptions.DefaultOptions;
             if (!IsConnected)
                 throw new ObjectDisposedException(nameof(GcHtmlBrowser));
-            return _internal.NewPageFromUrl(this, html, pageOptions);
+            return _internal.NewPageFromHtml(this, html, pageOptions);
         }
 
         /// <summary>
