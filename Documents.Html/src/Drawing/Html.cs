@@ -203,12 +203,12 @@ namespace GrapeCity.Documents.Drawing
         #endregion
 
         #region private
-        private static PageOptions GetPageOptions(HtmlToImageFormat format, bool virtualTimeBudget)
+        private static PageOptions GetPageOptions(HtmlToImageFormat format, bool loadLazyImages)
         {
             PageOptions retValue = new PageOptions()
             {
                 DefaultBackgroundColor = format.DefaultBackgroundColor,
-                LoadLazyImages = virtualTimeBudget
+                LoadLazyImages = loadLazyImages
             };
             if (format.FullPage)
                 retValue.WindowSize = format.WindowSize;
@@ -262,36 +262,36 @@ namespace GrapeCity.Documents.Drawing
                                 if (rectW > 0 && rectH > 0)
                                 {
                                     //Modify rect by actual args
-                                    int num = format.MaxLeftMargin;
-                                    if (num < 0)
+                                    int margin = format.MaxLeftMargin;
+                                    if (margin < 0)
                                     {
                                         rectW += rect.X;
                                         rect.X = 0;
                                     }
-                                    else if (num > 0)
+                                    else if (margin > 0)
                                     {
-                                        if (num >= rect.X)
+                                        if (margin >= rect.X)
                                         {
                                             rectW += rect.X;
                                             rect.X = 0;
                                         }
                                         else
                                         {
-                                            rectW += num;
-                                            rect.X -= num;
+                                            rectW += margin;
+                                            rect.X -= margin;
                                         }
                                     }
 
-                                    num = format.MaxRightMargin;
-                                    if (num < 0)
+                                    margin = format.MaxRightMargin;
+                                    if (margin < 0)
                                     {
                                         rectW = width - rect.X;
                                     }
-                                    else if (num > 0)
+                                    else if (margin > 0)
                                     {
-                                        if (width >= rect.X + rectW + num)
+                                        if (width >= rect.X + rectW + margin)
                                         {
-                                            rectW += num;
+                                            rectW += margin;
                                         }
                                         else
                                         {
@@ -299,36 +299,36 @@ namespace GrapeCity.Documents.Drawing
                                         }
                                     }
 
-                                    num = format.MaxTopMargin;
-                                    if (num < 0)
+                                    margin = format.MaxTopMargin;
+                                    if (margin < 0)
                                     {
                                         rectH += rect.Y;
                                         rect.Y = 0;
                                     }
-                                    else if (num > 0)
+                                    else if (margin > 0)
                                     {
-                                        if (num >= rect.Y)
+                                        if (margin >= rect.Y)
                                         {
                                             rectH += rect.Y;
                                             rect.Y = 0;
                                         }
                                         else
                                         {
-                                            rectH += num;
-                                            rect.Y -= num;
+                                            rectH += margin;
+                                            rect.Y -= margin;
                                         }
                                     }
 
-                                    num = format.MaxBottomMargin;
-                                    if (num < 0)
+                                    margin = format.MaxBottomMargin;
+                                    if (margin < 0)
                                     {
                                         rectH = height - rect.Y;
                                     }
-                                    else if (num > 0)
+                                    else if (margin > 0)
                                     {
-                                        if (height >= rect.Y + rectH + num)
+                                        if (height >= rect.Y + rectH + margin)
                                         {
-                                            rectH += num;
+                                            rectH += margin;
                                         }
                                         else
                                         {
@@ -652,7 +652,7 @@ namespace GrapeCity.Documents.Html
             new FileInfo(archivePath).Delete();
 
             if (this.platform == Html.Platform.Linux
-                && chmod(executablePath, FilePermissions.OtherExecute | FilePermissions.OtherRead | FilePermissions.GroupExecute | FilePermissions.GroupRead | FilePermissions.OwnerExecute | FilePermissions.OwnerWrite | FilePermissions.OwnerRead) != 0) {
+                && chmod(executablePath, validFilePermissions) != 0) {
                 throw new HtmlException(Strings.ChangePermissionFailed);
             }
             return executablePath;
@@ -756,15 +756,15 @@ namespace GrapeCity.Documents.Html
             }
         }
 
-        private string GetExecutablePath(string a, string b) {
+        private string GetExecutablePath(string folderPath, string archiveName) {
             switch (platform) {
                 case Platform.Linux:
-                    return Path.Combine(a, b, "chrome");
+                    return Path.Combine(folderPath, archiveName, "chrome");
                 case Platform.Mac:
                 case Platform.MacArm:
-                    return Path.Combine(a, b, "Chromium.app", "Contents", "MacOS", "Chromium");
+                    return Path.Combine(folderPath, archiveName, "Chromium.app", "Contents", "MacOS", "Chromium");
                 default:
-                    return Path.Combine(a, b, "chrome.exe");
+                    return Path.Combine(folderPath, archiveName, "chrome.exe");
             }
         }
 

@@ -12,7 +12,7 @@ namespace GrapeCity.Documents.Drawing
         int m_maxLeftMargin;
         int m_maxRightMargin;
         Color m_color = Color.White;
-        bool m_fillPage;
+        bool m_fullPage;
         Size m_windowSize = new Size(800, 600);
         int m_maxWindowWidth = 1200;
         int m_maxWindowHeight = 1600;
@@ -169,11 +169,11 @@ namespace GrapeCity.Documents.Drawing
         {
             get
             {
-                return m_fillPage;
+                return m_fullPage;
             }
             set
             {
-                m_fillPage = value;
+                m_fullPage = value;
             }
         }
 

@@ -113,10 +113,10 @@ namespace GrapeCity.Documents.Html
 
         private static bool IsWindows11x64OrNewer()
         {
-            var v = Environment.OSVersion.Version;
-            var major = v.Major;
-            var minor = v.Minor;
-            var build = v.Build;
+            var version = Environment.OSVersion.Version;
+            var major = version.Major;
+            var minor = version.Minor;
+            var build = version.Build;
 
             return major > 10 || (major == 10 && (minor > 0 || minor == 0 && build >= 22000));
         }

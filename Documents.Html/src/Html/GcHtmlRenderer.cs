@@ -546,9 +546,9 @@ namespace GrapeCity.Documents.Html
                         HeaderTemplate = settings.HeaderTemplate,
                         FooterTemplate = settings.FooterTemplate
                     };
-                    var m = settings.Margins;
-                    if (m != null)
-                        pdfOptions.Margins = new PdfMargins(m.Left, m.Top, m.Right, m.Bottom);
+                    var margins = settings.Margins;
+                    if (margins != null)
+                        pdfOptions.Margins = new PdfMargins(margins.Left, margins.Top, margins.Right, margins.Bottom);
 
                     page.SaveAsPdf(outputStream, pdfOptions);
                 }
@@ -600,9 +600,9 @@ namespace GrapeCity.Documents.Html
                         HeaderTemplate = settings.HeaderTemplate,
                         FooterTemplate = settings.FooterTemplate
                     };
-                    var m = settings.Margins;
-                    if (m != null)
-                        pdfOptions.Margins = new PdfMargins(m.Left, m.Top, m.Right, m.Bottom);
+                    var margins = settings.Margins;
+                    if (margins != null)
+                        pdfOptions.Margins = new PdfMargins(margins.Left, margins.Top, margins.Right, margins.Bottom);
 
                     page.SaveAsPdf(outputFilePath, pdfOptions);
                 }
@@ -612,9 +612,9 @@ namespace GrapeCity.Documents.Html
         }
         #endregion
 
-        private LaunchOptions GetLaunchOptions(bool ptv = true)
+        private LaunchOptions GetLaunchOptions(bool taggedPdf = true)
         {
-            var lop = new LaunchOptions
+            var launchOptions = new LaunchOptions
             {
                 TimeoutOptions = new TimeoutOptions
                 {
@@ -623,13 +623,13 @@ namespace GrapeCity.Documents.Html
                 AuthServerAllowlist = AuthServerWhitelist,
                 ProxyServer = ProxyServer,
                 WebSocketFactory = WebSocketFactory,
-                DisablePdfTagging = !ptv
+                DisablePdfTagging = !taggedPdf
             };
             if (GcHtmlBrowser.CurrentPlatform == Platform.Linux)
             {
-                lop.RunWithNoSandbox = true;
+                launchOptions.RunWithNoSandbox = true;
             }
-            return lop;
+            return launchOptions;
         }
     }
 }

@@ -81,15 +81,15 @@ namespace GrapeCity.Documents.Pdf
 						GcPdfDocument pdfDoc = new GcPdfDocument();
 						pdfDoc.Load(pdfStream);
 
-						GrapeCity.Documents.Pdf.Page page = pdfDoc.Pages[0];
+						Page page = pdfDoc.Pages[0];
 
 						bool hasPageBackground = format.DefaultBackgroundColor.A != 0;
 
-						PdfPageHelper.g(page, hasPageBackground, out var contentBounds, out var domainResourceStream);
-						if (domainResourceStream == null)
+						PdfPageHelper.GetContentStream(page, hasPageBackground, out var contentBounds, out var contentStream);
+						if (contentStream == null)
 							return false;
 						
-						var form = new FormXObject(graphics.Doc, page, domainResourceStream,
+						var form = new FormXObject(graphics.Doc, page, contentStream,
 							new RectangleF(0, 0, contentBounds.Width, contentBounds.Height));
 
 						size = new SizeF(
@@ -129,16 +129,14 @@ namespace GrapeCity.Documents.Pdf
 
 					using (var pdfStream = new FileStream(tempPdfPath, FileMode.Open, FileAccess.Read, FileShare.Read))
 					{
-						RectangleF contentBounds = RectangleF.Empty;
-
 						GcPdfDocument pdfDoc = new GcPdfDocument();
 						pdfDoc.Load(pdfStream);
 
-						GrapeCity.Documents.Pdf.Page page = pdfDoc.Pages[0];
+						Page page = pdfDoc.Pages[0];
 
 						bool hasPageBackground = format.DefaultBackgroundColor.A != 0;
 
-						contentBounds = PdfPageHelper.f(page, hasPageBackground);
+						RectangleF contentBounds = PdfPageHelper.GetContentBounds(page, hasPageBackground);
 
 						return new SizeF(
 							contentBounds.Size.Width * graphics.Resolution / 72,

@@ -20,14 +20,14 @@ namespace GrapeCity.Documents.Pdf
 
         /// The bounds of what the page draws, in points from the page's top left, without the page's
         /// background fill when hasBackground is true; empty when the page draws nothing else.
-        internal static RectangleF f(Page page, bool hasBackground)
+        internal static RectangleF GetContentBounds(Page page, bool hasBackground)
         {
             return measure(page.Content, hasBackground, out _, out _);
         }
 
-        /// The bounds as f gives them, and the page's content stream without its background fill, moved
+        /// The bounds as GetContentBounds gives them, and the page's content stream without its background fill, moved
         /// so that the bounds' lower left corner is at (0, 0) of the form; null when the page draws nothing.
-        internal static void g(Page page, bool hasBackground, out RectangleF bounds, out Stream stream)
+        internal static void GetContentStream(Page page, bool hasBackground, out RectangleF bounds, out Stream stream)
         {
             var content = page.Content;
             bounds = measure(content, hasBackground, out int skipFrom, out int skipTo);
@@ -83,8 +83,8 @@ namespace GrapeCity.Documents.Pdf
                 if (r == null)
                     continue;
                 // half the line width (as PdfPig gives it) on each side of a stroke
-                double w = path.IsStroked ? path.LineWidth / 2 : 0;
-                boxes.Add(new PdfRectangle(r.Value.Left - w, r.Value.Bottom - w, r.Value.Right + w, r.Value.Top + w));
+                double halfLineWidth = path.IsStroked ? path.LineWidth / 2 : 0;
+                boxes.Add(new PdfRectangle(r.Value.Left - halfLineWidth, r.Value.Bottom - halfLineWidth, r.Value.Right + halfLineWidth, r.Value.Top + halfLineWidth));
             }
             boxes.AddRange(content.Letters.Where(l => !string.IsNullOrWhiteSpace(l.Value)).Select(l => l.BoundingBox));
             boxes.AddRange(content.GetImages().Select(i => i.Bounds));
