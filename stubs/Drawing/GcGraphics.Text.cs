@@ -42,7 +42,7 @@ namespace GrapeCity.Documents.Drawing
                 {
                     TextFormat format = run.Format;
                     Font font = format.Font;
-                    float u = run.FontUnitsToSize * scale;
+                    float unitsToSize = run.FontUnitsToSize * scale;
                     float x = run.Offset * scale + location.X;
                     float baseline = (line.Position + run.BaselineOffset) * scale + location.Y;
                     float length = run.Length * scale;
@@ -50,32 +50,32 @@ namespace GrapeCity.Documents.Drawing
                     using (IPath path = CreatePath())
                     {
                         path.FillMode = FillMode.Winding;
-                        float pen = 0f;
+                        float penX = 0f;
                         GlyphInfo glyph = run.FirstGlyph;
                         for (int i = 0; i < run.GlyphCount; i++, glyph = glyph.NextGlyph)
                         {
                             float originX;
                             if (!run.RightToLeft)
                             {
-                                originX = x + pen + u * glyph.XPlacement;
-                                pen += u * glyph.GlyphAdvance;
+                                originX = x + penX + unitsToSize * glyph.XPlacement;
+                                penX += unitsToSize * glyph.GlyphAdvance;
                             }
                             else
                             {
-                                originX = x + pen - u * glyph.aa - u * glyph.XPlacement;
-                                pen -= u * glyph.GlyphAdvance;
+                                originX = x + penX - unitsToSize * glyph.aa - unitsToSize * glyph.XPlacement;
+                                penX -= unitsToSize * glyph.GlyphAdvance;
                             }
-                            float originY = baseline - u * glyph.YPlacement;
-                            AddGlyphOutline(path, font, glyph.GlyphIndex, p => new PointF(originX + p.X * u, originY + p.Y * u));
+                            float originY = baseline - unitsToSize * glyph.YPlacement;
+                            AddGlyphOutline(path, font, glyph.GlyphIndex, p => new PointF(originX + p.X * unitsToSize, originY + p.Y * unitsToSize));
                         }
                         // decoration lines: positions are the lines' middles in font units, y up
                         void Decoration(float position, float thickness)
                         {
-                            float top = baseline - (position + thickness * 0.5f) * u;
+                            float top = baseline - (position + thickness * 0.5f) * unitsToSize;
                             path.BeginFigure(new PointF(left, top));
                             path.AddLine(new PointF(left + length, top));
-                            path.AddLine(new PointF(left + length, top + thickness * u));
-                            path.AddLine(new PointF(left, top + thickness * u));
+                            path.AddLine(new PointF(left + length, top + thickness * unitsToSize));
+                            path.AddLine(new PointF(left, top + thickness * unitsToSize));
                             path.EndFigure(true);
                         }
                         if (format.Strikethrough)

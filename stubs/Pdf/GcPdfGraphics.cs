@@ -25,9 +25,9 @@ namespace GrapeCity.Documents.Pdf
         /// <summary>Draws the form scaled into the bounds.</summary>
         public void DrawForm(FormXObject form, RectangleF bounds)
         {
-            double k = 72.0 / Resolution;
+            double toPoints = 72.0 / Resolution;
             using (var gfx = XGraphics.FromPdfPage(page.PdfPage, XGraphicsPdfPageOptions.Append))
-                gfx.DrawImage(form.Form, bounds.X * k, bounds.Y * k, bounds.Width * k, bounds.Height * k);
+                gfx.DrawImage(form.Form, bounds.X * toPoints, bounds.Y * toPoints, bounds.Width * toPoints, bounds.Height * toPoints);
         }
     }
 }
