@@ -269,7 +269,7 @@ namespace GrapeCity.Documents.Imaging.Skia
     }
 
     /// <summary>
-    /// Draws the surface data onto pixelWidth <see cref="T:GrapeCity.Documents.Imaging.GcBitmap" />.
+    /// Draws the surface data onto a <see cref="T:GrapeCity.Documents.Imaging.GcBitmap" />.
     /// </summary>
     /// <param name="bmp">The bitmap to draw to. The bitmap data will be (re)created if necessary.</param>
     /// <param name="clipRect">The region to draw in the surface. The default value is Null, which means the entire surface is drawn.</param>
