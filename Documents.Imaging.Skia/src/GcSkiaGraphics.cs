@@ -872,9 +872,8 @@ namespace GrapeCity.Documents.Imaging.Skia
             GcBitmap gcBitmap = image.ToGcBitmap(out disposeResult);
             using (GcSkiaImage tempImage = new GcSkiaImage(gcBitmap))
               this.canvas.DrawImage(tempImage.SKImage, SkiaConverters.ToSkiaRect(dstRect), paint);
-            if (!disposeResult)
-              return;
-            gcBitmap.Dispose();
+            if (disposeResult)
+              gcBitmap.Dispose();
           }
         }
       }
@@ -1157,9 +1156,8 @@ namespace GrapeCity.Documents.Imaging.Skia
           GcBitmap gcBitmap = image.ToGcBitmap(out disposeResult);
           using (GcSkiaImage tempImage = new GcSkiaImage(gcBitmap))
             paint.Shader = SKShader.CreateImage(tempImage.SKImage, SKShaderTileMode.Repeat, SKShaderTileMode.Repeat, SkiaConverters.ToSkiaMatrix(shaderMatrix));
-          if (!disposeResult)
-            return;
-          gcBitmap.Dispose();
+          if (disposeResult)
+            gcBitmap.Dispose();
         }
       }
     }
@@ -1281,14 +1279,14 @@ namespace GrapeCity.Documents.Imaging.Skia
           Color color = format.ForeColor;
           uint foreArgb = (uint) color.ToArgb();
           bool fillWithColor = false;
-          if (((int) foreArgb & -16777216) != 0)
+          if (color.A != 0)
             fillWithColor = true;
           else
             foreArgb = 0U;
           bool drawAsColorFont = format.Palette != null && font.IsColorFont;
           if (fillBrush is SolidBrush solidBrush)
           {
-            if ((solidBrush.Color.ToArgb() & -16777216) != 0)
+            if (solidBrush.Color.A != 0)
             {
               color = solidBrush.Color;
               fillWithColor = true;
